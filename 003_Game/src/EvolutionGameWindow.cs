@@ -148,7 +148,7 @@ namespace Game
 		{
 			if (e.Key == EKeys.Escape)
 			{
-				Controls.Add(new MenuWindow());
+				Controls.Add(new HOMenuWindow());
 				return true;
 			}
 

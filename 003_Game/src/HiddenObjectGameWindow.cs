@@ -995,7 +995,7 @@ namespace Game
 				//Меню для отладки
 				if (e.Key == EKeys.F1)
 				{
-					Controls.Add(new MenuWindow());
+					Controls.Add(new HOMenuWindow());
 				}
 				//Меню для отладки
 				if (e.Key == EKeys.F2)

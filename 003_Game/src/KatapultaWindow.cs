@@ -10,11 +10,13 @@ using System;
 namespace Game
 {
 	/// <summary>
-	/// Aim panel for the entity named "Katapulta_0". Every use of it is null-checked, so the panel
-	/// still opens when that entity is absent.
+	/// Aim panel for the entity named "Katapulta_0", or for the entity named in the constructor
+	/// (CannonWindow). Every use of it is null-checked, so the panel still opens when that entity
+	/// is absent.
 	/// </summary>
 	public class KatapultaWindow : Control
 	{
+		string entityName = "Katapulta_0";
 		HOKatapulta katapulta = null;
 		Control window = null;
 
@@ -23,6 +25,14 @@ namespace Game
 		float oldVerticalValue = 0;
 		WindowStatus winStatus;
 
+		public KatapultaWindow()
+		{
+		}
+
+		public KatapultaWindow(string entityName)
+		{
+			this.entityName = entityName;
+		}
 
 		protected override void OnAttach()
 		{
@@ -46,7 +56,7 @@ namespace Game
 			((Button)window.Controls["Button"]).Click += new Button.ClickDelegate(MyButton_Click);
 			((Button)window.Controls["Close"]).Click += new Button.ClickDelegate(CloseButton_Click);
 
-			katapulta = (HOKatapulta)Entities.Instance.GetByName("Katapulta_0");
+			katapulta = (HOKatapulta)Entities.Instance.GetByName(entityName);
 
 			ScrollBar horiz = (ScrollBar)window.Controls["HorizScroll"];
 			Range range = new Range();

@@ -1,0 +1,31 @@
+using System.IO;
+using Game;
+using Xunit;
+
+namespace Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void FirstRunShowsMainMenuWithNewProfileDialog()
+		{
+			using( GameRun run = new GameRun() )
+			{
+				Assert.NotNull( HOMainMenuWindow.Instance );
+				string screen = run.Screen();
+				Assert.Contains( "Button NewGame", screen );
+				Assert.Contains( "EditBox Edit", screen );
+
+				// The dialog comes filled with the system user's name.
+				foreach( char c in System.Environment.UserName )
+					run.Do( "key Back" );
+				run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
+
+				Assert.Equal( "Alice", HOUserProfileManager.CurrentUserName );
+				Assert.Contains( "Control ProfileName \"Alice\"", run.Screen() );
+				Assert.DoesNotContain( "EditBox Edit", run.Screen() );
+				Assert.Single( Directory.GetFiles( Path.Combine( run.UserDirectory, "UserProfiles" ), "user.info", SearchOption.AllDirectories ) );
+			}
+		}
+	}
+}
