@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Engine;
+using Engine.EntitySystem;
+using Engine.FileSystem;
+using Engine.MapSystem;
 using Engine.MathEx;
 using Engine.UISystem;
+using GameEntities;
 
 namespace Game
 {
@@ -29,6 +34,9 @@ namespace Game
 
 		[Config( "Game", "usePostEffects" )]
 		static bool usePostEffects;
+
+		string needMapLoad;
+		string needWorldLoad;
 
 		bool exitFade;
 		float exitFadeTime;
@@ -102,9 +110,68 @@ namespace Game
 			return true;
 		}
 
+		/// <summary>Loads the map (a virtual path) at the start of the next frame.</summary>
+		public void SetNeedMapLoad( string virtualFileName )
+		{
+			needMapLoad = virtualFileName;
+		}
+
+		/// <summary>Loads the saved world (a real path) at the start of the next frame.</summary>
+		public void SetNeedWorldLoad( string realFileName )
+		{
+			needWorldLoad = realFileName;
+		}
+
+		public bool WorldSave( string realFileName )
+		{
+			if( GameWindow.Instance != null )
+				GameWindow.Instance.OnBeforeWorldSave();
+			return MapSystemWorld.WorldSave( realFileName );
+		}
+
+		/// <summary>
+		/// Replaces the screens with the game window of the loaded map: EvolutionGameWindow for a map of
+		/// creatures, HiddenObjectGameWindow otherwise. A map that is missing or fails to load leaves the
+		/// screens as they are.
+		/// </summary>
+		void Load( string fileName, bool world )
+		{
+			if( world ? !File.Exists( fileName ) : !VirtualFile.Exists( fileName ) )
+			{
+				Log.Warning( "Map not found: " + fileName );
+				return;
+			}
+
+			foreach( Control control in new List<Control>( ControlManager.Controls ) )
+				ControlManager.Controls.Remove( control );
+
+			if( !( world ? MapSystemWorld.WorldLoad( fileName ) : MapSystemWorld.MapLoad( fileName ) ) )
+			{
+				Log.Error( "Map load failed: " + fileName );
+				ControlManager.Controls.Add( new HOMainMenuWindow() );
+				return;
+			}
+
+			bool evolution = false;
+			foreach( Entity entity in Entities.Instance.EntitiesCollection )
+				evolution |= entity is eFlex;
+			if( evolution )
+				ControlManager.Controls.Add( new EvolutionGameWindow() );
+			else
+				ControlManager.Controls.Add( new HiddenObjectGameWindow() );
+		}
+
 		protected override void OnTick( float delta )
 		{
 			base.OnTick( delta );
+			string fileName = needMapLoad ?? needWorldLoad;
+			if( fileName != null )
+			{
+				bool world = needMapLoad == null;
+				needMapLoad = null;
+				needWorldLoad = null;
+				Load( fileName, world );
+			}
 			if( exitFade )
 			{
 				exitFadeTime += delta;

@@ -157,6 +157,8 @@ namespace Engine
 			float delta = FrameStep * timeScale;
 			time += delta;
 			OnTick( delta );
+			if( EntitySystem.World.Instance != null && EntitySystem.EntitySystemWorld.Instance.Simulation )
+				EntitySystem.EntitySystemWorld.Instance.Tick();
 			controlManager.DoTick( delta );
 			controlManager.DoRender( guiRenderer );
 			mouseDelta = Vec2.Zero;
