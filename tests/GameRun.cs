@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Engine;
+using Engine.EntitySystem;
 using Engine.FileSystem;
+using Engine.MapSystem;
 using Game;
 using Xunit;
 
@@ -15,10 +18,19 @@ namespace Tests
 		public readonly GameEngineApp App;
 		public readonly string UserDirectory;
 
-		public GameRun( string userDirectory = null )
+		/// <summary>
+		/// userDirectory: an earlier run's, to start again on its files; extraData: a folder laid out like Data
+		/// (the test's own maps), relative to the test's folder.
+		/// </summary>
+		public GameRun( string userDirectory = null, string extraData = null )
 		{
 			UserDirectory = userDirectory ?? Path.Combine( Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString( "N" ) );
 			VirtualFileSystem.UserDirectoryPath = UserDirectory;
+			VirtualFileSystem.ExtraDirectoryPaths.Clear();
+			if( extraData != null )
+				VirtualFileSystem.ExtraDirectoryPaths.Add( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, extraData ) );
+			// The profile manager reads the user directory once, when first used.
+			typeof( HOUserProfileManager ).GetField( "_instance", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, null );
 			App = new GameEngineApp();
 			Assert.True( App.Create() );
 			App.DoFrame();
@@ -38,6 +50,8 @@ namespace Tests
 		public void Dispose()
 		{
 			App.Destroy();
+			MapSystemWorld.MapDestroy();
+			EntitySystemWorld.Instance.WorldDestroy();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the absent engine's Engine.FileSystem (headless): virtual paths relative to the
 // resource directory, resolved on disk without regard to letter case or slash direction.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Engine.FileSystem
@@ -9,6 +10,25 @@ namespace Engine.FileSystem
 	{
 		static string resourceDirectoryPath;
 		static string userDirectoryPath;
+		static List<string> extraDirectoryPaths;
+
+		// Folders laid out like Data, searched after it (a run's or a test's own maps): GAME_EXTRA_DATA_DIR,
+		// several separated by the path separator.
+		public static List<string> ExtraDirectoryPaths
+		{
+			get
+			{
+				if( extraDirectoryPaths == null )
+				{
+					extraDirectoryPaths = new List<string>();
+					string paths = Environment.GetEnvironmentVariable( "GAME_EXTRA_DATA_DIR" );
+					if( !string.IsNullOrEmpty( paths ) )
+						foreach( string path in paths.Split( new char[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries ) )
+							extraDirectoryPaths.Add( Path.GetFullPath( path ) );
+				}
+				return extraDirectoryPaths;
+			}
+		}
 
 		// GAME_DATA_DIR, else "Data" beside the executable.
 		public static string ResourceDirectoryPath
@@ -55,7 +75,15 @@ namespace Engine.FileSystem
 			if( Path.IsPathRooted( virtualPath ) && ( File.Exists( virtualPath ) || Directory.Exists( virtualPath ) ) )
 				return virtualPath;
 
-			string current = ResourceDirectoryPath;
+			string found = GetRealPathByVirtual( ResourceDirectoryPath, virtualPath );
+			for( int n = 0; found == null && n < ExtraDirectoryPaths.Count; n++ )
+				found = GetRealPathByVirtual( ExtraDirectoryPaths[ n ], virtualPath );
+			return found;
+		}
+
+		static string GetRealPathByVirtual( string root, string virtualPath )
+		{
+			string current = root;
 			if( !Directory.Exists( current ) )
 				return null;
 
