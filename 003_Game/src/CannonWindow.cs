@@ -5,8 +5,8 @@ namespace Game
 	public class CannonWindow : KatapultaWindow
 	{
 		public CannonWindow(string entityName)
-			: base(entityName)
 		{
+			this.entityName = entityName;
 		}
 	}
 }

@@ -373,6 +373,7 @@ namespace Game
 					else if (manager.Name.ToLower().Contains("pogreb"))
 					{
 						togglerActivated = true;
+						Controls.Add(new ToggleExitWindow(manager));
 					}
 				}
 				else if ((phase & ToggleSceneManager.TogglePhase.AfterShutdown) == ToggleSceneManager.TogglePhase.AfterShutdown)

@@ -10,13 +10,12 @@ using System;
 namespace Game
 {
 	/// <summary>
-	/// Aim panel for the entity named "Katapulta_0", or for the entity named in the constructor
-	/// (CannonWindow). Every use of it is null-checked, so the panel still opens when that entity
-	/// is absent.
+	/// Aim panel for the entity named "Katapulta_0". Every use of it is null-checked, so the panel
+	/// still opens when that entity is absent.
 	/// </summary>
 	public class KatapultaWindow : Control
 	{
-		string entityName = "Katapulta_0";
+		protected string entityName = "Katapulta_0";
 		HOKatapulta katapulta = null;
 		Control window = null;
 
@@ -25,14 +24,6 @@ namespace Game
 		float oldVerticalValue = 0;
 		WindowStatus winStatus;
 
-		public KatapultaWindow()
-		{
-		}
-
-		public KatapultaWindow(string entityName)
-		{
-			this.entityName = entityName;
-		}
 
 		protected override void OnAttach()
 		{
