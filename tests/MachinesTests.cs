@@ -114,7 +114,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void PogrebAndShahtaTogglesSwitchTheCameraAndTheirExitsSwitchBack()
+		public void PogrebExitAndSolvedShahtaSwitchTheCameraBack()
 		{
 			using( GameRun run = Load( "Machines" ) )
 			{
@@ -127,9 +127,15 @@ namespace Tests
 				Assert.Equal( home, camera.Position );
 				Assert.Contains( "Control Camera", run.Screen() );
 
+				// The mine: a top view of the 6x6 sector; the cart dragged right to the edge (cell 23) leaves it.
 				run.Do( "click 0.63 0.5", "wait 1.5" );
 				Assert.Equal( new Vec3( 60, 60, 20 ), camera.Position );
-				run.Do( "click " + Hud + @"\ShahtaPuzzle\ShahtaPuzzle\Exit", "wait 2" );
+				Assert.Contains( "ShahtaWindow ShahtaPuzzle", run.Screen() );
+				run.Do( "mouse 0.4675 0.478", "down" );
+				for( float x = 0.48f; x < 0.67f; x += 0.02f )
+					run.Do( "mouse " + x.ToString( System.Globalization.CultureInfo.InvariantCulture ) + " 0.478" );
+				run.Do( "up", "wait 2" );
+				Assert.Equal( 10, GameMap.Instance.ProgressCurrent );
 				Assert.Equal( home, camera.Position );
 				Assert.DoesNotContain( "ShahtaPuzzle", run.Screen() );
 			}
@@ -274,6 +280,17 @@ namespace Tests
 				Assert.Equal( new[] { ToggleSceneManager.TogglePhase.BeforeInit, ToggleSceneManager.TogglePhase.AfterInit,
 					ToggleSceneManager.TogglePhase.AfterShutdown, ToggleSceneManager.TogglePhase.AfterDone }, phases.ToArray() );
 			}
+		}
+
+		[Theory]
+		[InlineData( 20, 0, false, 21 )]
+		[InlineData( 20, 1, true, 14 )]
+		[InlineData( 5, 0, false, 5 )]
+		[InlineData( 6, 0, true, 6 )]
+		[InlineData( 32, 1, false, 32 )]
+		public void MineCartStepsStayInTheirRowAndOnTheGrid( int index, int dir, bool inverse, int next )
+		{
+			Assert.Equal( next, ShahtaWindow.PositionData.NextIndex( index, dir, inverse ) );
 		}
 
 		public float Y { get; set; }
