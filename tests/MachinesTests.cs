@@ -150,10 +150,13 @@ namespace Tests
 				string screen = run.Screen();
 				Assert.Contains( "TextBox Message \"Long ago...\"", screen );
 				Assert.DoesNotContain( "Control Panel", screen );
-				run.Do( "wait 3" );
+				// A held button fast-forwards (x4): 0.6 s more ends the 3 s scene; the speed is back after it.
+				run.Do( "down", "wait 0.6" );
 				screen = run.Screen();
 				Assert.DoesNotContain( "Long ago", screen );
 				Assert.Contains( "Control Panel", screen );
+				run.Do( "up" );
+				Assert.Equal( 1f, run.App.TimeScale );
 			}
 		}
 

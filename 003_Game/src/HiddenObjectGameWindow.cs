@@ -100,6 +100,10 @@ namespace Game
 					}
 					else
 					{
+						// A button held through the end of the cut scene is released after it, so
+						// the fast-forward of OnMouseDown is ended here.
+						EngineApp.Instance.TimeScale = 1;
+						Engine.SoundSystem.SoundWorld.Instance.MasterChannelGroup.Pitch = 1;
 						hudControl.Controls["Panel"].Visible = true;
 						hudControl.Controls["Camera"].Visible = true;
 						hudControl.Controls["Zoom"].Visible = true;
