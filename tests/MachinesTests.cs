@@ -126,6 +126,9 @@ namespace Tests
 				run.Do( "click " + Hud + @"\ToggleExitDialog\ToggleExitDialog\Exit", "wait 1.5" );
 				Assert.Equal( home, camera.Position );
 				Assert.Contains( "Control Camera", run.Screen() );
+				// Escape leaves the cellar too.
+				run.Do( "click 0.37 0.5", "wait 1.5", "key Escape", "wait 1.5" );
+				Assert.Equal( home, camera.Position );
 
 				// The mine: a top view of the 6x6 sector; the cart dragged right to the edge (cell 23) leaves it.
 				run.Do( "click 0.63 0.5", "wait 1.5" );
@@ -178,6 +181,21 @@ namespace Tests
 				// Flex_2 dies of age at 2 s; Flex_1 was deleted.
 				Assert.Equal( 0, eFlex.GetCount() );
 				Assert.True( run.App.IsNeedExit );
+			}
+		}
+
+		[Theory]
+		[InlineData( "Katapulta", "CloseKatapultaWindow", "KatapultaWindow" )]
+		[InlineData( "KranVertolet", "CloseKranVertoletWindow", "KranVertoletWindow" )]
+		public void CloseMessageOfTheMapSlidesTheWindowOut( string command, string close, string window )
+		{
+			using( GameRun run = Load( "Machines" ) )
+			{
+				run.Do( "console cmd " + command, "wait 2" );
+				Assert.Contains( window, run.Screen() );
+				GameMap.Instance.AddScreenMessage( close );
+				run.Do( "wait 2" );
+				Assert.DoesNotContain( window, run.Screen() );
 			}
 		}
 

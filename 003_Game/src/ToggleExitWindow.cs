@@ -160,6 +160,8 @@ namespace Game
 			{
 				SetShouldDetach();
 				GameEntities.GameMap.Instance.OnDialogClosed(Name);
+				if (_toggler != null)
+					_toggler.Toggle(false);
 				return true;
 			}
 
