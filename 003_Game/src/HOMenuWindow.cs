@@ -20,6 +20,7 @@ namespace Game
 			((Button)w.Controls["Load"]).Click += loadButton_Click;
 			((Button)w.Controls["Help"]).Click += helpButton_Click;
 			((Button)w.Controls["Options"]).Click += optionsButton_Click;
+			((Button)w.Controls["About"]).Click += aboutButton_Click;
 			((Button)w.Controls["Exit"]).Click += exitToMainMenuButton_Click;
 
 			// Exit to main menu is disabled when no game window exists.
@@ -74,6 +75,14 @@ namespace Game
 				c.Visible = false;
 
 			Controls.Add( new HOOptionsWindow() );
+		}
+
+		void aboutButton_Click( object sender )
+		{
+			foreach ( Control c in Controls )
+				c.Visible = false;
+
+			Controls.Add( new AboutWindow() );
 		}
 
 		protected override void OnControlDetach( Control control )

@@ -139,7 +139,7 @@ namespace Game
 					videoChanged = true;
 				}
 			}
-			videoChanged = videoChanged || ChangeVideoMode();
+			videoChanged = ChangeVideoMode() || videoChanged;
 			EngineApp.AllowChangeVideoMode = true;
 			if( videoChanged ) EngineApp.Instance.ProcessChangingVideoMode();
 

@@ -37,7 +37,10 @@ namespace Engine
 		bool needExit;
 		float time;
 		float timeScale = 1;
-		Vec2i videoMode = new Vec2i( 1024, 768 );
+		[Config( "Video", "videoMode" )]
+		static Vec2i videoMode = new Vec2i( 1024, 768 );
+		[Config( "Video", "fullScreen" )]
+		static bool fullScreen;
 
 		public static bool AllowChangeVideoMode { get; set; } = true;
 
@@ -90,7 +93,11 @@ namespace Engine
 			set { videoMode = value; }
 		}
 
-		public bool FullScreen { get; set; }
+		public bool FullScreen
+		{
+			get { return fullScreen; }
+			set { fullScreen = value; }
+		}
 		public bool WebPlayerMode { get { return false; } }
 		public bool MultiMonitorMode { get { return false; } }
 		public bool ShowSystemCursor { get; set; }
@@ -361,7 +368,8 @@ namespace Engine
 			return float.Parse( text, CultureInfo.InvariantCulture );
 		}
 
-		/// <summary>The visible controls as an indented tree: type, name, text and screen rectangle.</summary>
+		/// <summary>The visible controls as an indented tree: type, name, text, screen rectangle and state (disabled,
+		/// a CheckBox checked, a ScrollBar's value).</summary>
 		public string DumpScreen()
 		{
 			StringWriter writer = new StringWriter();
@@ -378,9 +386,12 @@ namespace Engine
 				return;
 			Rect rect = control.GetScreenRectangle();
 			string text = control.Text.Length != 0 ? " \"" + control.Text.Replace( "\n", "\\n" ) + "\"" : "";
-			writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}{1} {2}{3} [{4:0.###} {5:0.###} {6:0.###} {7:0.###}]{8}",
+			string state = control is CheckBox && ( (CheckBox)control ).Checked ? " checked" : "";
+			if( control is ScrollBar )
+				state = string.Format( CultureInfo.InvariantCulture, " value {0:0.###}", ( (ScrollBar)control ).Value );
+			writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}{1} {2}{3} [{4:0.###} {5:0.###} {6:0.###} {7:0.###}]{8}{9}",
 				new string( ' ', depth * 2 ), control.GetType().Name, control.Name, text,
-				rect.Left, rect.Top, rect.Right, rect.Bottom, control.Enable ? "" : " disabled" ) );
+				rect.Left, rect.Top, rect.Right, rect.Bottom, control.Enable ? "" : " disabled", state ) );
 			foreach( Control child in control.Controls )
 				DumpControl( writer, child, depth + 1 );
 		}

@@ -1,6 +1,8 @@
 // Stand-in for the absent engine's Engine.UISystem (headless): the small standard controls.
 // CheckBox toggles on a left click and raises CheckedChange on every change; ComboBox and ListBox keep items and
-// a selection (-1 = none) set by code; EditBox raises TextChange on every change of Text, also from code (typing
+// a selection (-1 = none): a left press on a ComboBox selects its next item (after the last, the first), on a
+// ListBox the item row under the pointer (rows ListBox.ItemHeight of the screen high, from its top); their Text
+// shows the selected item (ComboBox) or the items one a line with the selected one marked "*" (ListBox); EditBox raises TextChange on every change of Text, also from code (typing
 // is done by the game's own key handlers); TextBox is a text label; VideoBox plays nothing and reports the
 // seconds since it was attached.
 using System.Collections.Generic;
@@ -79,10 +81,27 @@ namespace Engine.UISystem
 			get { return textIfNoSelection; }
 			set { textIfNoSelection = value ?? ""; }
 		}
+
+		public override string Text
+		{
+			get { return SelectedItem != null ? SelectedItem.ToString() : textIfNoSelection; }
+			set { base.Text = value; }
+		}
+
+		protected override bool OnMouseDown( EMouseButtons button )
+		{
+			base.OnMouseDown( button );
+			if( button == EMouseButtons.Left && items.Count != 0 )
+				SelectedIndex = ( SelectedIndex + 1 ) % items.Count;
+			return true;
+		}
 	}
 
 	public class ListBox : Control
 	{
+		/// <summary>The height of an item row, in screen fractions.</summary>
+		public const float ItemHeight = 0.04f;
+
 		List<object> items = new List<object>();
 		int selectedIndex = -1;
 
@@ -101,6 +120,27 @@ namespace Engine.UISystem
 		public object SelectedItem
 		{
 			get { return SelectedIndex != -1 ? items[ SelectedIndex ] : null; }
+		}
+
+		public override string Text
+		{
+			get
+			{
+				List<string> lines = new List<string>();
+				for( int n = 0; n < items.Count; n++ )
+					lines.Add( ( n == SelectedIndex ? "*" : "" ) + items[ n ] );
+				return string.Join( "\n", lines );
+			}
+			set { base.Text = value; }
+		}
+
+		protected override bool OnMouseDown( EMouseButtons button )
+		{
+			base.OnMouseDown( button );
+			int row = (int)( ( ScreenMousePosition.Y - GetScreenRectangle().Top ) / ItemHeight );
+			if( button == EMouseButtons.Left && row < items.Count )
+				SelectedIndex = row;
+			return true;
 		}
 	}
 
