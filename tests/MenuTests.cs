@@ -1,0 +1,269 @@
+using System;
+using System.IO;
+using Engine;
+using Engine.MathEx;
+using Game;
+using Xunit;
+
+namespace Tests
+{
+	public class MenuTests
+	{
+		const string Menu = @"HOMainMenuWindow\HOMainMenu\";
+		const string Options = @"HOMainMenuWindow\HOOptionsWindow\HOOptions\";
+
+		/// <summary>Names the first profile in the dialog that the first run shows.</summary>
+		static void AddFirstProfile( GameRun run, string name )
+		{
+			foreach( char c in Environment.UserName )
+				run.Do( "key Back" );
+			run.Do( "type " + name, @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
+		}
+
+		/// <summary>New game → newspaper → normal mode → Level1.</summary>
+		static void StartLevel( GameRun run )
+		{
+			AddFirstProfile( run, "Alice" );
+			run.Do( "click " + Menu + "NewGame", "click 0.5 0.5", @"click HOMainMenuWindow\HOSelectModeWindow\\FlagNormal" );
+			Assert.NotNull( GameWindow.Instance );
+		}
+
+		/// <summary>The option values as the program starts without a config.</summary>
+		static void ResetOptions()
+		{
+			GameEngineApp.MusicVolume = .8f;
+			GameEngineApp.SoundVolume = .8f;
+			GameEngineApp._Gamma = 1;
+			GameEngineApp.Instance.EasyMode = false;
+			EngineApp.Instance.FullScreen = false;
+			EngineApp.Instance.VideoMode = new Vec2i( 1024, 768 );
+		}
+
+		static int ProfileFiles( GameRun run )
+		{
+			return Directory.GetFiles( Path.Combine( run.UserDirectory, "UserProfiles" ), "user.info", SearchOption.AllDirectories ).Length;
+		}
+
+		[Fact]
+		public void ProfilesAddSelectRenameDelete()
+		{
+			using( GameRun run = new GameRun() )
+			{
+				const string select = @"HOMainMenuWindow\ProfileSelect\";
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "SelectProfile", "click " + select + @"ProfileSelect\AddProfile", "type Bob", "key Return" );
+				Assert.Equal( "Bob", HOUserProfileManager.CurrentUserName );
+
+				// Rows of the list from its top: Alice, Bob.
+				run.Do( "click " + Menu + "SelectProfile", "click 0.4 0.25", "click " + select + @"ProfileSelect\OK" );
+				Assert.Contains( "Control ProfileName \"Alice\"", run.Screen() );
+
+				run.Do( "click " + Menu + "SelectProfile", "click " + select + @"ProfileSelect\RenameProfile" );
+				run.Do( "key Back", "key Back", "key Back", "key Back", "key Back", "type Carol", "key Return" );
+				Assert.Contains( "ListBox Profiles \"Bob\\n*Carol\"", run.Screen() );
+
+				run.Do( "click " + select + @"ProfileSelect\DeleteProfile", "click " + select + @"ProfileDelete\ProfileDelete\OK",
+					"click " + select + @"ProfileSelect\Cancel" );
+				Assert.Equal( new[] { "Bob" }, HOUserProfileManager.Instance.UserProfiles );
+				Assert.Equal( 1, ProfileFiles( run ) );
+				Assert.Contains( "Control ProfileName \"Bob\"", run.Screen() );
+			}
+		}
+
+		[Theory]
+		[InlineData( "" )]
+		[InlineData( "   " )]
+		public void EmptyProfileNameIsRefused( string name )
+		{
+			using( GameRun run = new GameRun() )
+			{
+				// Typed as the device does (its "type" command trims the text).
+				foreach( char c in Environment.UserName )
+					run.Do( "key Back" );
+				run.App.DoType( name );
+				Assert.Contains( "Button OK \"OK\" [0.32 0.545 0.48 0.62] disabled", run.Screen() );
+
+				// Enter bypasses the disabled button; the manager refuses the name and the dialog comes back.
+				run.Do( "key Return" );
+				Assert.Empty( HOUserProfileManager.Instance.UserProfiles );
+				Assert.Contains( "EditBox Edit \"" + Environment.UserName + "\"", run.Screen() );
+			}
+		}
+
+		[Theory]
+		[InlineData( @"ProfileSelect\AddProfile", "ProfileAdd" )]
+		[InlineData( @"ProfileSelect\RenameProfile", "ProfileRename" )]
+		public void TakenProfileNameShowsProfileExist( string button, string dialog )
+		{
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\ProfileSelect\AddProfile", "type Bob", "key Return" );
+				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\" + button );
+				foreach( char c in "Bob" )
+					run.Do( "key Back" );
+				run.Do( "type alice", "key Return" );
+
+				string path = @"HOMainMenuWindow\ProfileSelect\" + dialog + @"\ProfileExist\ProfileExist\OK";
+				Assert.NotNull( run.App.FindControl( path ) );
+				run.Do( "click " + path );
+				Assert.Null( run.App.FindControl( path ) );
+				Assert.NotNull( run.App.FindControl( @"HOMainMenuWindow\ProfileSelect\" + dialog ) );
+				Assert.Equal( new[] { "Alice", "Bob" }, HOUserProfileManager.Instance.UserProfiles );
+			}
+		}
+
+		[Fact]
+		public void ProfilesAndCurrentProfileAreReadBackAfterRestart()
+		{
+			string userDirectory;
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\ProfileSelect\AddProfile", "type Bob", "key Return" );
+				userDirectory = run.UserDirectory;
+			}
+			GameEngineApp.CurrentProfileName = "";
+			using( GameRun run = new GameRun( userDirectory ) )
+			{
+				Assert.Equal( new[] { "Alice", "Bob" }, HOUserProfileManager.Instance.UserProfiles );
+				Assert.Equal( "Bob", GameEngineApp.CurrentProfileName );
+				Assert.Contains( "Control ProfileName \"Bob\"", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void OptionsAreSetByOkAndKeptAfterRestart()
+		{
+			string userDirectory;
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click 0.55 0.27", "click " + Options + "ScreenResolution",
+					"click " + Options + "FullScreen", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Ok" );
+				userDirectory = run.UserDirectory;
+			}
+			ResetOptions();
+			using( GameRun run = new GameRun( userDirectory ) )
+			{
+				try
+				{
+					Assert.Equal( 0.444f, GameEngineApp.SoundVolume, 3 );
+					Assert.Equal( 0.222f, GameEngineApp.MusicVolume, 3 );
+					Assert.Equal( 1.3f, GameEngineApp._Gamma );
+					Assert.True( run.App.EasyMode );
+					Assert.True( run.App.FullScreen );
+					Assert.Equal( new Vec2i( 1280, 720 ), run.App.VideoMode );
+				}
+				finally
+				{
+					ResetOptions();
+				}
+			}
+		}
+
+		[Fact]
+		public void OptionsQuitRestoresLiveValuesAndDropsTheRest()
+		{
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Quit" );
+				Assert.Equal( .8f, GameEngineApp.SoundVolume );
+				Assert.Equal( 1f, GameEngineApp._Gamma );
+				Assert.False( run.App.EasyMode );
+				Assert.Null( run.App.FindControl( @"HOMainMenuWindow\HOOptionsWindow" ) );
+			}
+		}
+
+		[Theory]
+		[InlineData( @"click HOMainMenuWindow\HOHelpWindow\HOHelp\ExitButton" )]
+		[InlineData( "key Escape" )]
+		public void HelpOpensAndCloses( string close )
+		{
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "Help" );
+				Assert.Contains( "Button ExitButton", run.Screen() );
+				run.Do( close );
+				Assert.DoesNotContain( "HOHelpWindow", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void AboutOpensFromPauseMenuAndCloses()
+		{
+			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			{
+				StartLevel( run );
+				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\About" );
+				Assert.Contains( "Control Version \"" + EngineVersionInformation.Version + "\"", run.Screen() );
+				Assert.DoesNotContain( "Button Resume", run.Screen() );
+				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\AboutWindow\AboutWindow\Quit" );
+				Assert.DoesNotContain( "AboutWindow", run.Screen() );
+				Assert.Contains( "Button Resume", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void ExitAsksAndEndsOnOk()
+		{
+			using( GameRun run = new GameRun() )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "Exit", @"click HOMainMenuWindow\HOConfirmExitWindow\HOConfirmExit\Cancel" );
+				Assert.False( run.App.IsNeedExit );
+				Assert.DoesNotContain( "HOConfirmExit", run.Screen() );
+				run.Do( "click " + Menu + "Exit", @"click HOMainMenuWindow\HOConfirmExitWindow\HOConfirmExit\OK", "wait 2" );
+				Assert.True( run.App.IsNeedExit );
+			}
+		}
+
+		[Fact]
+		public void NewGameShowsNewspaperThenModeThenLevel1()
+		{
+			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			{
+				AddFirstProfile( run, "Alice" );
+				run.Do( "click " + Menu + "NewGame" );
+				Assert.Contains( "Control Newspaper", run.Screen() );
+				run.Do( "click 0.5 0.5" );
+				Assert.Contains( "Control FlagEasy", run.Screen() );
+				run.Do( @"click HOMainMenuWindow\HOSelectModeWindow\\FlagEasy" );
+				Assert.True( run.App.EasyMode );
+				Assert.Contains( "Control HUD", run.Screen() );
+				run.App.EasyMode = false;
+			}
+		}
+
+		[Theory]
+		[InlineData( "OK", 0 )]
+		[InlineData( "Cancel", 1 )]
+		public void NewGameWithSavesAsksAndOkResetsTheProfile( string answer, int savesLeft )
+		{
+			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			{
+				StartLevel( run );
+				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
+				run.Do( "click " + Menu + "NewGame", @"click HOMainMenuWindow\HOConfirmNewGameWindow\HOConfirmNewGame\" + answer );
+				Assert.Equal( savesLeft, HOUserProfileManager.Instance.CurentUserProfile.Saves.Count );
+				Assert.Contains( "Control Newspaper", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void ContinueLoadsTheAutosave()
+		{
+			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			{
+				StartLevel( run );
+				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
+				Assert.Contains( "Button Continue", run.Screen() );
+				run.Do( "click " + Menu + "Continue", @"click HOMainMenuWindow\HOConfirmContinueWindow\HOConfirmContinue\OK" );
+				Assert.Contains( "Control HUD", run.Screen() );
+				Assert.DoesNotContain( "HOMainMenuWindow", run.Screen() );
+			}
+		}
+	}
+}
