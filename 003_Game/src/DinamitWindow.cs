@@ -48,24 +48,5 @@ namespace Game
 				PuzzleComplete();
 			}
 		}
-
-		/// <summary>
-		/// Takes every stick back.
-		/// </summary>
-		protected override void Reset()
-		{
-			base.Reset();
-
-			sticksLeft = 0;
-			foreach (Control control in Controls[Name].Controls)
-			{
-				if (control.Name.StartsWith("Dinamit"))
-				{
-					sticksLeft++;
-					control.Enable = true;
-					ShowControl(control);
-				}
-			}
-		}
 	}
 }

@@ -222,8 +222,8 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Besides testing, this closes the window and reports Name+"Complete" to the map as soon
-		/// as every ring is stopped.
+		/// Besides testing, this closes the window as soon as every ring is stopped; the end of its
+		/// fade reports Name+"Complete" to the map.
 		/// </summary>
 		protected bool TestForComplite()
 		{
@@ -248,9 +248,8 @@ namespace Game
 					_rings[i].Visible = false;
 				}
 
+				complited = true;
 				ClickClose( this.window );
-
-				GameEntities.GameMap.Instance.OnDialogClosed(Name+"Complete");
 
 			}
 
