@@ -20,8 +20,6 @@ namespace Tests
 			public Level( bool easy = true )
 			{
 				Console.SetOut( log );
-				// The layout loader finds ExtraButton (HUD, puzzles) only once its assembly is loaded.
-				Assert.NotNull( typeof( ExtraButton ).Assembly );
 				Run = new GameRun( extraData: "Levels" );
 				foreach( char c in Environment.UserName )
 					Run.Do( "key Back" );

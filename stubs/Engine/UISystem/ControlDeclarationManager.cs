@@ -77,7 +77,8 @@ namespace Engine.UISystem
 		static Type FindInAssemblies( string name )
 		{
 			List<Assembly> assemblies = new List<Assembly>( AppDomain.CurrentDomain.GetAssemblies() );
-			Assembly entry = Assembly.GetEntryAssembly();
+			// The application's assembly references the game's control library (a test host is no entry assembly).
+			Assembly entry = EngineApp.Instance != null ? EngineApp.Instance.GetType().Assembly : Assembly.GetEntryAssembly();
 			if( entry != null )
 			{
 				foreach( AssemblyName reference in entry.GetReferencedAssemblies() )
