@@ -410,6 +410,7 @@ namespace Game
       }
       else
       {
+        active = false;
         ((Button)window.Controls["Start" + currentLevel]).Enable = true;
       }
 

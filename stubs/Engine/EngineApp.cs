@@ -378,9 +378,11 @@ namespace Engine
 				return;
 			Rect rect = control.GetScreenRectangle();
 			string text = control.Text.Length != 0 ? " \"" + control.Text.Replace( "\n", "\\n" ) + "\"" : "";
-			writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}{1} {2}{3} [{4:0.###} {5:0.###} {6:0.###} {7:0.###}]{8}",
+			Button button = control as Button;
+			writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}{1} {2}{3} [{4:0.###} {5:0.###} {6:0.###} {7:0.###}]{8}{9}",
 				new string( ' ', depth * 2 ), control.GetType().Name, control.Name, text,
-				rect.Left, rect.Top, rect.Right, rect.Bottom, control.Enable ? "" : " disabled" ) );
+				rect.Left, rect.Top, rect.Right, rect.Bottom, control.Enable ? "" : " disabled",
+				button != null && button.Active ? " active" : "" ) );
 			foreach( Control child in control.Controls )
 				DumpControl( writer, child, depth + 1 );
 		}
