@@ -47,24 +47,5 @@ namespace Game
 				PuzzleComplete();
 			}
 		}
-
-		/// <summary>
-		/// Puts every coin back.
-		/// </summary>
-		protected override void Reset()
-		{
-			base.Reset();
-
-			coinsLeft = 0;
-			foreach (Control control in Controls[Name].Controls)
-			{
-				if (control.Name.StartsWith("Coin"))
-				{
-					coinsLeft++;
-					control.Enable = true;
-					ShowControl(control);
-				}
-			}
-		}
 	}
 }

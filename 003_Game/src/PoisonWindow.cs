@@ -187,6 +187,9 @@ namespace Game
 				}
 				else
 				{
+					Button resetBut = Controls[Name + "\\ResetButton\\ResetButton"] as Button;
+					if (resetBut != null)
+						resetBut.Enable = true;
 					ShowControl(Name + "\\ResetButton");
 				}
 
