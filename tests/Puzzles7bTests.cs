@@ -24,8 +24,6 @@ namespace Tests
 			public Level( bool easy )
 			{
 				Console.SetOut( log );
-				// The layouts' ExtraButton is looked up among the loaded assemblies (the test host doesn't reference them).
-				GC.KeepAlive( typeof( Game.ExtraButton ) );
 				Run = new GameRun( extraData: "Levels" );
 				foreach( char c in Environment.UserName )
 					Run.Do( "key Back" );
