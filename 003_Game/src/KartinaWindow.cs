@@ -81,7 +81,7 @@ namespace Game
                     if (c.Name == "Kartina") continue;
                     if (c.Name == "SkipButton") continue;
                     if (c.Name == "BG") continue;
-                    ColorMultiplier = new ColorValue(1, 1, 1, 0);
+                    c.ColorMultiplier = new ColorValue(1, 1, 1, 0);
                     c.MouseDown += delegate(Control sender, EMouseButtons button)
                     {
                         Vec2 mouse = EngineApp.Instance.MousePosition;
