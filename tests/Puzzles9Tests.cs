@@ -22,8 +22,6 @@ namespace Tests
 			public Level( bool easy = true )
 			{
 				Console.SetOut( log );
-				// The layout loader finds ExtraButton and ControlEx only once their assembly is loaded.
-				Assert.NotNull( typeof( ExtraButton ).Assembly );
 				Run = new GameRun( extraData: "Levels" );
 				foreach( char c in Environment.UserName )
 					Run.Do( "key Back" );
