@@ -15,8 +15,6 @@ namespace Tests
 
 		static GameRun Load( string map )
 		{
-			// The layout loader finds the HUD's ExtraButton only once the game's control library is loaded.
-			System.GC.KeepAlive( typeof( ExtraButton ) );
 			GameRun run = new GameRun( extraData: "Levels" );
 			run.App.SetNeedMapLoad( @"Maps\" + map + @"\Map.map" );
 			run.App.DoFrame();
