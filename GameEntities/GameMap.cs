@@ -121,6 +121,7 @@ namespace GameEntities
 		}
 
 		const string DefaultNoteFont = "Default";
+		const float NoteFontHeight = 0.022f;
 
 		// Map data.
 		[FieldSerialize( "progressTotal" )]
@@ -305,9 +306,23 @@ namespace GameEntities
 		///////////////////////////////////////////
 		// Screen messages
 
+		/// <summary>Queues a message for the game window; the note messages ("note_add:key, text",
+		/// "note_strikeout:key", "note_remove:key") change the task list here at once.</summary>
 		public void AddScreenMessage( string message )
 		{
-			screenMessages.Enqueue( message );
+			if( message.StartsWith( "note_" ) )
+				Log.Info( "GameMap: " + message );
+			if( message.StartsWith( "note_add:" ) )
+			{
+				string[] parts = message.Substring( 9 ).Split( new char[] { ',' }, 2 );
+				AddNote( parts[ 0 ].Trim(), parts.Length > 1 ? parts[ 1 ].Trim() : "", NoteFontHeight, new ColorValue( 0, 0, 0 ) );
+			}
+			else if( message.StartsWith( "note_strikeout:" ) )
+				StrikeoutNote( message.Substring( 15 ).Trim() );
+			else if( message.StartsWith( "note_remove:" ) )
+				RemoveNote( message.Substring( 12 ).Trim() );
+			else
+				screenMessages.Enqueue( message );
 		}
 
 		public int ScreenMessagesCount()
