@@ -2777,7 +2777,7 @@ namespace Game
 
 		private void UpdateHUD()
 		{
-			hudControl.Visible = EngineDebugSettings.DrawGui;
+			hudControl.Visible = hudControl.Visible && EngineDebugSettings.DrawGui;
 
 			hudControl.Controls["CutScene"].Visible = IsCutSceneEnabled();
 
