@@ -12,7 +12,7 @@
 //     		{
 //     			on = Click:Key_0
 //     			progress = 10
-//     			messages { item { value = "inv_add:Key.png, 0.1, 0.9" } }
+//     			messages { item { value = "inv_add:Key.png, 760, 100" } }
 //     		}
 //     	}
 //     }
