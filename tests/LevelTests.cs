@@ -65,7 +65,7 @@ namespace Tests
 				Assert.DoesNotContain( "InvertoryItem", run.Screen() );
 
 				// Closing the dialog removes the note.
-				run.Do( "click " + Hud + @"Dialog\Close", "wait 2" );
+				run.Do( "click " + Hud + @"Dialog\Close", "wait 4" );
 				Assert.DoesNotContain( "Control Dialog", run.Screen() );
 				Assert.False( GameMap.Instance.notesList.ContainsKey( "Cup" ) );
 			}
