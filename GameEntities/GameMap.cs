@@ -16,8 +16,9 @@
 //     		}
 //     	}
 //     }
-// Triggers: "Click:<object>", "DialogClosed:<name>", "Skip:<name>", "HelpDisabled:<text>",
-// "InvertoryItemClick:<key>".
+// Triggers: "Click:<object>", "Action:<object>", "DialogClosed:<name>", "Skip:<name>",
+// "HelpDisabled:<text>", "InvertoryItemClick:<key>". Besides the window's messages, a level's messages
+// may change its task notes: "note_add:<key>, <text>", "note_strikeout:<key>", "note_remove:<key>".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,9 +111,6 @@ namespace GameEntities
 			public List<string> messages = new List<string>();
 			[FieldSerialize( "progress" )]
 			public int progress;
-			/// <summary>New avatar hint key; null leaves it as it is.</summary>
-			[FieldSerialize( "avatarHelp" )]
-			public string avatarHelp;
 			/// <summary>False: the event fires only once (duplicate dialog closes are ignored).</summary>
 			[FieldSerialize( "repeat" )]
 			public bool repeat;
@@ -389,8 +387,6 @@ namespace GameEntities
 				e.done = true;
 				foreach( string message in e.messages )
 					AddScreenMessage( message );
-				if( e.avatarHelp != null )
-					avatarHelp = e.avatarHelp;
 				if( e.progress != 0 )
 					AddProgress( e.progress );
 			}
