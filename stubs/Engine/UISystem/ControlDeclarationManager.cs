@@ -77,8 +77,9 @@ namespace Engine.UISystem
 		static Type FindInAssemblies( string name )
 		{
 			List<Assembly> assemblies = new List<Assembly>( AppDomain.CurrentDomain.GetAssemblies() );
-			// The references of every loaded assembly (a test host has no entry assembly of the game).
-			foreach( Assembly entry in AppDomain.CurrentDomain.GetAssemblies() )
+			// The application's assembly references the game's control library (a test host is no entry assembly).
+			Assembly entry = EngineApp.Instance != null ? EngineApp.Instance.GetType().Assembly : Assembly.GetEntryAssembly();
+			if( entry != null )
 			{
 				foreach( AssemblyName reference in entry.GetReferencedAssemblies() )
 				{
