@@ -67,6 +67,9 @@ namespace Game
 			base.Reset();
 			for (int i = 1; i <= 6; i++)
 			{
+				// Manual ends a fade still running from a click just before, so it can't undo these.
+				Controls[@"BalistaPuzzle\zPart" + i.ToString()].UserData = WindowStatus.Manual;
+				Controls[@"BalistaPuzzle\Part" + i.ToString()].UserData = WindowStatus.Manual;
 				Controls[@"BalistaPuzzle\zPart" + i.ToString()].Visible = false;
 				Controls[@"BalistaPuzzle\Part" + i.ToString()].Visible = true;
 				Controls[@"BalistaPuzzle\Part" + i.ToString()].Enable = true;
