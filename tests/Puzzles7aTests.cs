@@ -21,9 +21,6 @@ namespace Tests
 			public Level( bool easy = false )
 			{
 				Console.SetOut( log );
-				// The layout loader finds control types in the loaded assemblies; the test host has not loaded the
-				// game's controls (ExtraButton in the HUD and the puzzles) before the first layout is read.
-				Assert.NotNull( typeof( Game.ExtraButton ).Assembly );
 				Run = new GameRun( extraData: "Levels" );
 				foreach( char c in Environment.UserName )
 					Run.Do( "key Back" );
