@@ -7,6 +7,9 @@ namespace Game
 {
 	public class GoldCoinsWindow : PuzzleTemplate
 	{
+		/// <summary>Name prefix of the pieces to pick up.</summary>
+		protected string pieceName = "Coin";
+
 		int coinsLeft = 0;
 
 		public GoldCoinsWindow()
@@ -23,7 +26,7 @@ namespace Game
 
 			foreach (Control control in Controls[Name].Controls)
 			{
-				if (control.Name.StartsWith("Coin"))
+				if (control.Name.StartsWith(pieceName))
 				{
 					coinsLeft++;
 					control.MouseDown += Coin_MouseDown;
