@@ -12,12 +12,13 @@
 //     		{
 //     			on = Click:Key_0
 //     			progress = 10
-//     			messages { item { value = "inv_add:Key.png, 0.1, 0.9" } }
+//     			messages { item { value = "inv_add:Key.png, 760, 100" } }
 //     		}
 //     	}
 //     }
-// Triggers: "Click:<object>", "DialogClosed:<name>", "Skip:<name>", "HelpDisabled:<text>",
-// "InvertoryItemClick:<key>".
+// Triggers: "Click:<object>", "Action:<object>", "DialogClosed:<name>", "Skip:<name>",
+// "HelpDisabled:<text>", "InvertoryItemClick:<key>". Besides the window's messages, a level's messages
+// may change its task notes: "note_add:<key>, <text>", "note_strikeout:<key>", "note_remove:<key>".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,9 +111,6 @@ namespace GameEntities
 			public List<string> messages = new List<string>();
 			[FieldSerialize( "progress" )]
 			public int progress;
-			/// <summary>New avatar hint key; null leaves it as it is.</summary>
-			[FieldSerialize( "avatarHelp" )]
-			public string avatarHelp;
 			/// <summary>False: the event fires only once (duplicate dialog closes are ignored).</summary>
 			[FieldSerialize( "repeat" )]
 			public bool repeat;
@@ -121,6 +119,7 @@ namespace GameEntities
 		}
 
 		const string DefaultNoteFont = "Default";
+		const float NoteFontHeight = 0.022f;
 
 		// Map data.
 		[FieldSerialize( "progressTotal" )]
@@ -305,9 +304,23 @@ namespace GameEntities
 		///////////////////////////////////////////
 		// Screen messages
 
+		/// <summary>Queues a message for the game window; the note messages ("note_add:key, text",
+		/// "note_strikeout:key", "note_remove:key") change the task list here at once.</summary>
 		public void AddScreenMessage( string message )
 		{
-			screenMessages.Enqueue( message );
+			if( message.StartsWith( "note_" ) )
+				Log.Info( "GameMap: " + message );
+			if( message.StartsWith( "note_add:" ) )
+			{
+				string[] parts = message.Substring( 9 ).Split( new char[] { ',' }, 2 );
+				AddNote( parts[ 0 ].Trim(), parts.Length > 1 ? parts[ 1 ].Trim() : "", NoteFontHeight, new ColorValue( 0, 0, 0 ) );
+			}
+			else if( message.StartsWith( "note_strikeout:" ) )
+				StrikeoutNote( message.Substring( 15 ).Trim() );
+			else if( message.StartsWith( "note_remove:" ) )
+				RemoveNote( message.Substring( 12 ).Trim() );
+			else
+				screenMessages.Enqueue( message );
 		}
 
 		public int ScreenMessagesCount()
@@ -374,8 +387,6 @@ namespace GameEntities
 				e.done = true;
 				foreach( string message in e.messages )
 					AddScreenMessage( message );
-				if( e.avatarHelp != null )
-					avatarHelp = e.avatarHelp;
 				if( e.progress != 0 )
 					AddProgress( e.progress );
 			}
