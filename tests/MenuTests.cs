@@ -168,10 +168,14 @@ namespace Tests
 			using( GameRun run = new GameRun() )
 			{
 				AddFirstProfile( run, "Alice" );
+				// Options are static: an earlier test may have left other values.
+				float soundVolume = GameEngineApp.SoundVolume;
+				float gamma = GameEngineApp._Gamma;
+				bool easyMode = run.App.EasyMode;
 				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Quit" );
-				Assert.Equal( .8f, GameEngineApp.SoundVolume );
-				Assert.Equal( 1f, GameEngineApp._Gamma );
-				Assert.False( run.App.EasyMode );
+				Assert.Equal( soundVolume, GameEngineApp.SoundVolume );
+				Assert.Equal( gamma, GameEngineApp._Gamma );
+				Assert.Equal( easyMode, run.App.EasyMode );
 				Assert.Null( run.App.FindControl( @"HOMainMenuWindow\HOOptionsWindow" ) );
 			}
 		}
