@@ -17,6 +17,8 @@ namespace Tests
 	{
 		public readonly GameEngineApp App;
 		public readonly string UserDirectory;
+		readonly StringWriter log = new StringWriter();
+		readonly TextWriter stdout = Console.Out;
 
 		/// <summary>
 		/// userDirectory: an earlier run's, to start again on its files; extraData: a folder laid out like Data
@@ -24,6 +26,7 @@ namespace Tests
 		/// </summary>
 		public GameRun( string userDirectory = null, string extraData = null )
 		{
+			Console.SetOut( log );
 			UserDirectory = userDirectory ?? Path.Combine( Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString( "N" ) );
 			VirtualFileSystem.UserDirectoryPath = UserDirectory;
 			VirtualFileSystem.ExtraDirectoryPaths.Clear();
@@ -34,6 +37,30 @@ namespace Tests
 			App = new GameEngineApp();
 			Assert.True( App.Create() );
 			App.DoFrame();
+		}
+
+		/// <summary>New game, the newspaper, then easy or normal mode: Level1 of tests/Levels, as a player starts it.</summary>
+		public static GameRun StartLevel( bool easy = true )
+		{
+			GameRun run = new GameRun( extraData: "Levels" );
+			run.AddFirstProfile( "Alice" );
+			run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", easy ? "click 0.3 0.5" : "click 0.65 0.5" );
+			Assert.NotNull( HiddenObjectGameWindow.Instance );
+			return run;
+		}
+
+		/// <summary>Answers the first run's new-profile dialog, which comes filled with the system user's name.</summary>
+		public void AddFirstProfile( string name )
+		{
+			foreach( char c in Environment.UserName )
+				Do( "key Back" );
+			Do( "type " + name, @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
+		}
+
+		/// <summary>What the program printed: log lines and console prints.</summary>
+		public string Log
+		{
+			get { return log.ToString(); }
 		}
 
 		public void Do( params string[] commands )
@@ -52,6 +79,7 @@ namespace Tests
 			App.Destroy();
 			MapSystemWorld.MapDestroy();
 			EntitySystemWorld.Instance.WorldDestroy();
+			Console.SetOut( stdout );
 		}
 	}
 }

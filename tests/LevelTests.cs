@@ -16,16 +16,6 @@ namespace Tests
 	{
 		const string Hud = @"HiddenObjectGameWindow\HUD\";
 
-		// New game -> newspaper -> easy mode, as a player does.
-		static GameRun StartLevel()
-		{
-			GameRun run = new GameRun( extraData: "Levels" );
-			foreach( char c in Environment.UserName )
-				run.Do( "key Back" );
-			run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK", @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5" );
-			return run;
-		}
-
 		// The object's projected screen point (the camera comes from the curve).
 		static string At( string objectName )
 		{
@@ -42,7 +32,7 @@ namespace Tests
 		[Fact]
 		public void ObjectsAreFoundAndTheKeyIsDraggedOntoTheCup()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				Assert.Contains( "Control HUD", run.Screen() );
 				Assert.Contains( "Control Progress [0.55 0.9 0.55 0.96]", run.Screen() );
@@ -74,7 +64,7 @@ namespace Tests
 		[Fact]
 		public void HelpShowsAHintThenRefusesDuringTheCooldown()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				run.Do( "click " + Hud + @"Panel\Help" );
 				HOHelp hint = ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Help;
@@ -96,7 +86,7 @@ namespace Tests
 		[Fact]
 		public void ZoomAndCameraButtonsMoveTheView()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				Vec3 start = RendererWorld.Instance.DefaultCamera.Position;
 				run.Do( "click " + Hud + @"Zoom\ZoomIn", "wait 1" );
@@ -121,7 +111,7 @@ namespace Tests
 		[Fact]
 		public void AvatarDialogOpensAndClosesWithTheLevelHint()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				run.Do( "click " + Hud + @"Panel\Avatar", "wait 1" );
 				Assert.Contains( "Control Dialog \"AvatarWin\"", run.Screen() );
@@ -136,7 +126,7 @@ namespace Tests
 		[Fact]
 		public void DelayedHideHudHidesTheHudAfterASecond()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				run.Do( "console Delay 1 HideHUD", "wait 0.9" );
 				Assert.Contains( "Control HUD", run.Screen() );
@@ -148,7 +138,7 @@ namespace Tests
 		[Fact]
 		public void SpacePausesUntilAClickAndEscapeMenuExitAutosaves()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				run.Do( "key Space", "wait 2" );
 				Assert.Contains( "HOPauseWindow", run.Screen() );
@@ -171,7 +161,7 @@ namespace Tests
 		[Fact]
 		public void SavedWorldLoadsBackWithItsLevelState()
 		{
-			using( GameRun run = StartLevel() )
+			using( GameRun run = GameRun.StartLevel() )
 			{
 				run.Do( "click " + At( "Key" ), "wait 2" );
 				float time = GameMap.Instance.Time;

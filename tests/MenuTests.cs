@@ -12,22 +12,6 @@ namespace Tests
 		const string Menu = @"HOMainMenuWindow\HOMainMenu\";
 		const string Options = @"HOMainMenuWindow\HOOptionsWindow\HOOptions\";
 
-		/// <summary>Names the first profile in the dialog that the first run shows.</summary>
-		static void AddFirstProfile( GameRun run, string name )
-		{
-			foreach( char c in Environment.UserName )
-				run.Do( "key Back" );
-			run.Do( "type " + name, @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
-		}
-
-		/// <summary>New game → newspaper → normal mode → Level1.</summary>
-		static void StartLevel( GameRun run )
-		{
-			AddFirstProfile( run, "Alice" );
-			run.Do( "click " + Menu + "NewGame", "click 0.5 0.5", @"click HOMainMenuWindow\HOSelectModeWindow\\FlagNormal" );
-			Assert.NotNull( GameWindow.Instance );
-		}
-
 		/// <summary>The option values as the program starts without a config.</summary>
 		static void ResetOptions()
 		{
@@ -50,7 +34,7 @@ namespace Tests
 			using( GameRun run = new GameRun() )
 			{
 				const string select = @"HOMainMenuWindow\ProfileSelect\";
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "SelectProfile", "click " + select + @"ProfileSelect\AddProfile", "type Bob", "key Return" );
 				Assert.Equal( "Bob", HOUserProfileManager.CurrentUserName );
 
@@ -97,7 +81,7 @@ namespace Tests
 		{
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\ProfileSelect\AddProfile", "type Bob", "key Return" );
 				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\" + button );
 				foreach( char c in "Bob" )
@@ -119,7 +103,7 @@ namespace Tests
 			string userDirectory;
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "SelectProfile", @"click HOMainMenuWindow\ProfileSelect\ProfileSelect\AddProfile", "type Bob", "key Return" );
 				userDirectory = run.UserDirectory;
 			}
@@ -138,7 +122,7 @@ namespace Tests
 			string userDirectory;
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click 0.55 0.27", "click " + Options + "ScreenResolution",
 					"click " + Options + "FullScreen", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Ok" );
 				userDirectory = run.UserDirectory;
@@ -167,7 +151,7 @@ namespace Tests
 		{
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				// Options are static: an earlier test may have left other values.
 				float soundVolume = GameEngineApp.SoundVolume;
 				float gamma = GameEngineApp._Gamma;
@@ -187,7 +171,7 @@ namespace Tests
 		{
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "Help" );
 				Assert.Contains( "Button ExitButton", run.Screen() );
 				run.Do( close );
@@ -198,9 +182,8 @@ namespace Tests
 		[Fact]
 		public void AboutOpensFromPauseMenuAndCloses()
 		{
-			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			using( GameRun run = GameRun.StartLevel( false ) )
 			{
-				StartLevel( run );
 				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\About" );
 				Assert.Contains( "Control Version \"" + EngineVersionInformation.Version + "\"", run.Screen() );
 				Assert.DoesNotContain( "Button Resume", run.Screen() );
@@ -215,7 +198,7 @@ namespace Tests
 		{
 			using( GameRun run = new GameRun() )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "Exit", @"click HOMainMenuWindow\HOConfirmExitWindow\HOConfirmExit\Cancel" );
 				Assert.False( run.App.IsNeedExit );
 				Assert.DoesNotContain( "HOConfirmExit", run.Screen() );
@@ -229,7 +212,7 @@ namespace Tests
 		{
 			using( GameRun run = new GameRun( extraData: "Levels" ) )
 			{
-				AddFirstProfile( run, "Alice" );
+				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "NewGame" );
 				Assert.Contains( "Control Newspaper", run.Screen() );
 				run.Do( "click 0.5 0.5" );
@@ -246,9 +229,8 @@ namespace Tests
 		[InlineData( "Cancel", 1 )]
 		public void NewGameWithSavesAsksAndOkResetsTheProfile( string answer, int savesLeft )
 		{
-			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			using( GameRun run = GameRun.StartLevel( false ) )
 			{
-				StartLevel( run );
 				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
 				run.Do( "click " + Menu + "NewGame", @"click HOMainMenuWindow\HOConfirmNewGameWindow\HOConfirmNewGame\" + answer );
 				Assert.Equal( savesLeft, HOUserProfileManager.Instance.CurentUserProfile.Saves.Count );
@@ -259,9 +241,8 @@ namespace Tests
 		[Fact]
 		public void ContinueLoadsTheAutosave()
 		{
-			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			using( GameRun run = GameRun.StartLevel( false ) )
 			{
-				StartLevel( run );
 				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
 				Assert.Contains( "Button Continue", run.Screen() );
 				run.Do( "click " + Menu + "Continue", @"click HOMainMenuWindow\HOConfirmContinueWindow\HOConfirmContinue\OK" );

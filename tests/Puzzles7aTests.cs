@@ -15,23 +15,16 @@ namespace Tests
 		class Level : IDisposable
 		{
 			public readonly GameRun Run;
-			readonly StringWriter log = new StringWriter();
-			readonly TextWriter console = Console.Out;
 
 			public Level( bool easy = false )
 			{
-				Console.SetOut( log );
-				Run = new GameRun( extraData: "Levels" );
-				foreach( char c in Environment.UserName )
-					Run.Do( "key Back" );
-				Run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK", @"click HOMainMenuWindow\HOMainMenu\NewGame",
-					"click 0.5 0.5", "wait 1", easy ? "click 0.3 0.5" : "click 0.7 0.5", "wait 2" );
-				Assert.Contains( "Control HUD", Run.Screen() );
+				Run = GameRun.StartLevel( easy );
+				Run.Do( "wait 2" );
 			}
 
 			public string Log
 			{
-				get { return log.ToString(); }
+				get { return Run.Log; }
 			}
 
 			/// <summary>Opens the puzzle by its console command and waits out the fade-in.</summary>
@@ -50,7 +43,6 @@ namespace Tests
 			public void Dispose()
 			{
 				Run.Dispose();
-				Console.SetOut( console );
 			}
 		}
 

@@ -18,23 +18,15 @@ namespace Tests
 		class Level : IDisposable
 		{
 			public readonly GameRun Run;
-			readonly StringWriter log = new StringWriter();
-			readonly TextWriter stdout = Console.Out;
 
 			public Level( bool easy )
 			{
-				Console.SetOut( log );
-				Run = new GameRun( extraData: "Levels" );
-				foreach( char c in Environment.UserName )
-					Run.Do( "key Back" );
-				Run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK", @"click HOMainMenuWindow\HOMainMenu\NewGame",
-					"click 0.5 0.5", easy ? "click 0.3 0.5" : "click 0.65 0.5" );
-				Assert.NotNull( GameMap.Instance );
+				Run = GameRun.StartLevel( easy );
 			}
 
 			public string Log
 			{
-				get { return log.ToString(); }
+				get { return Run.Log; }
 			}
 
 			/// <summary>Opens the puzzle by its console command and waits for its fade-in.</summary>
@@ -72,7 +64,6 @@ namespace Tests
 
 			public void Dispose()
 			{
-				Console.SetOut( stdout );
 				Run.Dispose();
 			}
 		}

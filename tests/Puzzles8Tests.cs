@@ -14,18 +14,10 @@ namespace Tests
 		class Level : IDisposable
 		{
 			public readonly GameRun Run;
-			readonly StringWriter log = new StringWriter();
-			readonly TextWriter console = Console.Out;
 
 			public Level( bool easy = true )
 			{
-				Console.SetOut( log );
-				Run = new GameRun( extraData: "Levels" );
-				foreach( char c in Environment.UserName )
-					Run.Do( "key Back" );
-				Run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK", @"click HOMainMenuWindow\HOMainMenu\NewGame",
-					"click 0.5 0.5", easy ? "click 0.3 0.5" : "click 0.65 0.5" );
-				Assert.NotNull( HiddenObjectGameWindow.Instance );
+				Run = GameRun.StartLevel( easy );
 			}
 
 			/// <summary>Runs the commands; {W} stands for the path of the open puzzle's root, named root.</summary>
@@ -40,12 +32,11 @@ namespace Tests
 				return HiddenObjectGameWindow.Instance.Controls[ root + @"\" + root + ( path == null ? "" : @"\" + path ) ];
 			}
 
-			public string Log { get { return log.ToString(); } }
+			public string Log { get { return Run.Log; } }
 
 			public void Dispose()
 			{
 				Run.Dispose();
-				Console.SetOut( console );
 			}
 		}
 

@@ -16,18 +16,10 @@ namespace Tests
 		class Level : IDisposable
 		{
 			public readonly GameRun Run;
-			readonly StringWriter log = new StringWriter();
-			readonly TextWriter console = Console.Out;
 
 			public Level( bool easy = true )
 			{
-				Console.SetOut( log );
-				Run = new GameRun( extraData: "Levels" );
-				foreach( char c in Environment.UserName )
-					Run.Do( "key Back" );
-				Run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK", @"click HOMainMenuWindow\HOMainMenu\NewGame",
-					"click 0.5 0.5", easy ? "click 0.3 0.5" : "click 0.65 0.5" );
-				Assert.NotNull( Game );
+				Run = GameRun.StartLevel( easy );
 			}
 
 			public HiddenObjectGameWindow Game
@@ -49,13 +41,12 @@ namespace Tests
 
 			public int Reports( string name )
 			{
-				return log.ToString().Replace( "\r", "" ).Split( new[] { "OnDialogClosed: " + name + "\n" }, StringSplitOptions.None ).Length - 1;
+				return Run.Log.Replace( "\r", "" ).Split( new[] { "OnDialogClosed: " + name + "\n" }, StringSplitOptions.None ).Length - 1;
 			}
 
 			public void Dispose()
 			{
 				Run.Dispose();
-				Console.SetOut( console );
 			}
 		}
 

@@ -16,10 +16,7 @@ namespace Tests
 				Assert.Contains( "Button NewGame", screen );
 				Assert.Contains( "EditBox Edit", screen );
 
-				// The dialog comes filled with the system user's name.
-				foreach( char c in System.Environment.UserName )
-					run.Do( "key Back" );
-				run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
+				run.AddFirstProfile( "Alice" );
 
 				Assert.Equal( "Alice", HOUserProfileManager.CurrentUserName );
 				Assert.Contains( "Control ProfileName \"Alice\"", run.Screen() );
