@@ -1,5 +1,5 @@
 // Stand-in for the absent engine's small Engine root types (headless): log, settings, version,
-// attributes and the (pass-through) language manager.
+// attributes and the language manager.
 using System;
 using System.Collections.Generic;
 using Engine.MathEx;
@@ -106,10 +106,12 @@ namespace Engine
 		}
 	}
 
-	// No language files: every text translates to itself.
+	// The language file Languages\Language.txt (a block per group, "key = text"), read when first used; a
+	// text that it does not list translates to itself.
 	public sealed class LanguageManager
 	{
 		static readonly LanguageManager instance = new LanguageManager();
+		Engine.Utils.TextBlock texts;
 
 		public static LanguageManager Instance
 		{
@@ -118,7 +120,10 @@ namespace Engine
 
 		public string Translate( string group, string text )
 		{
-			return text;
+			if( texts == null )
+				texts = Engine.Utils.TextBlockUtils.LoadFromVirtualFile( @"Languages\Language.txt" ) ?? new Engine.Utils.TextBlock();
+			Engine.Utils.TextBlock block = texts.FindChild( group );
+			return block != null ? block.GetAttribute( text, text ) : text;
 		}
 	}
 }

@@ -77,8 +77,8 @@ namespace Engine.UISystem
 		static Type FindInAssemblies( string name )
 		{
 			List<Assembly> assemblies = new List<Assembly>( AppDomain.CurrentDomain.GetAssemblies() );
-			Assembly entry = Assembly.GetEntryAssembly();
-			if( entry != null )
+			// The references of every loaded assembly (a test host has no entry assembly of the game).
+			foreach( Assembly entry in AppDomain.CurrentDomain.GetAssemblies() )
 			{
 				foreach( AssemblyName reference in entry.GetReferencedAssemblies() )
 				{
