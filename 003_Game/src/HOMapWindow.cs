@@ -255,8 +255,11 @@ namespace Game
 
 		private void Cancel_Click( Button sender )
 		{
-			// The map is replaced by the main menu, shown without a fade.
+			// The map is replaced by the main menu, shown without a fade. A map opened from the main
+			// menu goes back to that menu.
 			SetShouldDetach();
+			if ( Parent is HOMainMenuWindow )
+				return;
 			HOMainMenuWindow window = new HOMainMenuWindow();
 			window.UseFade = false;
 			GameEngineApp.Instance.ControlManager.Controls.Add(window);
