@@ -151,6 +151,8 @@ namespace Tests
 				Assert.Contains( "Control Medal2", screen );
 				Assert.Contains( "Button Level3", screen );
 				Assert.Null( GameMap.Instance );
+				run.Do( "key Escape" );
+				Assert.Equal( "HOMainMenuWindow", run.App.ControlManager.Controls.Single().GetType().Name );
 			}
 		}
 

@@ -304,7 +304,7 @@ namespace Game
 			
 			if ( e.Key == EKeys.Escape )
 			{
-				SetShouldDetach();
+				Cancel_Click( null );
 				return true;
 			}
 
