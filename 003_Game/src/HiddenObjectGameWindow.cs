@@ -100,6 +100,10 @@ namespace Game
 					}
 					else
 					{
+						// A button held through the end of the cut scene is released after it, so
+						// the fast-forward of OnMouseDown is ended here.
+						EngineApp.Instance.TimeScale = 1;
+						Engine.SoundSystem.SoundWorld.Instance.MasterChannelGroup.Pitch = 1;
 						hudControl.Controls["Panel"].Visible = true;
 						hudControl.Controls["Camera"].Visible = true;
 						hudControl.Controls["Zoom"].Visible = true;
@@ -373,6 +377,7 @@ namespace Game
 					else if (manager.Name.ToLower().Contains("pogreb"))
 					{
 						togglerActivated = true;
+						Controls.Add(new ToggleExitWindow(manager));
 					}
 				}
 				else if ((phase & ToggleSceneManager.TogglePhase.AfterShutdown) == ToggleSceneManager.TogglePhase.AfterShutdown)
@@ -2777,7 +2782,7 @@ namespace Game
 
 		private void UpdateHUD()
 		{
-			hudControl.Visible = EngineDebugSettings.DrawGui;
+			hudControl.Visible = hudControl.Visible && EngineDebugSettings.DrawGui;
 
 			hudControl.Controls["CutScene"].Visible = IsCutSceneEnabled();
 

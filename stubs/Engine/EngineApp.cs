@@ -369,7 +369,7 @@ namespace Engine
 		}
 
 		/// <summary>The visible controls as an indented tree: type, name, text, screen rectangle and state (disabled,
-		/// a CheckBox checked, a ScrollBar's value).</summary>
+		/// a CheckBox checked, a ScrollBar's value, a Button active).</summary>
 		public string DumpScreen()
 		{
 			StringWriter writer = new StringWriter();
@@ -389,6 +389,8 @@ namespace Engine
 			string state = control is CheckBox && ( (CheckBox)control ).Checked ? " checked" : "";
 			if( control is ScrollBar )
 				state = string.Format( CultureInfo.InvariantCulture, " value {0:0.###}", ( (ScrollBar)control ).Value );
+			if( control is Button && ( (Button)control ).Active )
+				state = " active";
 			writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}{1} {2}{3} [{4:0.###} {5:0.###} {6:0.###} {7:0.###}]{8}{9}",
 				new string( ' ', depth * 2 ), control.GetType().Name, control.Name, text,
 				rect.Left, rect.Top, rect.Right, rect.Bottom, control.Enable ? "" : " disabled", state ) );
