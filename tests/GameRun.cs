@@ -6,6 +6,7 @@ using Engine.EntitySystem;
 using Engine.FileSystem;
 using Engine.MapSystem;
 using Game;
+using GameEntities;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
@@ -32,8 +33,10 @@ namespace Tests
 			VirtualFileSystem.ExtraDirectoryPaths.Clear();
 			if( extraData != null )
 				VirtualFileSystem.ExtraDirectoryPaths.Add( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, extraData ) );
-			// The profile manager reads the user directory once, when first used.
+			// The profile manager reads the user directory once, when first used: a new one for this run.
 			typeof( HOUserProfileManager ).GetField( "_instance", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, null );
+			// So are the functors: a delayed command of an earlier run must not fire in this one.
+			typeof( HOFunctorMgr ).GetField( "instance", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, new HOFunctorMgr() );
 			App = new GameEngineApp();
 			Assert.True( App.Create() );
 			App.DoFrame();

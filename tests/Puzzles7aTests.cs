@@ -128,15 +128,10 @@ namespace Tests
 				level.Play( "SundukPuzzle", "c Piece1;wait 0.6" );
 				Assert.Equal( first, Texts( level, "Piece1" ) );
 
+				// Each piece turns until its text reads as solved (three turns bring it round).
 				for( int i = 0; i < 6; i++ )
-				{
-					string text = Texts( level, "Piece" + ( i + 1 ) );
-					while( text != solved[ i ] )
-					{
+					for( int turns = 0; turns < 3 && Texts( level, "Piece" + ( i + 1 ) ) != solved[ i ]; turns++ )
 						level.Play( "SundukPuzzle", "c Piece" + ( i + 1 ) + ";wait 0.6" );
-						text = "" + text[ 2 ] + text[ 0 ] + text[ 1 ];
-					}
-				}
 				level.Run.Do( "wait 1" );
 				Assert.Contains( "OnDialogClosed: SundukPuzzleComplete", level.Log );
 			}

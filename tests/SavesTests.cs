@@ -30,7 +30,7 @@ namespace Tests
 		static GameRun NewProfile()
 		{
 			GameRun run = new GameRun( extraData: "Levels" );
-			run.Do( "type Alice", @"click HOMainMenuWindow\ProfileAdd\ProfileAdd\OK" );
+			run.AddFirstProfile( "Alice" );
 			return run;
 		}
 
