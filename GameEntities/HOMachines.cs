@@ -169,31 +169,24 @@ namespace GameEntities
 		}
 	}
 
-	public class HOCraneType : HOCollectedType
+	public class HOAimedMachineType : HOCollectedType
 	{
 	}
 
-	/// <summary>
-	/// The magnet crane: a trolley (horizontal value) with a hook (vertical value, the depth below the
-	/// crane) and a magnet that holds the object under the hook.
-	/// </summary>
-	public class HOCrane : HOCollected
+	/// <summary>A machine set by two values, each within its limits (the crane's trolley and hook, the catapult's aim).</summary>
+	public class HOAimedMachine : HOCollected
 	{
 		[FieldSerialize( "horizontalLimits" )]
-		Range horizontalLimits = new Range( -10, 10 );
+		protected Range horizontalLimits;
 
 		[FieldSerialize( "verticalLimits" )]
-		Range verticalLimits = new Range( 0, 10 );
+		protected Range verticalLimits;
 
 		[FieldSerialize( "horizontalValue" )]
-		float horizontalValue;
+		protected float horizontalValue;
 
 		[FieldSerialize( "verticalValue" )]
-		float verticalValue;
-
-		bool magneting;
-		HOCollected magneted;
-		Vec3 magnetOffset;
+		protected float verticalValue;
 
 		public Range HorizontalLimits
 		{
@@ -215,16 +208,6 @@ namespace GameEntities
 			get { return verticalValue; }
 		}
 
-		public bool IsMagneting
-		{
-			get { return magneting; }
-		}
-
-		Vec3 HookPoint
-		{
-			get { return Position + new Vec3( horizontalValue, 0, -verticalValue ); }
-		}
-
 		public float GetHorizontalValue()
 		{
 			return horizontalValue;
@@ -235,18 +218,49 @@ namespace GameEntities
 			return verticalValue;
 		}
 
-		/// <summary>Moves the trolley; returns the position reached (clamped to the limits).</summary>
+		/// <summary>Returns the value reached (clamped to the limits).</summary>
 		public float SetHorizontalValue( float value )
 		{
 			horizontalValue = MachineUtils.Clamp( value, horizontalLimits );
 			return horizontalValue;
 		}
 
-		/// <summary>Moves the hook; returns the position reached (clamped to the limits).</summary>
+		/// <summary>Returns the value reached (clamped to the limits).</summary>
 		public float SetVerticalValue( float value )
 		{
 			verticalValue = MachineUtils.Clamp( value, verticalLimits );
 			return verticalValue;
+		}
+	}
+
+	public class HOCraneType : HOAimedMachineType
+	{
+	}
+
+	/// <summary>
+	/// The magnet crane: a trolley (horizontal value) with a hook (vertical value, the depth below the
+	/// crane) and a magnet that holds the object under the hook.
+	/// </summary>
+	public class HOCrane : HOAimedMachine
+	{
+		bool magneting;
+		HOCollected magneted;
+		Vec3 magnetOffset;
+
+		public HOCrane()
+		{
+			horizontalLimits = new Range( -10, 10 );
+			verticalLimits = new Range( 0, 10 );
+		}
+
+		public bool IsMagneting
+		{
+			get { return magneting; }
+		}
+
+		Vec3 HookPoint
+		{
+			get { return Position + new Vec3( horizontalValue, 0, -verticalValue ); }
 		}
 
 		public void SetHorizontalLimits( float min, float max )
@@ -295,25 +309,13 @@ namespace GameEntities
 		}
 	}
 
-	public class HOKatapultaType : HOCollectedType
+	public class HOKatapultaType : HOAimedMachineType
 	{
 	}
 
 	/// <summary>The catapult: aimed by two angles; a shot hits when both are within the tolerance of the target aim.</summary>
-	public class HOKatapulta : HOCollected
+	public class HOKatapulta : HOAimedMachine
 	{
-		[FieldSerialize( "horizontalLimits" )]
-		Range horizontalLimits = new Range( -30, 30 );
-
-		[FieldSerialize( "verticalLimits" )]
-		Range verticalLimits = new Range( -30, 20 );
-
-		[FieldSerialize( "horizontalValue" )]
-		float horizontalValue;
-
-		[FieldSerialize( "verticalValue" )]
-		float verticalValue;
-
 		[FieldSerialize( "targetHorizontal" )]
 		float targetHorizontal;
 
@@ -323,46 +325,10 @@ namespace GameEntities
 		[FieldSerialize( "tolerance" )]
 		float tolerance = 1;
 
-		public Range HorizontalLimits
+		public HOKatapulta()
 		{
-			get { return horizontalLimits; }
-		}
-
-		public Range VerticalLimits
-		{
-			get { return verticalLimits; }
-		}
-
-		public float HorizontalValue
-		{
-			get { return horizontalValue; }
-		}
-
-		public float VerticalValue
-		{
-			get { return verticalValue; }
-		}
-
-		public float GetHorizontalValue()
-		{
-			return horizontalValue;
-		}
-
-		public float GetVerticalValue()
-		{
-			return verticalValue;
-		}
-
-		public float SetHorizontalValue( float value )
-		{
-			horizontalValue = MachineUtils.Clamp( value, horizontalLimits );
-			return horizontalValue;
-		}
-
-		public float SetVerticalValue( float value )
-		{
-			verticalValue = MachineUtils.Clamp( value, verticalLimits );
-			return verticalValue;
+			horizontalLimits = new Range( -30, 30 );
+			verticalLimits = new Range( -30, 20 );
 		}
 
 		/// <summary>Shoots: fires the level's "Action:&lt;name&gt;Hit" or "Action:&lt;name&gt;Miss" event.</summary>
