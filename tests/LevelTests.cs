@@ -30,6 +30,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CheatKeysWorkOnlyAfterAShiftClickOnCheat()
+		{
+			using( GameRun run = new GameRun( extraData: "Levels" ) )
+			{
+				run.AddFirstProfile( "Alice" );
+				run.Do( @"click HOMainMenuWindow\HOMainMenu\Cheat" );
+				Assert.False( run.App.Cheats );
+				run.Do( @"click Shift+HOMainMenuWindow\HOMainMenu\Cheat" );
+				Assert.Contains( "Button Cheat [0.97 0.97 1 1] active", run.Screen() );
+				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5", "key F2" );
+				Assert.NotNull( run.App.FindControl( @"HiddenObjectGameWindow\HOSurveyWindow" ) );
+			}
+			using( GameRun run = GameRun.StartLevel() )
+			{
+				run.Do( "key F2" );
+				Assert.Null( run.App.FindControl( @"HiddenObjectGameWindow\HOSurveyWindow" ) );
+			}
+		}
+
+		[Fact]
 		public void ObjectsAreFoundAndTheKeyIsDraggedOntoTheCup()
 		{
 			using( GameRun run = GameRun.StartLevel() )

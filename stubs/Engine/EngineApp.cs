@@ -297,9 +297,18 @@ namespace Engine
 			DoFrame();
 		}
 
+		/// <summary>Clicks at a path or a point; keys written before it with "+" are held meanwhile: "Shift+PATH".</summary>
 		void Click( string args )
 		{
 			string[] words = args.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+			List<EKeys> held = new List<EKeys>();
+			EKeys key;
+			int plus;
+			while( ( plus = words[ 0 ].IndexOf( '+' ) ) > 0 && Enum.TryParse( words[ 0 ].Substring( 0, plus ), true, out key ) )
+			{
+				held.Add( key );
+				words[ 0 ] = words[ 0 ].Substring( plus + 1 );
+			}
 			EMouseButtons button = EMouseButtons.Left;
 			int count = words.Length;
 			if( count > 1 && ( words[ count - 1 ] == "right" || words[ count - 1 ] == "left" ) )
@@ -326,9 +335,13 @@ namespace Engine
 				}
 				position = control.GetScreenRectangle().GetCenter();
 			}
+			foreach( EKeys k in held )
+				DoKeyDown( k );
 			DoMouseMove( position );
 			DoMouseDown( button );
 			DoMouseUp( button );
+			for( int n = held.Count - 1; n >= 0; n-- )
+				DoKeyUp( held[ n ] );
 		}
 
 		/// <summary>
