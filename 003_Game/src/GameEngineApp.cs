@@ -41,8 +41,6 @@ namespace Game
 		bool exitFade;
 		float exitFadeTime;
 
-		List<string> screenMessages = new List<string>();
-
 		public static new GameEngineApp Instance
 		{
 			get { return (GameEngineApp)EngineApp.Instance; }
@@ -190,13 +188,12 @@ namespace Game
 		/// <summary>Debug text overlay of the application: printed as it comes.</summary>
 		public void AddScreenMessage( string text )
 		{
-			screenMessages.Add( text );
 			Log.Info( text );
 		}
 
+		/// <summary>Printed text stays printed: nothing to clear.</summary>
 		public void ClearScreenMessages()
 		{
-			screenMessages.Clear();
 		}
 	}
 }
