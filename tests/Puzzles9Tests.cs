@@ -230,11 +230,13 @@ namespace Tests
 				int won = level.Reports( root + "Complete" );
 				for( int game = 0; game < 6 && level.Reports( root + "Complete" ) == won; game++ )
 				{
+					// Trying to win can still lose or draw against the random O: each game reports once.
+					int reports = level.Reports( root ) + level.Reports( root + "Complete" );
 					level.Do( root, "console cmd XOPuzzle|wait 0.6" );
 					PlayXO( level, true );
+					Assert.Equal( reports + 1, level.Reports( root ) + level.Reports( root + "Complete" ) );
 				}
 				Assert.Equal( won + 1, level.Reports( root + "Complete" ) );
-				Assert.Equal( 1, level.Reports( root ) );
 			}
 		}
 
