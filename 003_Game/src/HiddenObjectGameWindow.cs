@@ -2025,6 +2025,7 @@ namespace Game
 							string newCommand = p.Command;
 
 							p.Command = newCommand.Replace(oldTextureName, pic);
+							p.Text = pic;
 							if (components[1].Trim() == "0")
 								p.Command = "hidden";
 						}
