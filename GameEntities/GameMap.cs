@@ -1,7 +1,8 @@
 // GameEntities: the map root of every level. It holds the level state (time, hints, progress, camera,
 // notes) and is the channel between the level logic and the game window: a FIFO of screen messages, a
 // queue of function calls, and the UI callbacks (OnDialogClosed, OnSkip, ...). The level logic itself is
-// a table of events in the map file: when a trigger fires, its messages are queued and its progress added.
+// a table of events in the map file: when a trigger fires, its messages are queued, its calls of the
+// window's functions ("Name:param, param"; the result is logged) made and its progress added.
 //     GameMap
 //     {
 //     	name = Level1
@@ -13,6 +14,7 @@
 //     			on = Click:Key_0
 //     			progress = 10
 //     			messages { item { value = "inv_add:Key.png, 760, 100" } }
+//     			calls { item { value = "GetCameraPos" } }
 //     		}
 //     	}
 //     }
@@ -22,6 +24,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Engine;
 using Engine.EntitySystem;
 using Engine.MapSystem;
@@ -109,6 +112,8 @@ namespace GameEntities
 			public string on = "";
 			[FieldSerialize( "messages" )]
 			public List<string> messages = new List<string>();
+			[FieldSerialize( "calls" )]
+			public List<string> calls = new List<string>();
 			[FieldSerialize( "progress" )]
 			public int progress;
 			/// <summary>False: the event fires only once (duplicate dialog closes are ignored).</summary>
@@ -372,7 +377,7 @@ namespace GameEntities
 		public void OnInvertoryItemClick( string key )
 		{
 			Log.Info( "OnInvertoryItemClick: " + key );
-			RaiseEvent( "InvertoryItemClick:" + key );
+			RaiseEvent( "InvertoryItemClick:" + key.Trim() );
 		}
 
 		/// <summary>Runs the level's reactions to a trigger; false when none was pending.</summary>
@@ -381,16 +386,29 @@ namespace GameEntities
 			bool found = false;
 			foreach( ScriptEvent e in events )
 			{
-				if( e.on != trigger || ( e.done && !e.repeat ) )
+				if( !CanRaise( e, trigger ) )
 					continue;
 				found = true;
 				e.done = true;
 				foreach( string message in e.messages )
 					AddScreenMessage( message );
+				foreach( string call in e.calls )
+					CallFunction( call );
 				if( e.progress != 0 )
 					AddProgress( e.progress );
 			}
 			return found;
+		}
+
+		static bool CanRaise( ScriptEvent e, string trigger )
+		{
+			return e.on == trigger && ( !e.done || e.repeat );
+		}
+
+		/// <summary>True while an event of the trigger can still fire.</summary>
+		internal bool CanRaise( string trigger )
+		{
+			return events.Exists( e => CanRaise( e, trigger ) );
 		}
 
 		/// <summary>Raises the progress (up to ProgressTotal) and updates the HUD bar.</summary>
@@ -414,6 +432,26 @@ namespace GameEntities
 			function.resultHandler = resultHandler;
 			function.serial = ++functionSerial;
 			functions.Add( function );
+		}
+
+		/// <summary>Queues a level's call "Name:param, param" (numbers as floats, the rest as text) and logs its result.</summary>
+		void CallFunction( string call )
+		{
+			string[] parts = call.Split( new char[] { ':' }, 2 );
+			List<object> parameters = new List<object>();
+			if( parts.Length > 1 )
+			{
+				foreach( string text in parts[ 1 ].Split( ',' ) )
+				{
+					float number;
+					if( float.TryParse( text, NumberStyles.Float, CultureInfo.InvariantCulture, out number ) )
+						parameters.Add( number );
+					else
+						parameters.Add( text.Trim() );
+				}
+			}
+			string name = parts[ 0 ].Trim();
+			CallFunction( name, delegate( object result ) { Log.Info( "GameMap: " + name + " = " + result ); }, parameters.ToArray() );
 		}
 
 		/// <summary>Starts a pass: calls queued from now on wait for the next pass.</summary>

@@ -1,7 +1,10 @@
 // GameEntities: the interactive scene objects of a level (HOCollected), the shared object states
 // (HOBase.Status) and the hint effect (HOHelp). A click on an object checks the item the player holds,
 // collects the object if it is collectable (it flies to the inventory slot and disappears), switches to
-// a sub-scene if one is named, and fires the level's "Click:<name>" event. Map example:
+// a sub-scene if one is named, and fires the level's "Click:<name>" event. An object that took its item
+// or ran its one-time click event has done its part and is disabled (Help and the cheat pass it by).
+// A dancer dances its "moves" after its action, one at a time, round and round; a move the player gives a
+// dancer that "copies" another is judged against the other's current move. Map example:
 //     HOCollected
 //     {
 //     	name = Key_0
@@ -36,6 +39,7 @@ namespace GameEntities
 	public class HOCollected : MapObject
 	{
 		const float FlyTime = 0.5f;
+		const float MoveTime = 5;
 
 		[FieldSerialize( "enabled" )]
 		bool enabled = true;
@@ -69,7 +73,17 @@ namespace GameEntities
 		[FieldSerialize( "toggleScene" )]
 		string toggleScene = "";
 
+		/// <summary>The moves danced after the action, space separated (e.g. "Dance1 Dance2"); "" = none.</summary>
+		[FieldSerialize( "moves" )]
+		string moves = "";
+
+		/// <summary>Name of the dancer whose current move a move given to this one must match; "" = none.</summary>
+		[FieldSerialize( "copies" )]
+		string copies = "";
+
 		HOHelp help;
+		int moveIndex = -1;
+		float moveTimeLeft;
 		bool animationEnabled = true;
 		string animation = "";
 		bool animationLooped = true;
@@ -159,9 +173,11 @@ namespace GameEntities
 			animationLooped = looped;
 		}
 
-		/// <summary>Runs the object's scripted action (the level's "Action:&lt;name&gt;" event); safe to repeat.</summary>
+		/// <summary>Runs the object's scripted action (the level's "Action:&lt;name&gt;" event) and starts its moves; safe to repeat.</summary>
 		public void doAction()
 		{
+			moveIndex = 0;
+			moveTimeLeft = 0;
 			GameMap map = GameMap.Instance;
 			if( map != null )
 				map.RaiseEvent( "Action:" + Name );
@@ -176,7 +192,8 @@ namespace GameEntities
 
 			// A held item that does not belong here goes back to its slot, and nothing happens.
 			string held = map.Cursor;
-			if( needItem != "" || held != "none" )
+			bool tookItem = needItem != "";
+			if( tookItem || held != "none" )
 			{
 				if( held != needItem )
 				{
@@ -209,7 +226,8 @@ namespace GameEntities
 					toggler.Toggle( true );
 			}
 
-			map.RaiseEvent( "Click:" + Name );
+			if( ( map.RaiseEvent( "Click:" + Name ) || tookItem ) && !map.CanRaise( "Click:" + Name ) )
+				enabled = false;
 		}
 
 		protected override void OnTick()
@@ -226,6 +244,21 @@ namespace GameEntities
 				flyTimeLeft -= step;
 				if( flyTimeLeft <= 0 )
 					Visible = false;
+			}
+
+			if( moveIndex >= 0 && moves != "" && ( moveTimeLeft -= TickDelta ) <= 0 )
+			{
+				string[] list = moves.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+				SetAnimation( list[ moveIndex++ % list.Length ], false );
+				moveTimeLeft = MoveTime;
+				Log.Info( "HOCollected: " + Name + " dances " + animation );
+			}
+
+			if( copies != "" && status == (int)HOBase.Status.playerPa )
+			{
+				HOCollected model = Engine.EntitySystem.Entities.Instance.GetByName( copies ) as HOCollected;
+				GameMap.Instance.AddScreenMessage( model != null && model.animation == TextUserData ? "wnd:dpRight" : "wnd:dpWrong" );
+				status = (int)HOBase.Status.dontKnow;
 			}
 		}
 
