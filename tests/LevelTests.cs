@@ -128,6 +128,58 @@ namespace Tests
 			}
 		}
 
+		// tests/Levels/Maps/Script: Key (for Cup), Letter (a clickable item and a counter), Far out of view.
+		static GameRun StartScript()
+		{
+			GameRun run = GameRun.StartLevel();
+			run.App.SetNeedMapLoad( @"Maps\Script\Map.map" );
+			run.Do( "wait 0.1" );
+			return run;
+		}
+
+		[Fact]
+		public void AnObjectThatTookItsItemGetsNoMoreHints()
+		{
+			using( GameRun run = StartScript() )
+			{
+				run.Do( "click " + At( "Key" ), "wait 2", "click 0.85 0.835", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
+				run.Do( "click " + Hud + @"Panel\Help" );
+				Assert.Null( ( (HOCollected)Entities.Instance.GetByName( "Cup" ) ).Help );
+				Assert.NotNull( ( (HOCollected)Entities.Instance.GetByName( "Letter" ) ).Help );
+			}
+		}
+
+		[Fact]
+		public void ClickedLetterRunsItsEventWhoseCallsMoveTheCamera()
+		{
+			using( GameRun run = StartScript() )
+			{
+				run.Do( "click " + At( "Letter" ), "wait 2", "click 0.77 0.835", "wait 0.1" );
+				Assert.Equal( new Vec3( -10, 20, 1 ), RendererWorld.Instance.DefaultCamera.Position );
+				Assert.Contains( "GameMap: GetCameraPos = -10 20 1", run.Log );
+
+				// Far is in the new view; its event repeats, so it stays enabled and fires again.
+				run.Do( "click 0.5 0.5", "click 0.5 0.5" );
+				Assert.Equal( 20, GameMap.Instance.ProgressCurrent );
+			}
+		}
+
+		[Fact]
+		public void CounterUpdatedTwiceLoadsWithItsLastDigit()
+		{
+			using( GameRun run = StartScript() )
+			{
+				run.Do( "click " + At( "Letter" ), "wait 1", "click " + Hud + @"Panel\Menu", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Save",
+					@"click HiddenObjectGameWindow\HOMenuWindow\HOSaveWindow\HOSaveLevel\Slot1", "wait 1" );
+				run.App.SetNeedMapLoad( @"Maps\Script\Map.map" );
+				run.Do( "wait 0.1" );
+				Assert.DoesNotContain( "PicItem Count", run.Screen() );
+				run.Do( "click " + Hud + @"Panel\Menu", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Load",
+					@"click HiddenObjectGameWindow\HOMenuWindow\HOLoadWindow\HOLoadLevel\Slot1", "wait 1" );
+				Assert.Contains( "Digit3.png\"", run.Screen() );
+			}
+		}
+
 		[Fact]
 		public void AvatarDialogOpensAndClosesWithTheLevelHint()
 		{

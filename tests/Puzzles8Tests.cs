@@ -233,19 +233,24 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DancerSolvedWhenNoWrongMoveComesForAMinute()
+		public void DancerCopyingTheSourceLastsTheMinuteAndAWrongMoveFailsAtOnce()
 		{
 			using( Level level = new Level() )
 			{
 				level.Run.App.SetNeedMapLoad( @"Maps\Puzzles8\Map.map" );
 				level.Do( "DancerPuzzle", "wait 0.1|console DancerPuzzle DancerPuzzle.gui|wait 1|click {W}\\Button1" );
 				Assert.False( level.Get( "DancerPuzzle", "Button1" ).Enable );
-				level.Do( "DancerPuzzle", "click {W}\\Start|click {W}\\Button1|wait 1|console cmd dpWrong|wait 0.1" );
-				Assert.Equal( "Dance1", ( (HOCollected)Engine.EntitySystem.Entities.Instance.GetByName( "Dancer_Dest" ) ).TextUserData );
+				// The source dances Dance1 first.
+				level.Do( "DancerPuzzle", "click {W}\\Start|wait 1|click {W}\\Button2|wait 0.1" );
 				Assert.True( level.Get( "DancerPuzzle", "Error" ).Visible );
 				Assert.Equal( "00", level.Get( "DancerPuzzle", @"Time\Counter" ).Text );
 				Assert.False( level.Get( "DancerPuzzle", "Button1" ).Enable );
-				level.Do( "DancerPuzzle", "click {W}\\Start|click {W}\\Button2|wait 61" );
+
+				// Dance1, Dance2, 5 s each, round and round.
+				string copy = "click {W}\\Start";
+				for( int i = 0; i < 12; i++ )
+					copy += "|wait 1|click {W}\\Button" + ( i % 2 + 1 ) + "|wait 4";
+				level.Do( "DancerPuzzle", copy + "|wait 1" );
 				Assert.Contains( "OnDialogClosed: DancerPuzzleComplete", level.Log );
 			}
 		}
