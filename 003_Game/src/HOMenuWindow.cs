@@ -95,7 +95,7 @@ namespace Game
 			}
 
 			if (control is HOOptionsWindow || control is HOSaveWindow || control is HOLoadWindow
-				|| control is HOHelpWindow || control is HOMapWindow || control as AboutWindow != null)
+				|| control is HOHelpWindow || control as AboutWindow != null)
 			{
 				foreach ( Control c in Controls )
 					c.Visible = true;

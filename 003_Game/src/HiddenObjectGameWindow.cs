@@ -295,8 +295,8 @@ namespace Game
 		{
 			// Camera phases save the current camera, switch to the toggle scene's camera with free
 			// control and hide zoom and menu. AfterDone restores all of it. Other phases open the
-			// "shahta" mini-game or flag the "pogreb" scene, which keeps hover highlighting
-			// active.
+			// "shahta" mini-game, or flag the "pogreb" scene (which keeps hover highlighting
+			// active) and open its ToggleExitWindow.
 			if ((phase & ToggleSceneManager.TogglePhase.Camera) == ToggleSceneManager.TogglePhase.Camera)
 			{
 				if (phase == ToggleSceneManager.TogglePhase.BeforeInit)

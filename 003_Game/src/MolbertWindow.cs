@@ -44,15 +44,16 @@ namespace Game
 				if( b.Name.StartsWith( "Item" ) )
 				{
 					// Only a left click while the pointer is inside this window hides the item and
-					// counts it.
+					// counts it; disabling it stops a second click from counting it again.
 					b.MouseDown += delegate(Control sender, EMouseButtons button)
 					{
 						Vec2 vecMouse = EngineApp.Instance.MousePosition;
 						if( GetScreenRectangle().IsContainsPoint( vecMouse ) )
 						{
-							if( button == EMouseButtons.Left )
+							if( button == EMouseButtons.Left && sender.Enable )
 							{
 								HideControl( sender );
+								sender.Enable = false;
 								items++;
 								TestForComplite();
 

@@ -92,6 +92,9 @@ namespace Game
 		{
 			for(int i = 1; i <= 8; i++)
 			{
+				// Manual ends a fade still running from a click just before, so it can't undo these.
+				Controls["PicHorsePuzzle\\zPart" + i.ToString()].UserData = WindowStatus.Manual;
+				Controls["PicHorsePuzzle\\Part" + i.ToString()].UserData = WindowStatus.Manual;
 				Controls["PicHorsePuzzle\\zPart" + i.ToString()].Visible = false;
 				Controls["PicHorsePuzzle\\Part" + i.ToString()].Visible = true;
 				Controls["PicHorsePuzzle\\Part" + i.ToString()].Enable = true;

@@ -139,6 +139,7 @@ namespace Game
                                         // Full opacity reveals the place, which Shown made
                                         // transparent.
                                         sender.ColorMultiplier = new ColorValue(1, 1, 1);
+                                        cursor.UserData = WindowStatus.Manual;
                                         cursor.Visible = false;
                                         cursor = null;
                                         items++;

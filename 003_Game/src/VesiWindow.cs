@@ -317,7 +317,7 @@ namespace Game
 								if (_giriLeft[i] == null)
 								{
 									_giriLeft[i] = ctrl;
-									_giriLeft[i].Position = new Control.ScaleValue(Control.ScaleType.Screen, new Vec2((chashaRect.Minimum.X + chashaRect.Minimum.X) * 0.5f, chashaRect.Top - ctrl.GetScreenSize().Y * 0.8f));
+									_giriLeft[i].Position = new Control.ScaleValue(Control.ScaleType.Screen, new Vec2((chashaRect.Minimum.X + chashaRect.Maximum.X) * 0.5f, chashaRect.Top - ctrl.GetScreenSize().Y * 0.8f));
 									break;
 								}
 								else
@@ -343,7 +343,7 @@ namespace Game
 								if (_giriRight[i] == null)
 								{
 									_giriRight[i] = ctrl;
-									_giriRight[i].Position = new Control.ScaleValue(Control.ScaleType.Screen, new Vec2((chashaRect.Minimum.X + chashaRect.Minimum.X) * 0.5f, chashaRect.Top - ctrl.GetScreenSize().Y * 0.8f));
+									_giriRight[i].Position = new Control.ScaleValue(Control.ScaleType.Screen, new Vec2((chashaRect.Minimum.X + chashaRect.Maximum.X) * 0.5f, chashaRect.Top - ctrl.GetScreenSize().Y * 0.8f));
 									break;
 								}
 								else

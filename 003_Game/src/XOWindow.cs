@@ -58,6 +58,7 @@ namespace Game
 			{
 				// Active marks the cell as taken by X, so DisableAllButtons leaves it visible.
 				btn.Active = true;
+				btn.Enable = false;
 				string name = btn.Name;
 				// "button_XO_2_0" gives i = 2, j = 0. A name without two numeric parts makes
 				// int.Parse throw.
