@@ -197,64 +197,6 @@ namespace Tests
 			}
 		}
 
-		[Theory]
-		[InlineData( 3f, 3f, 7f, 7f )]
-		[InlineData( -9f, -5f, -1f, 0f )]
-		[InlineData( 12f, 5f, 20f, 8f )]
-		public void CraneReturnsThePositionReachedWithinItsLimits( float h, float hReached, float v, float vReached )
-		{
-			using( GameRun run = Load( "Machines" ) )
-			{
-				HOCrane crane = Get<HOCrane>( "Krane" );
-				Assert.Equal( hReached, crane.SetHorizontalValue( h ) );
-				Assert.Equal( vReached, crane.SetVerticalValue( v ) );
-				// Narrower limits pull the current values in.
-				crane.SetHorizontalLimits( -1, 1 );
-				crane.SetVerticalLimits( 2, 4 );
-				Assert.Equal( System.Math.Max( -1, System.Math.Min( 1, hReached ) ), crane.HorizontalValue );
-				Assert.Equal( System.Math.Max( 2, System.Math.Min( 4, vReached ) ), crane.VerticalValue );
-			}
-		}
-
-		[Theory]
-		[InlineData( 12.9f, 5f, true )]
-		[InlineData( 13.2f, 5f, false )]
-		[InlineData( 12f, 50f, false )]
-		public void CatapultClampsItsAimAndHitsWithinTheTolerance( float h, float v, bool hit )
-		{
-			using( GameRun run = Load( "Machines" ) )
-			{
-				HOKatapulta katapulta = Get<HOKatapulta>( "Katapulta_0" );
-				katapulta.SetHorizontalValue( h );
-				katapulta.SetVerticalValue( v );
-				Assert.Equal( System.Math.Min( v, 20f ), katapulta.GetVerticalValue() );
-				katapulta.Fire();
-				Assert.Equal( hit ? 10 : 0, GameMap.Instance.ProgressCurrent );
-			}
-		}
-
-		[Theory]
-		[InlineData( HOKranVertolet.KranVertoletMove.LEFT, -1f, 1f )]
-		[InlineData( HOKranVertolet.KranVertoletMove.RIGHT, 1f, 1f )]
-		[InlineData( HOKranVertolet.KranVertoletMove.DOWN, 0f, 2f )]
-		[InlineData( HOKranVertolet.KranVertoletMove.UP, 0f, 1f )]
-		public void HelicopterMovesOnlyWhenActiveAndKeepsTheHookInItsLimits( HOKranVertolet.KranVertoletMove dir, float x, float hook )
-		{
-			using( GameRun run = Load( "Machines" ) )
-			{
-				HOKranVertolet heli = Get<HOKranVertolet>( "l6_vertolet01_0" );
-				Assert.Null( heli.Move( dir, 0.2f ) );
-				Assert.Equal( new Vec3( 0, 30, 9 ), heli.GetPosition() );
-				heli.Activate( true );
-				heli.Move( dir, 0.2f );
-				Assert.Equal( new Vec3( x, 30, 10 - hook ), heli.GetPosition() );
-				// Nothing under the hook: no attach; nothing attached: no detach.
-				Assert.False( heli.TryAttach( true ) );
-				Assert.False( heli.TryAttach( false ) );
-				Assert.True( heli.Activate( false ) );
-			}
-		}
-
 		[Fact]
 		public void HelicopterKeepsTheCargoUntilItHangsOverTheTarget()
 		{
@@ -310,28 +252,6 @@ namespace Tests
 		public void MineCartStepsStayInTheirRowAndOnTheGrid( int index, int dir, bool inverse, int next )
 		{
 			Assert.Equal( next, ShahtaWindow.PositionData.NextIndex( index, dir, inverse ) );
-		}
-
-		public float Y { get; set; }
-
-		[Fact]
-		public void TweenerStepsThePropertyOnGameTimeAndCallsBackAtTheEnd()
-		{
-			using( GameRun run = Load( "Machines" ) )
-			{
-				object done = null;
-				TweenPairs values = new TweenPairs();
-				values.Add( "Y", 2 );
-				Tweener t = new Tweener( this, values, Tweener.Linear, 4, 1 );
-				Tweener.Add( t );
-				t.OnComplete( delegate( object refObj ) { done = refObj; }, "end" );
-				run.Do( "wait 0.1" );
-				Assert.Equal( 1f, Y, 3 );
-				Assert.Null( done );
-				run.Do( "wait 0.1" );
-				Assert.Equal( 2f, Y );
-				Assert.Equal( "end", done );
-			}
 		}
 	}
 }

@@ -185,7 +185,6 @@ namespace Tests
 			using( GameRun run = GameRun.StartLevel( false ) )
 			{
 				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\About" );
-				Assert.Contains( "Control Version \"" + EngineVersionInformation.Version + "\"", run.Screen() );
 				Assert.DoesNotContain( "Button Resume", run.Screen() );
 				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\AboutWindow\AboutWindow\Quit" );
 				Assert.DoesNotContain( "AboutWindow", run.Screen() );

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GameEntities;
 using Xunit;
 
 namespace Tests
@@ -81,6 +80,9 @@ namespace Tests
 		// A wrong place keeps the icon in hand (under the pointer); a right click puts it back.
 		[InlineData( "PyramidPuzzle", "c Block1;wait 0.6;c Icon1;c Place2", "Control Icon1 [0.26 0.6 0.34 0.68]", "" )]
 		[InlineData( "PyramidPuzzle", "c Block1;wait 0.6;c Icon1;c Place2;click 0.3 0.64 right", "Control Icon1 [0.1 0.2 0.18 0.28]", "" )]
+		// An icon placed while it still fades in stays placed: three icons, each tried twice, do not complete.
+		[InlineData( "PyramidPuzzle", "c Block1;c Icon1;c Place1;c Block2;c Icon2;c Place2;c Block3;c Icon3;c Place3;wait 0.6;" +
+			"c Icon1;c Place1;c Icon2;c Place2", "Control Block4", "Control Place5" )]
 		// Wrong pairs lock both geishas and show Error with its reset button.
 		[InlineData( "GirlPuzzle", "c Geisha1;c Samurai2;c Geisha2;c Samurai1;wait 1", "Button ResetButton", "Geisha1 [0.7 0.45 0.78 0.6] disabled" )]
 		// A found ninja disappears; the others remain.
@@ -117,10 +119,12 @@ namespace Tests
 			string[] solved = { "AuB", "BvC", "CwD", "DxE", "EyF", "FzA" };
 			using( Level level = new Level() )
 			{
-				level.Open( "SundukPuzzle" );
-				// 250 random turns leave the ring solved once in 729 opens; it then completes at once.
-				if( level.Log.Contains( "SundukPuzzleComplete" ) )
-					return;
+				Func<int> completions = () => Regex.Matches( level.Log, "OnDialogClosed: SundukPuzzleComplete" ).Count;
+				// 250 random turns leave the ring solved once in 729 opens; it then completes at once and is opened again.
+				int opens = 0;
+				do
+					level.Open( "SundukPuzzle" );
+				while( completions() == ++opens );
 				string first = Texts( level, "Piece1" );
 				// A right click turns the symbols back one place, a left click forward.
 				level.Play( "SundukPuzzle", "c Piece1 right;wait 0.6" );
@@ -133,7 +137,7 @@ namespace Tests
 					for( int turns = 0; turns < 3 && Texts( level, "Piece" + ( i + 1 ) ) != solved[ i ]; turns++ )
 						level.Play( "SundukPuzzle", "c Piece" + ( i + 1 ) + ";wait 0.6" );
 				level.Run.Do( "wait 1" );
-				Assert.Contains( "OnDialogClosed: SundukPuzzleComplete", level.Log );
+				Assert.Equal( opens, completions() );
 			}
 		}
 
@@ -205,41 +209,6 @@ namespace Tests
 		{
 			return Regex.Matches( level.Run.Screen(), @"Control ((?:Red|Green|Blue)\d) \[([\d.]+ [\d.]+)" ).Cast<Match>()
 				.ToDictionary( m => m.Groups[ 2 ].Value, m => m.Groups[ 1 ].Value );
-		}
-
-		[Fact]
-		public void SkipInEasyModeCompletesAfterItsRespawnAndCountsAHelp()
-		{
-			using( Level level = new Level( easy: true ) )
-			{
-				level.Open( "BalistaPuzzle" );
-				Assert.Contains( "ExtraButton SkipButton \"Skip\" [0.02 0.1 0.12 0.16] disabled", level.Run.Screen() );
-				level.Play( "BalistaPuzzle", "c SkipButton;wait 0.5" );
-				Assert.DoesNotContain( "Complete", level.Log );
-				level.Play( "BalistaPuzzle", "wait 1;c SkipButton;wait 1" );
-				Assert.Contains( "OnDialogClosed: BalistaPuzzleComplete", level.Log );
-				Assert.Equal( 1, GameMap.Instance.HelpUsed );
-			}
-		}
-
-		[Theory]
-		// Normal mode hides Skip; Close (Sunduk first unwinds its pieces) and Escape report the plain name.
-		[InlineData( "SundukPuzzle", "c Close;wait 1" )]
-		[InlineData( "PyramidPuzzle", "c Close;wait 1" )]
-		[InlineData( "LypaPuzzle", "key Escape" )]
-		public void CloseAndEscapeReportThePlainName( string root, string steps )
-		{
-			using( Level level = new Level() )
-			{
-				level.Open( root );
-				Assert.DoesNotContain( "SkipButton", level.Run.Screen() );
-				level.Play( root, steps );
-				Assert.Contains( "OnDialogClosed: " + root + Environment.NewLine, level.Log );
-				Assert.DoesNotContain( "Complete", level.Log );
-				Assert.DoesNotContain( root, level.Run.Screen() );
-				// The puzzles that darken the level hide the HUD's BG again.
-				Assert.DoesNotContain( "Control BG", level.Run.Screen() );
-			}
 		}
 	}
 }

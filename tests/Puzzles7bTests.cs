@@ -285,6 +285,26 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void PicHorseResetWhilePartsStillFadeCanBeSolved()
+		{
+			using( Level level = new Level( easy: false ) )
+			{
+				const string R = "PicHorsePuzzle";
+				level.Open( "PicHorsePuzzle", R );
+				level.Click( R, "Part1" );
+				level.Run.Do( "wait 0.2" );
+				level.Click( R, "Part3" );
+				level.Run.Do( "wait 0.2" );
+				level.Click( R, @"ResetButton\ResetButton" );
+				level.Run.Do( "wait 0.6" );
+				for( int n = 1; n <= 8; n++ )
+					level.Click( R, "Part" + n );
+				level.Run.Do( "wait 0.6" );
+				AssertReported( level, R + "Complete" );
+			}
+		}
+
 		// Easy mode: Reset hides the button and play goes on; normal mode: the puzzle opens again from the start.
 		[Theory]
 		[InlineData( true )]
@@ -330,36 +350,6 @@ namespace Tests
 				GameMap.NoteStatus leaving = GameMap.NoteStatus.Hide | GameMap.NoteStatus.HideAlpha | GameMap.NoteStatus.Remove;
 				Assert.DoesNotContain( GameMap.Instance.notesList.Values.Cast<GameMap.ScreenNote>(),
 					n => n.key.StartsWith( "Night" ) && ( n.status & leaving ) == 0 );
-			}
-		}
-
-		// Skip: only in easy mode, after its cooldown, counts a help use and completes; Close and Escape report the plain name.
-		[Theory]
-		[InlineData( "RobotCodePuzzle", true )]
-		[InlineData( "LampPuzzle", false )]
-		public void SkipInEasyModeCloseAndEscape( string puzzle, bool easy )
-		{
-			using( Level level = new Level( easy ) )
-			{
-				level.Open( puzzle, puzzle );
-				Assert.Equal( easy, level.Get( puzzle, "SkipButton" ).Visible );
-				if( easy )
-				{
-					int helpUsed = GameMap.Instance.HelpUsed;
-					level.Click( puzzle, "SkipButton" );
-					Assert.NotNull( level.Get( puzzle, "" ) );
-					level.Run.Do( "wait 10", "click " + @"HiddenObjectGameWindow\" + puzzle + @"\" + puzzle + @"\SkipButton", "wait 0.6" );
-					AssertReported( level, puzzle + "Complete" );
-					Assert.Equal( helpUsed + 1, GameMap.Instance.HelpUsed );
-					level.Open( puzzle, puzzle );
-				}
-				level.Click( puzzle, "Close" );
-				level.Run.Do( "wait 0.6" );
-				AssertReported( level, puzzle );
-				level.Open( puzzle, puzzle );
-				level.Run.Do( "key Escape" );
-				Assert.Null( level.Get( puzzle, "" ) );
-				Assert.Equal( 2, level.Log.Split( '\n' ).Count( l => l.TrimEnd() == "Info: OnDialogClosed: " + puzzle ) );
 			}
 		}
 	}

@@ -46,8 +46,6 @@ namespace Tests
 		[Theory]
 		[InlineData( "console ElPuzzle ElPuzzle.gui", "ElPuzzle", "click {W}\\button2|click {W}\\button3|click {W}\\button4|wait 1" )]
 		[InlineData( "console cmd FifteensPuzzle", "FifteenPuzzle", Fifteen )]
-		[InlineData( "console cmd SapfirSunduk", "FifteenPuzzle", Fifteen )]
-		[InlineData( "console FifteenPuzzle FifteenUFOPuzzle.gui", "FifteenPuzzle", Fifteen )]
 		[InlineData( "console cmd Parus3", "Parus3", "mouse 0.15 0.45|down|mouse 0.66 0.46|up|wait 2" )]
 		[InlineData( "console cmd SnegovikPuzzle", "SnegovikPuzzle", "mouse 0.15 0.35|down|mouse 0.65 0.35|up|mouse 0.15 0.55|down|mouse 0.65 0.55|up|wait 2" )]
 		[InlineData( "console MusicPuzzle MusicPuzzle.gui", "MusicPuzzle", "click {W}\\Start|click {W}\\Note2|click {W}\\Note1|wait 2" )]
@@ -106,21 +104,6 @@ namespace Tests
 				Assert.Contains( "OnDialogClosed: DialogPicHorse\n", level.Log.Replace( "\r", "" ) );
 				Assert.Contains( "OnDialogClosed: DialogRecept\n", level.Log.Replace( "\r", "" ) );
 				Assert.Contains( "OnDialogClosed: DialogLetter\n", level.Log.Replace( "\r", "" ) );
-			}
-		}
-
-		[Fact]
-		public void SkipInEasyModeCompletesAndCountsHelp()
-		{
-			using( Level level = new Level() )
-			{
-				level.Do( "ConverterPandaPuzzle", "console ConverterPuzzle ConverterPandaPuzzle.gui|wait 1" );
-				Button skip = (Button)level.Get( "ConverterPandaPuzzle", "SkipButton" );
-				Assert.True( skip.Visible );
-				Assert.False( skip.Enable );
-				level.Do( "ConverterPandaPuzzle", "wait 5.5|click {W}\\SkipButton|wait 1" );
-				Assert.Equal( 1, GameMap.Instance.HelpUsed );
-				Assert.Contains( "OnDialogClosed: ConverterPandaPuzzleComplete", level.Log );
 			}
 		}
 

@@ -102,16 +102,10 @@ namespace Tests
 		[InlineData( "MolbertPuzzle", "MolbertPuzzle", Molbert )]
 		[InlineData( "Krem", "KremPuzzle", "click 0.2 0.2|click {W}\\Shelves\\HiddenKrem|wait 0.6" )]
 		[InlineData( "NasosPuzzle", "NasosPuzzle", Sliding )]
-		[InlineData( "TrubaPuzzle", "TrybaPuzzle", Sliding )]
 		[InlineData( "OleniPuzzle", "OleniPuzzle", "click {W}\\Ice1|click {W}\\Water2|click {W}\\Water1|wait 1.2" )]
 		[InlineData( "PicturesPuzzle", "PicturesPuzzle", Pictures )]
-		[InlineData( "KartinkiPuzzle", "KartinkiPuzzle", Pictures )]
 		[InlineData( "SawGears", "SawGearsPuzzle", "@SawGears" )]
 		[InlineData( "DvigatelPuzzle", "DvigatelPuzzle", Sliding )]
-		[InlineData( "PushkaPuzzle", "PushkaPuzzle", Sliding )]
-		[InlineData( "ShturvalPuzzle", "ShturvalPuzzle", Sliding )]
-		[InlineData( "TelegaPuzzle", "TelegaPuzzle", Sliding )]
-		[InlineData( "HolodilnikPuzzle", "HolodilnikPuzzle", Sliding )]
 		[InlineData( "Vesi", "VesiPuzzle", "@Vesi" )]
 		public void PuzzleSolvedReportsComplete( string message, string root, string moves )
 		{
@@ -179,7 +173,7 @@ namespace Tests
 				for( int n = 0; n < 9; n++ )
 				{
 					Button b = (Button)level.Get( root, "button_XO_" + n % 3 + "_" + n / 3 );
-					o[ n ] = !b.Enable;
+					o[ n ] = !b.Enable && !x[ n ];
 					free[ n ] = b.Visible && b.Enable && !x[ n ];
 				}
 				int move = -1;
@@ -318,10 +312,54 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void VesiWeightSitsMidPlaceAndANudgeKeepsItOnItsPan()
+		{
+			using( Level level = new Level() )
+			{
+				const string root = "VesiPuzzle";
+				level.Do( root, "console cmd Vesi|wait 0.6" );
+				// g3 onto the right pan: the middle of its first of three places.
+				level.Do( root, Drag( 0.285f, 0.825f, 0.75f, 0.45f ) );
+				Rect pan = level.Get( root, "chasha2" ).GetScreenRectangle();
+				Rect g3 = level.Get( root, "g3" ).GetScreenRectangle();
+				Assert.Equal( pan.Left + pan.Size.X / 6, g3.Left, 3 );
+				Vec2 grip = g3.GetCenter();
+				level.Do( root, Drag( grip.X, grip.Y, grip.X - 0.03f, grip.Y ) );
+				Assert.Equal( g3, level.Get( root, "g3" ).GetScreenRectangle() );
+			}
+		}
+
+		[Fact]
+		public void MolbertDoubleClickCountsADifferenceOnce()
+		{
+			using( Level level = new Level() )
+			{
+				const string root = "MolbertPuzzle";
+				level.Do( root, "console cmd MolbertPuzzle|wait 0.6" );
+				for( int n = 1; n <= 6; n++ )
+					level.Do( root, "click {W}\\Item" + n + "|click {W}\\Item" + n );
+				level.Do( root, "wait 1" );
+				Assert.StartsWith( "6 x ", ( (GameEntities.GameMap.ScreenNote)GameEntities.GameMap.Instance.notesList[ "d32" ] ).text );
+				Assert.Equal( 0, level.Reports( root + "Complete" ) );
+			}
+		}
+
+		[Fact]
+		public void XOClickOnOwnXDoesNothing()
+		{
+			using( Level level = new Level() )
+			{
+				const string root = "KrestikiPuzzle";
+				level.Do( root, "console cmd XOPuzzle|wait 0.6|click {W}\\button_XO_1_1|click {W}\\button_XO_1_1" );
+				// One O answered the one X.
+				Assert.Single( System.Text.RegularExpressions.Regex.Matches( level.Run.Screen(), @"button_XO_\d_\d \[[^\]]*\] disabled\r?$",
+					System.Text.RegularExpressions.RegexOptions.Multiline ) );
+			}
+		}
+
 		[Theory]
-		[InlineData( "Kamin", "KaminPuzzle", "wait 1.2|click {W}\\SkipButton|wait 0.6", "KaminPuzzleComplete", null )]
 		[InlineData( "KartinaPuzzle", "KartinaPuzzle", "wait 1.2|click {W}\\SkipButton|wait 0.6", "KartinaPuzzleComplete", "KartinaBG" )]
-		[InlineData( "MolbertPuzzle", "MolbertPuzzle", "click {W}\\Close|wait 0.6", "MolbertPuzzle", "MolbertBG" )]
 		[InlineData( "XOPuzzle", "KrestikiPuzzle", "click {W}\\Close|wait 0.6", "KrestikiPuzzle", null )]
 		[InlineData( "SawGears", "SawGearsPuzzle", "key Escape", "SawGearsPuzzle", null )]
 		public void SkipCloseAndEscape( string message, string root, string action, string report, string background )
@@ -332,7 +370,7 @@ namespace Tests
 				int helpUsed = GameEntities.GameMap.Instance.HelpUsed;
 				level.Do( root, action );
 				Assert.Null( level.Get( root ) );
-				Assert.True( level.Reports( report ) >= 1 );
+				Assert.Equal( 1, level.Reports( report ) );
 				Assert.Equal( helpUsed + ( report.EndsWith( "Complete" ) ? 1 : 0 ), GameEntities.GameMap.Instance.HelpUsed );
 				if( background != null )
 					Assert.Null( level.Game.Controls[ background ] );

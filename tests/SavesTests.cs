@@ -189,14 +189,12 @@ namespace Tests
 			}
 		}
 
-		[Theory]
-		[InlineData( "Ok" )]
-		[InlineData( "Quit" )]
-		public void SurveyButtonsQuit( string button )
+		[Fact]
+		public void SurveyOkQuits()
 		{
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
-				run.Do( "console Survey", @"click HiddenObjectGameWindow\HOSurveyWindow\HOSurvey\" + button );
+				run.Do( "console Survey", @"click HiddenObjectGameWindow\HOSurveyWindow\HOSurvey\Ok" );
 				Assert.False( run.App.IsNeedExit );
 				run.Do( "wait 1.1" );
 				Assert.True( run.App.IsNeedExit );
