@@ -80,7 +80,7 @@ namespace Tests
 		// A wrong place keeps the icon in hand (under the pointer); a right click puts it back.
 		[InlineData( "PyramidPuzzle", "c Block1;wait 0.6;c Icon1;c Place2", "Control Icon1 [0.26 0.6 0.34 0.68]", "" )]
 		[InlineData( "PyramidPuzzle", "c Block1;wait 0.6;c Icon1;c Place2;click 0.3 0.64 right", "Control Icon1 [0.1 0.2 0.18 0.28]", "" )]
-		// An icon placed while it still fades in stays placed: three icons, each tried twice, do not complete.
+		// An icon placed while it still fades in stays placed: three icons, two of them placed again, do not complete.
 		[InlineData( "PyramidPuzzle", "c Block1;c Icon1;c Place1;c Block2;c Icon2;c Place2;c Block3;c Icon3;c Place3;wait 0.6;" +
 			"c Icon1;c Place1;c Icon2;c Place2", "Control Block4", "Control Place5" )]
 		// Wrong pairs lock both geishas and show Error with its reset button.
