@@ -60,6 +60,8 @@ namespace Tests
 			using( Level level = new Level() )
 			{
 				level.Open( root );
+				// Normal mode has no Skip.
+				Assert.DoesNotContain( "SkipButton", level.Run.Screen() );
 				level.Play( root, steps );
 				Assert.DoesNotContain( "OnDialogClosed", level.Log );
 				level.Run.Do( "wait 2.5" );

@@ -368,6 +368,8 @@ namespace Tests
 			{
 				level.Do( root, "console cmd " + message + "|wait 0.6" );
 				int helpUsed = GameEntities.GameMap.Instance.HelpUsed;
+				// Easy mode's Skip waits out its respawn.
+				Assert.Matches( @"SkipButton ""Skip"" \[[^\]]*\] disabled", level.Run.Screen() );
 				level.Do( root, action );
 				Assert.Null( level.Get( root ) );
 				Assert.Equal( 1, level.Reports( report ) );
