@@ -4,15 +4,17 @@
 // converted Size; the root ControlManager is the full screen (0,0)-(1,1) and a new control fills its parent
 // (Position 0 0, Size 1 1, ScaleType.Scale). Units per ScaleType (the game's drag code writes screen
 // fractions under several names, so those all mean screen fractions here):
-//   Scale, Relative          fraction of the parent's size
+//   Scale                    fraction of the parent's size
 //   Percents                 percent of the parent's size (value / 100)
+//   Relative                 fraction of the screen, and a Relative Position is taken from the screen, not
+//                            from the parent (the game puts a dragged item at the pointer with it)
 //   Screen, ViewPort,
 //   Pixel, Pixels,
 //   InPixelCenter            fraction of the screen (InPixelCenter is treated like Pixel)
 //   Texture                  pixels of the parent's BackTexture.SourceSize spread over the parent; without a
 //                            parent texture, pixels of EngineApp.VideoMode (1024x768 without an app)
-// HorizontalAlign/VerticalAlign Center (or Right/Bottom) move the origin to the parent's centre (or far edge)
-// and the control's own centre (or far edge) onto it.
+// HorizontalAlign/VerticalAlign Center (or Right/Bottom) move the origin to the parent's (for Relative, the
+// screen's) centre (or far edge) and the control's own centre (or far edge) onto it.
 //
 // Lifecycle: OnCreate once before the first attach; attach is synchronous inside Controls.Add when the parent
 // is attached (flag set, OnAttach, then the children, then the parent's OnControlAttach); SetShouldDetach only
@@ -329,10 +331,11 @@ namespace Engine.UISystem
 			Texture parentTexture = parent != null ? parent.backTexture : null;
 			Vec2 offset = ConvertToScreen( position, parentSize, parentTexture );
 			Vec2 extent = ConvertToScreen( size, parentSize, parentTexture );
+			Rect origin = position.Type == ScaleType.Relative ? new Rect( 0, 0, 1, 1 ) : parentRect;
 			float alignX = horizontalAlign == HorizontalAlign.Center ? 0.5f : ( horizontalAlign == HorizontalAlign.Right ? 1 : 0 );
 			float alignY = verticalAlign == VerticalAlign.Center ? 0.5f : ( verticalAlign == VerticalAlign.Bottom ? 1 : 0 );
-			float left = parentRect.Left + parentSize.X * alignX + offset.X - extent.X * alignX;
-			float top = parentRect.Top + parentSize.Y * alignY + offset.Y - extent.Y * alignY;
+			float left = origin.Left + origin.GetSize().X * alignX + offset.X - extent.X * alignX;
+			float top = origin.Top + origin.GetSize().Y * alignY + offset.Y - extent.Y * alignY;
 			return new Rect( left, top, left + extent.X, top + extent.Y );
 		}
 
@@ -343,7 +346,6 @@ namespace Engine.UISystem
 			switch( value.Type )
 			{
 			case ScaleType.Scale:
-			case ScaleType.Relative:
 				return new Vec2( v.X * parentSize.X, v.Y * parentSize.Y );
 			case ScaleType.Percents:
 				return new Vec2( v.X / 100 * parentSize.X, v.Y / 100 * parentSize.Y );
