@@ -18,6 +18,8 @@ namespace Tests
 			GameEngineApp.MusicVolume = .8f;
 			GameEngineApp.SoundVolume = .8f;
 			GameEngineApp._Gamma = 1;
+			GameEngineApp.ShowRealSystemCursor = false;
+			GameEngineApp.Instance.UsePostEffects = false;
 			GameEngineApp.Instance.EasyMode = false;
 			EngineApp.Instance.FullScreen = false;
 			EngineApp.Instance.VideoMode = new Vec2i( 1024, 768 );
@@ -143,6 +145,36 @@ namespace Tests
 				{
 					ResetOptions();
 				}
+			}
+		}
+
+		[Fact]
+		public void OnAGeForceThePostEffectsAndCursorOptionsAreShownAndKept()
+		{
+			Environment.SetEnvironmentVariable( "GAME_GPU", "GeForce" );
+			try
+			{
+				string userDirectory;
+				using( GameRun run = new GameRun() )
+				{
+					run.AddFirstProfile( "Alice" );
+					run.Do( "click " + Menu + "Options" );
+					Assert.DoesNotContain( "GammaControl", run.Screen() );
+					// Post effects are on by default with shader model 2.
+					run.Do( "click " + Options + "SystemCursor", "click " + Options + "Ok" );
+					userDirectory = run.UserDirectory;
+				}
+				ResetOptions();
+				using( GameRun run = new GameRun( userDirectory ) )
+				{
+					Assert.True( run.App.UsePostEffects );
+					Assert.True( GameEngineApp.ShowRealSystemCursor );
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable( "GAME_GPU", null );
+				ResetOptions();
 			}
 		}
 

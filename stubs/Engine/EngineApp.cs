@@ -167,6 +167,7 @@ namespace Engine
 			if( EntitySystem.World.Instance != null && EntitySystem.EntitySystemWorld.Instance.Simulation )
 				EntitySystem.EntitySystemWorld.Instance.Tick();
 			controlManager.DoTick( delta );
+			TextureManager.Instance.UpdateRenderTargets();
 			controlManager.DoRender( guiRenderer );
 			mouseDelta = Vec2.Zero;
 		}

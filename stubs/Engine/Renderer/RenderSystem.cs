@@ -1,6 +1,7 @@
 // Stand-in for the absent engine's Engine.Renderer render system and render targets (headless): the
-// device reports itself lost and without shader or vendor features, so the game creates no render targets;
-// the render target, viewport and compositor objects exist but render nothing.
+// device is present, never lost and has shader model 2; its maker is the environment variable GAME_GPU
+// (GeForce, Radeon, or another maker when unset or anything else). Render targets draw nothing: each frame
+// one with AutoUpdate on calls its listeners as a render of its viewports would.
 using System;
 using System.Collections.Generic;
 using Engine.MathEx;
@@ -24,29 +25,34 @@ namespace Engine.Renderer
 			get { return instance; }
 		}
 
-		// Never raised: the headless device stays lost.
+		// Never raised: the stand-in device is never lost.
 #pragma warning disable 67
 		public event RenderSystemEventDelegate RenderSystemEvent;
 #pragma warning restore 67
 
 		public bool IsDeviceLost()
 		{
-			return true;
+			return false;
 		}
 
 		public bool HasShaderModel2()
 		{
-			return false;
+			return true;
 		}
 
 		public bool GPUIsGeForce()
 		{
-			return false;
+			return IsMaker( "GeForce" );
 		}
 
 		public bool GPUIsRadeon()
 		{
-			return false;
+			return IsMaker( "Radeon" );
+		}
+
+		static bool IsMaker( string name )
+		{
+			return string.Equals( Environment.GetEnvironmentVariable( "GAME_GPU" ), name, StringComparison.OrdinalIgnoreCase );
 		}
 	}
 
@@ -58,9 +64,16 @@ namespace Engine.Renderer
 	{
 	}
 
-	/// <summary>Listener of render target updates; never called since nothing renders.</summary>
+	/// <summary>Listener of render target updates.</summary>
 	public class RenderTargetListener : IDisposable
 	{
+		internal void Update( int viewports )
+		{
+			OnPreRenderTargetUpdate( new RenderTargetEvent() );
+			for( int n = 0; n < viewports; n++ )
+				OnPostViewportUpdate( new RenderTargetViewportEvent() );
+		}
+
 		protected virtual void OnPreRenderTargetUpdate( RenderTargetEvent evt )
 		{
 		}
@@ -101,6 +114,14 @@ namespace Engine.Renderer
 		public void RemoveListener( RenderTargetListener listener )
 		{
 			listeners.Remove( listener );
+		}
+
+		/// <summary>A frame's render while AutoUpdate is on: nothing is drawn, the listeners are called.</summary>
+		internal void Update()
+		{
+			if( AutoUpdate )
+				foreach( RenderTargetListener listener in listeners.ToArray() )
+					listener.Update( viewports.Count );
 		}
 	}
 

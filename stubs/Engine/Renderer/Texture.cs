@@ -58,6 +58,11 @@ namespace Engine.Renderer
 			return buffer;
 		}
 
+		internal RenderTexture RenderTarget
+		{
+			get { return buffer != null ? buffer.GetRenderTarget() : null; }
+		}
+
 		public void Dispose()
 		{
 			TextureManager.Instance.Remove( this );
@@ -124,6 +129,16 @@ namespace Engine.Renderer
 			Texture texture = new Texture( name, size );
 			textures[ GetKey( name ) ] = texture;
 			return texture;
+		}
+
+		/// <summary>Renders (calls the listeners of) the render targets of the textures.</summary>
+		internal void UpdateRenderTargets()
+		{
+			foreach( Texture texture in new List<Texture>( textures.Values ) )
+			{
+				if( texture.RenderTarget != null )
+					texture.RenderTarget.Update();
+			}
 		}
 
 		public string GetUniqueName( string prefix )
