@@ -39,7 +39,9 @@ namespace Tests
 				Assert.False( run.App.Cheats );
 				run.Do( @"click Shift+HOMainMenuWindow\HOMainMenu\Cheat" );
 				Assert.Contains( "Button Cheat [0.97 0.97 1 1] active", run.Screen() );
-				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5", "key F2" );
+				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5", "key Q" );
+				Assert.Contains( "Text \"object : Key   helpIndex : 1\"", run.Screen() );
+				run.Do( "key F2" );
 				Assert.NotNull( run.App.FindControl( @"HiddenObjectGameWindow\HOSurveyWindow" ) );
 			}
 			using( GameRun run = GameRun.StartLevel() )
@@ -62,7 +64,13 @@ namespace Tests
 				Assert.Equal( 100, GameMap.Instance.ProgressCurrent );
 				Assert.Contains( "Control Progress [0.55 0.9 0.648 0.96]", run.Screen() );
 				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.742 0.826 0.805 0.843]", run.Screen() );
-				Assert.Equal( "Open the cup", Note( "Cup" ).text );
+				Assert.Contains( "Text \"Open the cup\" [0.02 0.05]", run.Screen() );
+
+				// The key taken up sits under the pointer; a click on it over its slot puts it back.
+				run.Do( "click 0.77 0.835", "mouse 0.4 0.3" );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.369 0.292 0.431 0.308]", run.Screen() );
+				run.Do( "mouse 0.77 0.835", "click 0.77 0.835", "wait 0.1", "mouse 0.4 0.3" );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.742 0.826 0.805 0.843]", run.Screen() );
 
 				// Clicking the cup with empty hands does nothing; dragging the key onto it opens it.
 				run.Do( "click " + At( "Cup" ) );

@@ -1,7 +1,8 @@
 // Stand-in for the absent engine's application class (namespace Engine), headless.
 // The frame loop runs a fixed time step; standard input is the mouse and keyboard (one command a line, each
-// followed by one frame), and the `screen` command prints the visible controls as text. Values of static
-// properties and fields marked [Config] are read from and written to Engine.config in the user directory.
+// followed by one frame), and the `screen` command prints the visible controls and the texts drawn as text.
+// Values of static properties and fields marked [Config] are read from and written to Engine.config in the user
+// directory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -168,6 +169,7 @@ namespace Engine
 				EntitySystem.EntitySystemWorld.Instance.Tick();
 			controlManager.DoTick( delta );
 			TextureManager.Instance.UpdateRenderTargets();
+			guiRenderer.Texts.Clear();
 			controlManager.DoRender( guiRenderer );
 			mouseDelta = Vec2.Zero;
 		}
@@ -383,13 +385,18 @@ namespace Engine
 		}
 
 		/// <summary>The visible controls as an indented tree: type, name, text, screen rectangle and state (disabled,
-		/// a CheckBox checked, a ScrollBar's value, a Button active).</summary>
+		/// a CheckBox checked, a ScrollBar's value, a Button active); then the texts drawn in the last frame.</summary>
 		public string DumpScreen()
 		{
 			StringWriter writer = new StringWriter();
 			writer.WriteLine( "--- screen ---" );
 			foreach( Control control in controlManager.Controls )
 				DumpControl( writer, control, 0 );
+			foreach( KeyValuePair<string, Vec2> text in guiRenderer.Texts )
+			{
+				writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "Text \"{0}\" [{1:0.###} {2:0.###}]",
+					text.Key.Replace( "\n", "\\n" ), text.Value.X, text.Value.Y ) );
+			}
 			writer.WriteLine( "--- end ---" );
 			return writer.ToString();
 		}

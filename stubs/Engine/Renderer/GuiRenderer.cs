@@ -1,5 +1,6 @@
-// Stand-in for the absent engine's Engine.Renderer GUI drawing (headless): the renderer draws nothing,
-// fonts have fixed monospace metrics so text layout and line wrapping are deterministic.
+// Stand-in for the absent engine's Engine.Renderer GUI drawing (headless): the renderer draws nothing but
+// keeps the texts drawn in the frame (the `screen` command prints them); fonts have fixed monospace metrics
+// so text layout and line wrapping are deterministic.
 using System.Collections.Generic;
 using Engine.MathEx;
 
@@ -88,7 +89,7 @@ namespace Engine.Renderer
 		}
 	}
 
-	/// <summary>The GUI renderer passed to OnRenderUI. Every drawing call is a no-op.</summary>
+	/// <summary>The GUI renderer passed to OnRenderUI. It keeps the texts drawn; other drawing calls are no-ops.</summary>
 	public class GuiRenderer
 	{
 		public struct TriangleVertex
@@ -128,18 +129,27 @@ namespace Engine.Renderer
 		}
 
 		Font defaultFont = FontManager.Instance.LoadFont( "Default", 0.03f );
+		List<KeyValuePair<string, Vec2>> texts = new List<KeyValuePair<string, Vec2>>();
 
 		public Font DefaultFont
 		{
 			get { return defaultFont; }
 		}
 
+		/// <summary>The texts drawn in this frame, each with its screen position; the application clears it.</summary>
+		internal List<KeyValuePair<string, Vec2>> Texts
+		{
+			get { return texts; }
+		}
+
 		public void AddText( string text, Vec2 position, HorizontalAlign horizontalAlign, VerticalAlign verticalAlign, ColorValue color )
 		{
+			texts.Add( new KeyValuePair<string, Vec2>( text, position ) );
 		}
 
 		public void AddText( Font font, string text, Vec2 position, HorizontalAlign horizontalAlign, VerticalAlign verticalAlign, ColorValue color )
 		{
+			AddText( text, position, horizontalAlign, verticalAlign, color );
 		}
 
 		public void AddLine( Vec2 start, Vec2 end, ColorValue color )
@@ -147,18 +157,6 @@ namespace Engine.Renderer
 		}
 
 		public void AddTriangles( IList<TriangleVertex> vertices, Texture texture, bool clamp )
-		{
-		}
-
-		public void AddQuad( Rect rectangle, ColorValue color )
-		{
-		}
-
-		public void AddQuad( Rect rectangle, Rect textureCoordinates, Texture texture, ColorValue color )
-		{
-		}
-
-		public void AddQuad( Rect rectangle, Rect textureCoordinates, Texture texture, ColorValue color, bool clamp )
 		{
 		}
 	}
