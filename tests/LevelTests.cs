@@ -124,6 +124,12 @@ namespace Tests
 				Assert.Contains( "Button ZoomIn", run.Screen() );
 				Assert.Equal( start, RendererWorld.Instance.DefaultCamera.Position );
 
+				// The wheel turned up zooms in, turned down zooms out.
+				run.Do( "mouse 0.5 0.5", "wheel 120", "wait 1" );
+				Assert.Contains( "Button ZoomOut", run.Screen() );
+				run.Do( "wheel -120", "wait 1" );
+				Assert.Equal( start, RendererWorld.Instance.DefaultCamera.Position );
+
 				// Each button press stops at the next curve point.
 				run.Do( "click " + Hud + @"Camera\Right", "wait 1" );
 				Assert.Equal( 1, GameMap.Instance.CurrentCameraCurveTime );

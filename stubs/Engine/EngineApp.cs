@@ -275,6 +275,9 @@ namespace Engine
 			case "up":
 				DoMouseUp( ParseButton( words, 0 ) );
 				break;
+			case "wheel":
+				controlManager.DoMouseWheel( int.Parse( args, CultureInfo.InvariantCulture ) );
+				break;
 			case "click":
 				Click( args );
 				break;
