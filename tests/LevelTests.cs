@@ -325,40 +325,5 @@ namespace Tests
 			Assert.Equal( "Name:HelpDisabled", map.PopScreenMessage() );
 			Assert.Equal( "Message:Not now", map.PopScreenMessage() );
 		}
-
-		[Fact]
-		public void DecorativeObjectTypeFileLoadsAndSavesBack()
-		{
-			string directory = Path.Combine( Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString( "N" ) );
-			Directory.CreateDirectory( directory );
-			Engine.FileSystem.VirtualFileSystem.ExtraDirectoryPaths.Clear();
-			Engine.FileSystem.VirtualFileSystem.ExtraDirectoryPaths.Add( directory );
-			File.WriteAllText( Path.Combine( directory, "Bush.type" ),
-				"Bush\n{\n\tclass = DecorativeObject\n\tbatchSize = 20\n\tdistanceBetweenObjects = 2\n\tvisibilityDistance = 100\n" +
-				"\tscaleRange = 0.5 1.5\n\tcastShadows = True\n\tdestroyBatchOnDistance = True\n" +
-				"\titems\n\t{\n\t\titem\n\t\t{\n\t\t\tmeshName = Bush.mesh\n\t\t\tprobability = 2\n\t\t}\n\t}\n}\n" );
-
-			DecorativeObjectType type = (DecorativeObjectType)EntityTypes.Instance.LoadTypeFromFile( "Bush.type" );
-			Assert.Equal( 20, type.BatchSize );
-			Assert.Equal( 0.05f, (float)typeof( DecorativeObjectType ).GetMethod( "GetBatchSizeInv", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic ).Invoke( type, null ), 5 );
-			Assert.Equal( 2, type.DistanceBetweenObjects );
-			Assert.Equal( 100, type.VisibilityDistance );
-			Assert.Equal( new Range( 0.5f, 1.5f ), type.ScaleRange );
-			Assert.True( type.CastShadows && type.DestroyBatchOnDistance );
-			Assert.Equal( "Bush.mesh", type.Items[ 0 ].MeshName );
-			Assert.Equal( 2, type.Items[ 0 ].Probability );
-
-			string saved = Path.Combine( directory, "Saved.type" );
-			Assert.True( EntityTypes.Instance.SaveTypeToFile( type, saved ) );
-			string text = File.ReadAllText( saved );
-			Assert.Contains( "destroyBatchOnDistance = True", text );
-			Assert.Contains( "meshName = Bush.mesh", text );
-
-			// A false destroyBatchOnDistance is not written.
-			type.DestroyBatchOnDistance = false;
-			EntityTypes.Instance.SaveTypeToFile( type, saved );
-			Assert.DoesNotContain( "destroyBatchOnDistance", File.ReadAllText( saved ) );
-			Engine.FileSystem.VirtualFileSystem.ExtraDirectoryPaths.Clear();
-		}
 	}
 }

@@ -130,10 +130,11 @@ namespace Engine
 			get { return needExit; }
 		}
 
-		/// <summary>Creates the control manager, reads the config and calls OnCreate.</summary>
+		/// <summary>Reads the config, loads the entity types, creates the control manager and calls OnCreate.</summary>
 		public bool Create()
 		{
 			LoadConfig();
+			EntitySystem.EntityTypes.Instance.LoadTypeFiles();
 			controlManager = new ControlManager();
 			return OnCreate();
 		}

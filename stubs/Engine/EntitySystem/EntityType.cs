@@ -1,7 +1,8 @@
 // Stand-in for the absent engine's entity types (Engine.EntitySystem): an EntityType names an entity
-// class and holds the type's data. Types come from `.type` files under the data directory, or, for a name
-// with no file, from the entity class of that name (type class `XType` for entity class `X`, else the
-// nearest base class's type class). Type file example (block name = type name):
+// class and holds the type's data. The engine's start loads the `.type` files of every data folder (Data and
+// those of GAME_EXTRA_DATA_DIR); a name with no file gets the entity class of that name (type class `XType`
+// for entity class `X`, else the nearest base class's type class). Entity classes are looked up in the
+// assemblies beside the program. Type file example (block name = type name):
 //     HOHelp
 //     {
 //     	class = HOHelp
@@ -49,11 +50,6 @@ namespace Engine.EntitySystem
 			return true;
 		}
 
-		internal bool Save( TextBlock block )
-		{
-			return OnSave( block );
-		}
-
 		/// <summary>Reads the [FieldSerialize] fields.</summary>
 		protected virtual bool OnLoad( TextBlock block )
 		{
@@ -81,15 +77,14 @@ namespace Engine.EntitySystem
 	{
 		static EntityTypes instance = new EntityTypes();
 		Dictionary<string, EntityType> types = new Dictionary<string, EntityType>( StringComparer.OrdinalIgnoreCase );
-		Dictionary<string, string> typeFiles;
-		string typeFilesDirectory;
+		static bool assembliesBesideLoaded;
 
 		public static EntityTypes Instance
 		{
 			get { return instance; }
 		}
 
-		/// <summary>The type of that name (loaded on first use), or null (logged).</summary>
+		/// <summary>The type of that name, or null (logged).</summary>
 		public EntityType GetByName( string name )
 		{
 			EntityType type = Find( name );
@@ -106,41 +101,26 @@ namespace Engine.EntitySystem
 			EntityType type;
 			if( types.TryGetValue( name, out type ) )
 				return type;
-
-			string realPath;
-			if( GetTypeFiles().TryGetValue( name, out realPath ) )
-				type = LoadTypeFromRealFile( realPath );
-			else
-			{
-				Type entityClass = FindEntityClass( name );
-				if( entityClass != null )
-					type = CreateType( name, entityClass );
-			}
-			return type;
+			Type entityClass = FindEntityClass( name );
+			return entityClass != null ? CreateType( name, entityClass ) : null;
 		}
 
-		/// <summary>Loads (or reloads) the type described by a `.type` file (virtual path).</summary>
-		public EntityType LoadTypeFromFile( string virtualPath )
+		/// <summary>Loads (or reloads) the type of every `.type` file of the data folders and logs each.</summary>
+		internal void LoadTypeFiles()
 		{
-			string realPath = VirtualFileSystem.GetRealPathByVirtual( virtualPath );
-			if( realPath == null )
+			List<string> directories = new List<string>( VirtualFileSystem.ExtraDirectoryPaths );
+			directories.Insert( 0, VirtualFileSystem.ResourceDirectoryPath );
+			foreach( string directory in directories )
 			{
-				Log.Error( string.Format( "EntityTypes: file \"{0}\" not found", virtualPath ) );
-				return null;
+				if( !Directory.Exists( directory ) )
+					continue;
+				foreach( string path in Directory.GetFiles( directory, "*.type", SearchOption.AllDirectories ) )
+				{
+					EntityType type = LoadTypeFromRealFile( path );
+					if( type != null )
+						Log.Info( string.Format( "EntityTypes: type \"{0}\" loaded ({1})", type.Name, type.ClassInfo.Name ) );
+				}
 			}
-			return LoadTypeFromRealFile( realPath );
-		}
-
-		/// <summary>Writes a type as a `.type` file (real path).</summary>
-		public bool SaveTypeToFile( EntityType type, string realPath )
-		{
-			TextBlock root = new TextBlock();
-			TextBlock block = root.AddChild( type.Name );
-			block.SetAttribute( "class", type.ClassInfo.Name );
-			if( !type.Save( block ) )
-				return false;
-			File.WriteAllText( realPath, root.DumpToString() );
-			return true;
 		}
 
 		EntityType LoadTypeFromRealFile( string realPath )
@@ -183,27 +163,6 @@ namespace Engine.EntitySystem
 			return type;
 		}
 
-		// Type name -> real path of every `.type` file under the data directory (file name without extension,
-		// or the name of the file's first block).
-		Dictionary<string, string> GetTypeFiles()
-		{
-			string directory = VirtualFileSystem.ResourceDirectoryPath;
-			if( typeFiles != null && typeFilesDirectory == directory )
-				return typeFiles;
-			typeFiles = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
-			typeFilesDirectory = directory;
-			if( Directory.Exists( directory ) )
-			{
-				foreach( string path in Directory.GetFiles( directory, "*.type", SearchOption.AllDirectories ) )
-				{
-					TextBlock root = TextBlockUtils.LoadFromRealFile( path );
-					if( root != null && root.Children.Count != 0 )
-						typeFiles[ root.Children[ 0 ].Name ] = path;
-				}
-			}
-			return typeFiles;
-		}
-
 		// The type class of an entity class: `XType` for `X`, else that of the nearest base class.
 		static Type FindTypeClass( Type entityClass )
 		{
@@ -221,8 +180,8 @@ namespace Engine.EntitySystem
 			return FindClass( name, typeof( Entity ) );
 		}
 
-		// A class of that short (or full) name deriving from the base, in the loaded assemblies and in the
-		// assemblies referenced by the entry assembly.
+		// A class of that short (or full) name deriving from the base, in the loaded assemblies and in those
+		// beside the program.
 		static Type FindClass( string name, Type baseClass )
 		{
 			foreach( Assembly assembly in GetAssemblies() )
@@ -247,24 +206,21 @@ namespace Engine.EntitySystem
 
 		static List<Assembly> GetAssemblies()
 		{
-			List<Assembly> assemblies = new List<Assembly>( AppDomain.CurrentDomain.GetAssemblies() );
-			Assembly entry = Assembly.GetEntryAssembly();
-			if( entry != null )
+			if( !assembliesBesideLoaded )
 			{
-				foreach( AssemblyName reference in entry.GetReferencedAssemblies() )
+				assembliesBesideLoaded = true;
+				foreach( string path in Directory.GetFiles( AppDomain.CurrentDomain.BaseDirectory, "*.dll" ) )
 				{
-					if( assemblies.Exists( delegate( Assembly a ) { return a.GetName().Name == reference.Name; } ) )
-						continue;
 					try
 					{
-						assemblies.Add( Assembly.Load( reference ) );
+						Assembly.Load( AssemblyName.GetAssemblyName( path ) );
 					}
 					catch( Exception )
 					{
 					}
 				}
 			}
-			return assemblies;
+			return new List<Assembly>( AppDomain.CurrentDomain.GetAssemblies() );
 		}
 	}
 }
