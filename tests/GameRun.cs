@@ -77,6 +77,17 @@ namespace Tests
 			return App.DumpScreen();
 		}
 
+		/// <summary>Whether the program has ended: its device reads no more commands.</summary>
+		public bool Ended
+		{
+			get
+			{
+				StringReader input = new StringReader( "wait 0" );
+				App.Run( input );
+				return input.Peek() != -1;
+			}
+		}
+
 		public void Dispose()
 		{
 			App.Destroy();

@@ -178,7 +178,7 @@ namespace Tests
 				run.Do( @"click EvolutionGameWindow\HOMenuWindow\HOMenu\Resume", "click 0.5 0.5", "key Delete", "wait 2.5" );
 				// Flex_2 dies of age at 2 s; Flex_1 was deleted.
 				Assert.Equal( 0, eFlex.GetCount() );
-				Assert.True( run.App.IsNeedExit );
+				Assert.True( run.Ended );
 			}
 		}
 

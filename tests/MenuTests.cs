@@ -232,10 +232,10 @@ namespace Tests
 			{
 				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "Exit", @"click HOMainMenuWindow\HOConfirmExitWindow\HOConfirmExit\Cancel" );
-				Assert.False( run.App.IsNeedExit );
+				Assert.False( run.Ended );
 				Assert.DoesNotContain( "HOConfirmExit", run.Screen() );
 				run.Do( "click " + Menu + "Exit", @"click HOMainMenuWindow\HOConfirmExitWindow\HOConfirmExit\OK", "wait 2" );
-				Assert.True( run.App.IsNeedExit );
+				Assert.True( run.Ended );
 			}
 		}
 

@@ -197,9 +197,9 @@ namespace Tests
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
 				run.Do( "console Survey", @"click HiddenObjectGameWindow\HOSurveyWindow\HOSurvey\" + button );
-				Assert.False( run.App.IsNeedExit );
+				Assert.False( run.Ended );
 				run.Do( "wait 1.1" );
-				Assert.True( run.App.IsNeedExit );
+				Assert.True( run.Ended );
 			}
 		}
 

@@ -125,11 +125,6 @@ namespace Engine
 			needExit = true;
 		}
 
-		public bool IsNeedExit
-		{
-			get { return needExit; }
-		}
-
 		/// <summary>Reads the config, loads the entity types, creates the control manager and calls OnCreate.</summary>
 		public bool Create()
 		{

@@ -44,7 +44,6 @@ namespace Engine.FileSystem
 				}
 				return resourceDirectoryPath;
 			}
-			set { resourceDirectoryPath = value; }
 		}
 
 		// GAME_USER_DIR, else "User" beside the executable; created when first asked for.
@@ -131,24 +130,6 @@ namespace Engine.FileSystem
 		{
 			string realPath = VirtualFileSystem.GetRealPathByVirtual( virtualPath );
 			return realPath != null && File.Exists( realPath );
-		}
-
-		public static string ReadAllText( string virtualPath )
-		{
-			return File.ReadAllText( GetExistingRealPath( virtualPath ) );
-		}
-
-		public static byte[] ReadAllBytes( string virtualPath )
-		{
-			return File.ReadAllBytes( GetExistingRealPath( virtualPath ) );
-		}
-
-		static string GetExistingRealPath( string virtualPath )
-		{
-			string realPath = VirtualFileSystem.GetRealPathByVirtual( virtualPath );
-			if( realPath == null || !File.Exists( realPath ) )
-				throw new FileNotFoundException( "Virtual file not found: " + virtualPath, virtualPath );
-			return realPath;
 		}
 	}
 }

@@ -59,16 +59,8 @@ namespace Engine
 
 	public class InputEvent
 	{
-		InputDevice device;
-
 		protected InputEvent( InputDevice device )
 		{
-			this.device = device;
-		}
-
-		public InputDevice Device
-		{
-			get { return device; }
 		}
 	}
 }

@@ -189,11 +189,6 @@ namespace Engine.MathEx
 			Y = y;
 		}
 
-		public Vec2 ToVec2()
-		{
-			return new Vec2( X, Y );
-		}
-
 		public static bool operator ==( Vec2i a, Vec2i b ) { return a.X == b.X && a.Y == b.Y; }
 		public static bool operator !=( Vec2i a, Vec2i b ) { return !( a == b ); }
 
@@ -667,11 +662,6 @@ namespace Engine.MathEx
 			this.value = value;
 		}
 
-		public Radian InRadians()
-		{
-			return new Radian( MathFunctions.DegToRad( value ) );
-		}
-
 		public static implicit operator Degree( float value ) { return new Degree( value ); }
 		public static implicit operator float( Degree d ) { return d.value; }
 
@@ -700,49 +690,6 @@ namespace Engine.MathEx
 		public static Degree Parse( string text )
 		{
 			return new Degree( MathText.ParseFloats( text, 1, 1, "Degree" )[ 0 ] );
-		}
-	}
-
-	// An angle in radians; converts implicitly to and from float.
-	[TypeConverter( typeof( MathExTypeConverter ) )]
-	public struct Radian
-	{
-		float value;
-
-		public Radian( float value )
-		{
-			this.value = value;
-		}
-
-		public Degree InDegrees()
-		{
-			return new Degree( MathFunctions.RadToDeg( value ) );
-		}
-
-		public static implicit operator Radian( float value ) { return new Radian( value ); }
-		public static implicit operator float( Radian r ) { return r.value; }
-
-		public static bool operator ==( Radian a, Radian b ) { return a.value == b.value; }
-		public static bool operator !=( Radian a, Radian b ) { return a.value != b.value; }
-
-		public override bool Equals( object obj )
-		{
-			return obj is Radian && this == (Radian)obj;
-		}
-
-		public override int GetHashCode()
-		{
-			return MathText.Hash( value );
-		}
-
-		public override string ToString()
-		{
-			return value.ToString( CultureInfo.InvariantCulture );
-		}
-
-		public static Radian Parse( string text )
-		{
-			return new Radian( MathText.ParseFloats( text, 1, 1, "Radian" )[ 0 ] );
 		}
 	}
 
@@ -858,11 +805,6 @@ namespace Engine.MathEx
 				new Vec3( 1 - 2 * ( yy + zz ), 2 * ( xy + wz ), 2 * ( xz - wy ) ),
 				new Vec3( 2 * ( xy - wz ), 1 - 2 * ( xx + zz ), 2 * ( yz + wx ) ),
 				new Vec3( 2 * ( xz + wy ), 2 * ( yz - wx ), 1 - 2 * ( xx + yy ) ) );
-		}
-
-		public Vec3 GetForward()
-		{
-			return this * Vec3.XAxis;
 		}
 
 		public Vec3 GetUp()
@@ -1054,11 +996,6 @@ namespace Engine.MathEx
 		public static float DegToRad( float degrees )
 		{
 			return degrees * PI / 180.0f;
-		}
-
-		public static float RadToDeg( float radians )
-		{
-			return radians * 180.0f / PI;
 		}
 	}
 

@@ -39,24 +39,17 @@ namespace Engine.SoundSystem
 	public class Sound
 	{
 		string name;
-		SoundMode mode;
 		float length;
 
-		internal Sound( string name, SoundMode mode, float length )
+		internal Sound( string name, float length )
 		{
 			this.name = name;
-			this.mode = mode;
 			this.length = length;
 		}
 
 		public string Name
 		{
 			get { return name; }
-		}
-
-		public SoundMode Mode
-		{
-			get { return mode; }
 		}
 
 		/// <summary>Length in seconds; 0 when the format is not known.</summary>
@@ -101,7 +94,7 @@ namespace Engine.SoundSystem
 			catch( IOException )
 			{
 			}
-			return new Sound( fileName, mode, length );
+			return new Sound( fileName, length );
 		}
 
 		static int LittleEndian32( byte[] d, int i )

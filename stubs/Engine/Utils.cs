@@ -101,12 +101,6 @@ namespace Engine.Utils
 			return child;
 		}
 
-		public void DeleteChild( TextBlock child )
-		{
-			if( children.Remove( child ) )
-				child.parent = null;
-		}
-
 		// First child with this name (ordinal comparison), or null.
 		public TextBlock FindChild( string name )
 		{

@@ -11,30 +11,16 @@ namespace GameCommon
 		{
 			public delegate void Method( string arguments );
 
-			readonly string name;
 			readonly Method handler;
-			readonly string description;
 
-			public Command( string name, Method handler, string description )
+			public Command( Method handler )
 			{
-				this.name = name;
 				this.handler = handler;
-				this.description = description;
-			}
-
-			public string Name
-			{
-				get { return name; }
 			}
 
 			public Method Handler
 			{
 				get { return handler; }
-			}
-
-			public string Description
-			{
-				get { return description; }
 			}
 		}
 
@@ -55,7 +41,7 @@ namespace GameCommon
 
 		public void AddCommand( string name, Command.Method handler, string description )
 		{
-			commands[ name ] = new Command( name, handler, description );
+			commands[ name ] = new Command( handler );
 		}
 
 		// Unknown names are ignored.

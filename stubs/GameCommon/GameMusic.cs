@@ -19,22 +19,10 @@ namespace GameCommon
 
 		static readonly ChannelGroup musicChannelGroup = new ChannelGroup();
 		static string currentMusicFile;
-		static bool currentMusicLoop;
 
 		public static ChannelGroup MusicChannelGroup
 		{
 			get { return musicChannelGroup; }
-		}
-
-		// Virtual path of the track playing now, or null.
-		public static string CurrentMusicFile
-		{
-			get { return currentMusicFile; }
-		}
-
-		public static bool CurrentMusicLoop
-		{
-			get { return currentMusicLoop; }
 		}
 
 		// Starts a track; asking again for the track already playing keeps it going.
@@ -43,7 +31,6 @@ namespace GameCommon
 			if( currentMusicFile != null && string.Equals( currentMusicFile, fileName, StringComparison.OrdinalIgnoreCase ) )
 				return;
 			currentMusicFile = fileName;
-			currentMusicLoop = loop;
 			Console.WriteLine( "Music: " + fileName + ( loop ? " (loop)" : "" ) );
 		}
 	}

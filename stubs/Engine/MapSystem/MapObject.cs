@@ -216,24 +216,6 @@ namespace Engine.MapSystem
 			set { visible = value; }
 		}
 
-		public Vec3 PositionOffset
-		{
-			get { return positionOffset; }
-			set { positionOffset = value; }
-		}
-
-		public Quat RotationOffset
-		{
-			get { return rotationOffset; }
-			set { rotationOffset = value; }
-		}
-
-		public Vec3 ScaleOffset
-		{
-			get { return scaleOffset; }
-			set { scaleOffset = value; }
-		}
-
 		static Vec3 Multiply( Vec3 a, Vec3 b )
 		{
 			return new Vec3( a.X * b.X, a.Y * b.Y, a.Z * b.Z );
@@ -296,12 +278,6 @@ namespace Engine.MapSystem
 		internal override string BlockName
 		{
 			get { return "attachedParticle"; }
-		}
-
-		public string ParticleName
-		{
-			get { return particleName; }
-			set { particleName = value; }
 		}
 
 		/// <summary>The particle system's node (UserData = the owner; bounds = the attached box). Not in scene queries.</summary>

@@ -176,15 +176,6 @@ namespace Engine.UISystem
 
 	public class VideoBox : Control
 	{
-		string fileName = "";
-
-		/// <summary>Virtual path of the video (from the layout); not played headless.</summary>
-		public string FileName
-		{
-			get { return fileName; }
-			set { fileName = value ?? ""; }
-		}
-
 		/// <summary>Seconds since the control was attached.</summary>
 		public float CurrentTime
 		{
