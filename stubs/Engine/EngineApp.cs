@@ -1,7 +1,8 @@
 // Stand-in for the absent engine's application class (namespace Engine), headless.
 // The frame loop runs a fixed time step; standard input is the mouse and keyboard (one command a line, each
-// followed by one frame), and the `screen` command prints the visible controls as text. Values of static
-// properties and fields marked [Config] are read from and written to Engine.config in the user directory.
+// followed by one frame), and the `screen` command prints the visible controls and the texts drawn as text.
+// Values of static properties and fields marked [Config] are read from and written to Engine.config in the user
+// directory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -124,15 +125,11 @@ namespace Engine
 			needExit = true;
 		}
 
-		public bool IsNeedExit
-		{
-			get { return needExit; }
-		}
-
-		/// <summary>Creates the control manager, reads the config and calls OnCreate.</summary>
+		/// <summary>Reads the config, loads the entity types, creates the control manager and calls OnCreate.</summary>
 		public bool Create()
 		{
 			LoadConfig();
+			EntitySystem.EntityTypes.Instance.LoadTypeFiles();
 			controlManager = new ControlManager();
 			return OnCreate();
 		}
@@ -167,6 +164,8 @@ namespace Engine
 			if( EntitySystem.World.Instance != null && EntitySystem.EntitySystemWorld.Instance.Simulation )
 				EntitySystem.EntitySystemWorld.Instance.Tick();
 			controlManager.DoTick( delta );
+			TextureManager.Instance.UpdateRenderTargets();
+			guiRenderer.Texts.Clear();
 			controlManager.DoRender( guiRenderer );
 			mouseDelta = Vec2.Zero;
 		}
@@ -271,6 +270,9 @@ namespace Engine
 				break;
 			case "up":
 				DoMouseUp( ParseButton( words, 0 ) );
+				break;
+			case "wheel":
+				controlManager.DoMouseWheel( int.Parse( args, CultureInfo.InvariantCulture ) );
 				break;
 			case "click":
 				Click( args );
@@ -382,13 +384,18 @@ namespace Engine
 		}
 
 		/// <summary>The visible controls as an indented tree: type, name, text, screen rectangle and state (disabled,
-		/// a CheckBox checked, a ScrollBar's value, a Button active).</summary>
+		/// a CheckBox checked, a ScrollBar's value, a Button active); then the texts drawn in the last frame.</summary>
 		public string DumpScreen()
 		{
 			StringWriter writer = new StringWriter();
 			writer.WriteLine( "--- screen ---" );
 			foreach( Control control in controlManager.Controls )
 				DumpControl( writer, control, 0 );
+			foreach( KeyValuePair<string, Vec2> text in guiRenderer.Texts )
+			{
+				writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "Text \"{0}\" [{1:0.###} {2:0.###}]",
+					text.Key.Replace( "\n", "\\n" ), text.Value.X, text.Value.Y ) );
+			}
 			writer.WriteLine( "--- end ---" );
 			return writer.ToString();
 		}
