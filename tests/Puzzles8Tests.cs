@@ -186,13 +186,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ZamokMissUnlocksAndStopsTheRings()
+		public void ZamokMissShowsTheErrorAndUnlocksAndStopsTheRings()
 		{
 			using( Level level = new Level() )
 			{
 				level.Do( "ZamokPuzzle", "console ZamokPuzzle ZamokPuzzle.gui|wait 1|click {W}\\start|wait 1.6|click {W}\\ok|wait 0.1" );
 				Assert.True( level.Get( "ZamokPuzzle", "hand1" ).Visible );
+				Assert.False( level.Get( "ZamokPuzzle", "Error" ).Visible );
 				level.Do( "ZamokPuzzle", "click {W}\\ok|wait 1" );
+				Assert.True( level.Get( "ZamokPuzzle", "Error" ).Visible );
+				Assert.False( level.Get( "ZamokPuzzle", "Info" ).Visible );
 				Assert.True( level.Get( "ZamokPuzzle", "hand0" ).Visible );
 				Assert.False( level.Get( "ZamokPuzzle", "hand1" ).Visible );
 				Assert.DoesNotContain( "OnDialogClosed", level.Log );

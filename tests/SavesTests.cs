@@ -99,7 +99,11 @@ namespace Tests
 		{
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
-				run.Do( Ball, Menu, PauseMenu + "Exit" );
+				run.Do( Ball, Menu );
+				// The one "Exit to main menu" the player sees is the wired button.
+				Assert.Contains( "Button Exit \"Exit to main menu\"", run.Screen() );
+				Assert.DoesNotContain( "Button ExitToMainMenu", run.Screen() );
+				run.Do( PauseMenu + "Exit" );
 				Assert.True( GameEngineApp.Instance.AutoSave );
 				Assert.Null( GameMap.Instance );
 				Assert.Contains( "Button Continue", run.Screen() );
