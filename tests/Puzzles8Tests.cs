@@ -169,14 +169,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MusicWrongNoteOffersResetWhichReopens()
+		public void MusicStartPlaysTheTuneAndAWrongNoteOffersResetWhichReopens()
 		{
 			using( Level level = new Level() )
 			{
 				level.Do( "MusicPuzzle", "console MusicPuzzle MusicPuzzle.gui|wait 1|click {W}\\Note2|wait 0.1" );
 				Assert.False( level.Get( "MusicPuzzle", "ResetButton" ).Visible );
-				level.Do( "MusicPuzzle", "click {W}\\Start|click {W}\\Note1|wait 1" );
+				// The tune (2 s of the Start sound) lights Note2 first; Start stays off until it ends.
+				level.Do( "MusicPuzzle", "click {W}\\Start|wait 0.1" );
+				Assert.False( level.Get( "MusicPuzzle", "Start" ).Enable );
+				Assert.False( ( (Button)level.Get( "MusicPuzzle", "Note2" ) ).DefaultControl.Visible );
+				level.Do( "MusicPuzzle", "click {W}\\Note1|wait 1" );
 				Assert.True( level.Get( "MusicPuzzle", "ResetButton" ).Visible );
+				level.Do( "MusicPuzzle", "wait 1" );
+				Assert.True( level.Get( "MusicPuzzle", "Start" ).Enable );
 				Control first = level.Get( "MusicPuzzle" );
 				level.Do( "MusicPuzzle", "click {W}\\ResetButton\\ResetButton|wait 0.5" );
 				Assert.NotNull( level.Get( "MusicPuzzle" ) );
