@@ -39,7 +39,11 @@ namespace Tests
 				Assert.False( run.App.Cheats );
 				run.Do( @"click Shift+HOMainMenuWindow\HOMainMenu\Cheat" );
 				Assert.Contains( "Button Cheat [0.97 0.97 1 1] active", run.Screen() );
-				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5", "key F2" );
+				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5" );
+				// D in a puzzle adds 120 stars to its Background.
+				run.Do( "console ZamokPuzzle ZamokPuzzle.gui", "wait 1", "key D" );
+				Assert.Equal( 120, run.App.FindControl( @"HiddenObjectGameWindow\ZamokPuzzle\ZamokPuzzle\Background" ).Controls.Count );
+				run.Do( "key Escape", "key F2" );
 				Assert.NotNull( run.App.FindControl( @"HiddenObjectGameWindow\HOSurveyWindow" ) );
 			}
 			using( GameRun run = GameRun.StartLevel() )
