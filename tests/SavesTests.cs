@@ -59,6 +59,7 @@ namespace Tests
 				Assert.Equal( "Slot1.world", first.SaveFile );
 				Assert.True( File.Exists( first.SaveFileFullPath ) );
 
+				// The test levels bring no preview: the slot shows Data's placeholder for Level2.
 				run.Do( "wait 1", Menu, PauseMenu + "Save" );
 				Assert.Contains( "Button Slot1 \"50%, " + first.LevelInfo + "\\n\rLevel2\"", run.Screen() );
 				run.Do( SaveWindow + @"HOSaveLevel\Slot1", SaveWindow + @"HOConfirmSaveWindow\HOConfirmSave\Cancel" );
