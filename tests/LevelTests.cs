@@ -59,19 +59,19 @@ namespace Tests
 			using( GameRun run = GameRun.StartLevel() )
 			{
 				Assert.Contains( "Control HUD", run.Screen() );
-				Assert.Contains( "Control Progress [0.55 0.9 0.55 0.96]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0 0.489]", run.Screen() );
 
 				run.Do( "click " + At( "Key" ), "wait 2" );
 				Assert.True( ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Collected );
 				Assert.Equal( 100, GameMap.Instance.ProgressCurrent );
-				Assert.Contains( "Control Progress [0.55 0.9 0.648 0.96]", run.Screen() );
-				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.742 0.826 0.805 0.843]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0.1 0.489]", run.Screen() );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.02 0.521 0.084 0.604]", run.Screen() );
 				Assert.Equal( "Open the cup", Note( "Cup" ).text );
 
 				// Clicking the cup with empty hands does nothing; dragging the key onto it opens it.
 				run.Do( "click " + At( "Cup" ) );
 				Assert.Equal( 100, GameMap.Instance.ProgressCurrent );
-				run.Do( "click 0.77 0.835", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
+				run.Do( "click 0.05 0.56", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
 				Assert.Equal( 200, GameMap.Instance.ProgressCurrent );
 				Assert.Equal( "none", GameMap.Instance.Cursor );
 				Assert.True( Note( "Cup" ).strikeout );
@@ -93,7 +93,7 @@ namespace Tests
 				run.Do( "click " + Hud + @"Panel\Help" );
 				HOHelp hint = ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Help;
 				Assert.NotNull( hint );
-				Assert.Contains( "Button Help \"Help\" [0.01 0.91 0.09 0.98] disabled", run.Screen() );
+				Assert.Contains( "Button Help \"Help\" [0.01 0.1 0.095 0.16] disabled", run.Screen() );
 				Assert.Contains( "Control HelpFade", run.Screen() );
 
 				run.Do( "click " + Hud + @"Panel\Help" );
@@ -103,7 +103,7 @@ namespace Tests
 				run.Do( "wait 21" );
 				Assert.Equal( GameMap._HelpStatus.Disable, GameMap.Instance.HelpStatus );
 				Assert.DoesNotContain( "HelpFade", run.Screen() );
-				Assert.DoesNotContain( "Help\" [0.01 0.91 0.09 0.98] disabled", run.Screen() );
+				Assert.DoesNotContain( "Help\" [0.01 0.1 0.095 0.16] disabled", run.Screen() );
 			}
 		}
 
@@ -113,9 +113,13 @@ namespace Tests
 			using( GameRun run = GameRun.StartLevel() )
 			{
 				Vec3 start = RendererWorld.Instance.DefaultCamera.Position;
-				run.Do( "click " + Hud + @"Zoom\ZoomIn", "wait 1" );
+				// The zoom aims at the pointer: the key under it stays there, and a click there finds it.
+				string key = At( "Key" );
+				run.Do( "click " + Hud + @"Zoom\ZoomIn", "mouse " + key, "wait 1" );
 				Assert.Contains( "Button ZoomOut", run.Screen() );
 				Assert.NotEqual( start, RendererWorld.Instance.DefaultCamera.Position );
+				run.Do( "click " + key, "wait 2" );
+				Assert.True( ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Collected );
 				run.Do( "click " + Hud + @"Zoom\ZoomOut", "wait 1" );
 				Assert.Contains( "Button ZoomIn", run.Screen() );
 				Assert.Equal( start, RendererWorld.Instance.DefaultCamera.Position );
@@ -123,7 +127,7 @@ namespace Tests
 				// Each button press stops at the next curve point.
 				run.Do( "click " + Hud + @"Camera\Right", "wait 1" );
 				Assert.Equal( 1, GameMap.Instance.CurrentCameraCurveTime );
-				Assert.Equal( new Vec3( -10, 4, 1 ), RendererWorld.Instance.DefaultCamera.Position );
+				Assert.Equal( new Vec3( -30, 4, 1 ), RendererWorld.Instance.DefaultCamera.Position );
 				run.Do( "click " + Hud + @"Camera\Left", "wait 1" );
 				Assert.Equal( 0, GameMap.Instance.CurrentCameraCurveTime );
 				run.Do( "click " + Hud + @"Camera\Right", "wait 1", "click " + Hud + @"Camera\Default", "wait 1" );
@@ -143,7 +147,19 @@ namespace Tests
 
 				run.Do( "click 0.5 0.3", "wait 1" );
 				Assert.DoesNotContain( "Control Dialog", run.Screen() );
-				Assert.DoesNotContain( "Avatar [0.2 0.82 0.3 0.98] disabled", run.Screen() );
+				Assert.DoesNotContain( "Avatar [0.02 0.18 0.18 0.38] disabled", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void CounterShowsItsDigitPicture()
+		{
+			using( GameRun run = GameRun.StartLevel() )
+			{
+				GameMap.Instance.AddScreenMessage( "counter_add:Keys, 40, 300, 3" );
+				run.Do( "wait 1" );
+				Assert.Equal( @"Gui\MyGUI\Pics\Digit3.png", run.App.FindControl( Hud + @"Panel\Keys" ).BackTexture.Name );
+				Assert.Contains( "PicItem Keys \"Digit3.png\" [0.04 0.391 0.064 0.432]", run.Screen() );
 			}
 		}
 
@@ -202,7 +218,7 @@ namespace Tests
 				Assert.True( key.Collected && !key.Visible );
 				Assert.Equal( "Open the cup", Note( "Cup" ).text );
 				Assert.Contains( "InvertoryItem Key.png", run.Screen() );
-				Assert.Contains( "Control Progress [0.55 0.9 0.648 0.96]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0.1 0.489]", run.Screen() );
 			}
 		}
 
