@@ -40,7 +40,7 @@ namespace Tests
 
 				// Rows of the list from its top: Alice, Bob.
 				run.Do( "click " + Menu + "SelectProfile", "click 0.4 0.25", "click " + select + @"ProfileSelect\OK" );
-				Assert.Contains( "Control ProfileName \"Alice\"", run.Screen() );
+				Assert.Contains( "MenuTextBox ProfileName \"Alice\"", run.Screen() );
 
 				run.Do( "click " + Menu + "SelectProfile", "click " + select + @"ProfileSelect\RenameProfile" );
 				run.Do( "key Back", "key Back", "key Back", "key Back", "key Back", "type Carol", "key Return" );
@@ -50,7 +50,7 @@ namespace Tests
 					"click " + select + @"ProfileSelect\Cancel" );
 				Assert.Equal( new[] { "Bob" }, HOUserProfileManager.Instance.UserProfiles );
 				Assert.Equal( 1, ProfileFiles( run ) );
-				Assert.Contains( "Control ProfileName \"Bob\"", run.Screen() );
+				Assert.Contains( "MenuTextBox ProfileName \"Bob\"", run.Screen() );
 			}
 		}
 
@@ -112,7 +112,7 @@ namespace Tests
 			{
 				Assert.Equal( new[] { "Alice", "Bob" }, HOUserProfileManager.Instance.UserProfiles );
 				Assert.Equal( "Bob", GameEngineApp.CurrentProfileName );
-				Assert.Contains( "Control ProfileName \"Bob\"", run.Screen() );
+				Assert.Contains( "MenuTextBox ProfileName \"Bob\"", run.Screen() );
 			}
 		}
 
@@ -123,7 +123,9 @@ namespace Tests
 			using( GameRun run = new GameRun() )
 			{
 				run.AddFirstProfile( "Alice" );
-				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click 0.55 0.27", "click " + Options + "ScreenResolution",
+				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click 0.55 0.27" );
+				Assert.Contains( "ScrollBarEx SoundVolume [0.5 0.185 0.725 0.227] value 0.444", run.Screen() );
+				run.Do( "click " + Options + "ScreenResolution",
 					"click " + Options + "FullScreen", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Ok" );
 				userDirectory = run.UserDirectory;
 			}
@@ -173,7 +175,7 @@ namespace Tests
 			{
 				run.AddFirstProfile( "Alice" );
 				run.Do( "click " + Menu + "Help" );
-				Assert.Contains( "Button ExitButton", run.Screen() );
+				Assert.Contains( "ExtraTextBox HelpText \"Find the objects", run.Screen() );
 				run.Do( close );
 				Assert.DoesNotContain( "HOHelpWindow", run.Screen() );
 			}

@@ -218,6 +218,7 @@ namespace Tests
 				{
 					StopArrow( level, R, inZone, true );
 					Assert.True( level.Get( R, "Bubble" + bubble ).Visible );
+					Assert.IsType<Game.Bubble>( level.Get( R, "Bubble" + bubble ) );
 					Assert.False( level.Get( R, "Finish" + bubble ).Visible );
 				}
 				Assert.True( level.Get( R, @"Quest\Try" ).Visible );

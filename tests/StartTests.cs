@@ -19,7 +19,7 @@ namespace Tests
 				run.AddFirstProfile( "Alice" );
 
 				Assert.Equal( "Alice", HOUserProfileManager.CurrentUserName );
-				Assert.Contains( "Control ProfileName \"Alice\"", run.Screen() );
+				Assert.Contains( "MenuTextBox ProfileName \"Alice\"", run.Screen() );
 				Assert.DoesNotContain( "EditBox Edit", run.Screen() );
 				Assert.Single( Directory.GetFiles( Path.Combine( run.UserDirectory, "UserProfiles" ), "user.info", SearchOption.AllDirectories ) );
 			}
