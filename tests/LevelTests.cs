@@ -40,7 +40,10 @@ namespace Tests
 				Assert.Contains( "Button Cheat [0.97 0.97 1 1] active", run.Screen() );
 				run.Do( @"click HOMainMenuWindow\HOMainMenu\NewGame", "click 0.5 0.5", "click 0.3 0.5", "key Q" );
 				Assert.Contains( "Text \"object : Key   helpIndex : 1\"", run.Screen() );
-				run.Do( "key F2" );
+				// D in a puzzle adds 120 stars to its Background.
+				run.Do( "console ZamokPuzzle ZamokPuzzle.gui", "wait 1", "key D" );
+				Assert.Equal( 120, run.App.FindControl( @"HiddenObjectGameWindow\ZamokPuzzle\ZamokPuzzle\Background" ).Controls.Count );
+				run.Do( "key Escape", "key F2" );
 				Assert.NotNull( run.App.FindControl( @"HiddenObjectGameWindow\HOSurveyWindow" ) );
 			}
 			using( GameRun run = GameRun.StartLevel() )
@@ -56,25 +59,25 @@ namespace Tests
 			using( GameRun run = GameRun.StartLevel() )
 			{
 				Assert.Contains( "Control HUD", run.Screen() );
-				Assert.Contains( "Control Progress [0.55 0.9 0.55 0.96]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0 0.489]", run.Screen() );
 
 				run.Do( "click " + At( "Key" ), "wait 2" );
 				Assert.True( ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Collected );
 				Assert.Equal( 100, GameMap.Instance.ProgressCurrent );
-				Assert.Contains( "Control Progress [0.55 0.9 0.648 0.96]", run.Screen() );
-				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.742 0.826 0.805 0.843]", run.Screen() );
-				Assert.Contains( "Text \"Open the cup\" [0.02 0.05]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0.1 0.489]", run.Screen() );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.02 0.521 0.084 0.604]", run.Screen() );
+				Assert.Contains( "Text \"Open the cup\" [0.22 0.05]", run.Screen() );
 
 				// The key taken up sits under the pointer; a click on it over its slot puts it back.
-				run.Do( "click 0.77 0.835", "mouse 0.4 0.3" );
-				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.369 0.292 0.431 0.308]", run.Screen() );
-				run.Do( "mouse 0.77 0.835", "click 0.77 0.835", "wait 0.1", "mouse 0.4 0.3" );
-				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.742 0.826 0.805 0.843]", run.Screen() );
+				run.Do( "click 0.05 0.56", "mouse 0.4 0.3" );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.368 0.258 0.432 0.342]", run.Screen() );
+				run.Do( "mouse 0.05 0.56", "click 0.05 0.56", "wait 0.1", "mouse 0.4 0.3" );
+				Assert.Contains( "InvertoryItem Key.png \"Key.png\" [0.02 0.521 0.084 0.604]", run.Screen() );
 
 				// Clicking the cup with empty hands does nothing; dragging the key onto it opens it.
 				run.Do( "click " + At( "Cup" ) );
 				Assert.Equal( 100, GameMap.Instance.ProgressCurrent );
-				run.Do( "click 0.77 0.835", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
+				run.Do( "click 0.05 0.56", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
 				Assert.Equal( 200, GameMap.Instance.ProgressCurrent );
 				Assert.Equal( "none", GameMap.Instance.Cursor );
 				Assert.True( Note( "Cup" ).strikeout );
@@ -96,7 +99,7 @@ namespace Tests
 				run.Do( "click " + Hud + @"Panel\Help" );
 				HOHelp hint = ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Help;
 				Assert.NotNull( hint );
-				Assert.Contains( "Button Help \"Help\" [0.01 0.91 0.09 0.98] disabled", run.Screen() );
+				Assert.Contains( "Button Help \"Help\" [0.01 0.1 0.095 0.16] disabled", run.Screen() );
 				Assert.Contains( "Control HelpFade", run.Screen() );
 
 				run.Do( "click " + Hud + @"Panel\Help" );
@@ -106,7 +109,7 @@ namespace Tests
 				run.Do( "wait 21" );
 				Assert.Equal( GameMap._HelpStatus.Disable, GameMap.Instance.HelpStatus );
 				Assert.DoesNotContain( "HelpFade", run.Screen() );
-				Assert.DoesNotContain( "Help\" [0.01 0.91 0.09 0.98] disabled", run.Screen() );
+				Assert.DoesNotContain( "Help\" [0.01 0.1 0.095 0.16] disabled", run.Screen() );
 			}
 		}
 
@@ -116,9 +119,13 @@ namespace Tests
 			using( GameRun run = GameRun.StartLevel() )
 			{
 				Vec3 start = RendererWorld.Instance.DefaultCamera.Position;
-				run.Do( "click " + Hud + @"Zoom\ZoomIn", "wait 1" );
+				// The zoom aims at the pointer: the key under it stays there, and a click there finds it.
+				string key = At( "Key" );
+				run.Do( "click " + Hud + @"Zoom\ZoomIn", "mouse " + key, "wait 1" );
 				Assert.Contains( "Button ZoomOut", run.Screen() );
 				Assert.NotEqual( start, RendererWorld.Instance.DefaultCamera.Position );
+				run.Do( "click " + key, "wait 2" );
+				Assert.True( ( (HOCollected)Entities.Instance.GetByName( "Key" ) ).Collected );
 				run.Do( "click " + Hud + @"Zoom\ZoomOut", "wait 1" );
 				Assert.Contains( "Button ZoomIn", run.Screen() );
 				Assert.Equal( start, RendererWorld.Instance.DefaultCamera.Position );
@@ -132,7 +139,7 @@ namespace Tests
 				// Each button press stops at the next curve point.
 				run.Do( "click " + Hud + @"Camera\Right", "wait 1" );
 				Assert.Equal( 1, GameMap.Instance.CurrentCameraCurveTime );
-				Assert.Equal( new Vec3( -10, 4, 1 ), RendererWorld.Instance.DefaultCamera.Position );
+				Assert.Equal( new Vec3( -30, 4, 1 ), RendererWorld.Instance.DefaultCamera.Position );
 				run.Do( "click " + Hud + @"Camera\Left", "wait 1" );
 				Assert.Equal( 0, GameMap.Instance.CurrentCameraCurveTime );
 				run.Do( "click " + Hud + @"Camera\Right", "wait 1", "click " + Hud + @"Camera\Default", "wait 1" );
@@ -155,7 +162,7 @@ namespace Tests
 		{
 			using( GameRun run = StartScript() )
 			{
-				run.Do( "click " + At( "Key" ), "wait 2", "click 0.85 0.835", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
+				run.Do( "click " + At( "Key" ), "wait 2", "click 0.13 0.56", "mouse " + At( "Cup" ), "down", "up", "wait 1" );
 				run.Do( "click " + Hud + @"Panel\Help" );
 				Assert.Null( ( (HOCollected)Entities.Instance.GetByName( "Cup" ) ).Help );
 				Assert.NotNull( ( (HOCollected)Entities.Instance.GetByName( "Letter" ) ).Help );
@@ -167,7 +174,7 @@ namespace Tests
 		{
 			using( GameRun run = StartScript() )
 			{
-				run.Do( "click " + At( "Letter" ), "wait 2", "click 0.77 0.835", "wait 0.1" );
+				run.Do( "click " + At( "Letter" ), "wait 2", "click 0.05 0.56", "wait 0.1" );
 				Assert.Equal( new Vec3( -10, 20, 1 ), RendererWorld.Instance.DefaultCamera.Position );
 				Assert.Contains( "GameMap: GetCameraPos = -10 20 1", run.Log );
 
@@ -204,7 +211,19 @@ namespace Tests
 
 				run.Do( "click 0.5 0.3", "wait 1" );
 				Assert.DoesNotContain( "Control Dialog", run.Screen() );
-				Assert.DoesNotContain( "Avatar [0.2 0.82 0.3 0.98] disabled", run.Screen() );
+				Assert.DoesNotContain( "Avatar [0.02 0.18 0.18 0.38] disabled", run.Screen() );
+			}
+		}
+
+		[Fact]
+		public void CounterShowsItsDigitPicture()
+		{
+			using( GameRun run = GameRun.StartLevel() )
+			{
+				GameMap.Instance.AddScreenMessage( "counter_add:Keys, 40, 300, 3" );
+				run.Do( "wait 1" );
+				Assert.Equal( @"Gui\MyGUI\Pics\Digit3.png", run.App.FindControl( Hud + @"Panel\Keys" ).BackTexture.Name );
+				Assert.Contains( "PicItem Keys \"Digit3.png\" [0.04 0.391 0.064 0.432]", run.Screen() );
 			}
 		}
 
@@ -263,7 +282,7 @@ namespace Tests
 				Assert.True( key.Collected && !key.Visible );
 				Assert.Equal( "Open the cup", Note( "Cup" ).text );
 				Assert.Contains( "InvertoryItem Key.png", run.Screen() );
-				Assert.Contains( "Control Progress [0.55 0.9 0.648 0.96]", run.Screen() );
+				Assert.Contains( "Control Progress [0 0.45 0.1 0.489]", run.Screen() );
 			}
 		}
 	}

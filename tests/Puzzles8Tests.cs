@@ -152,14 +152,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MusicWrongNoteOffersResetWhichReopens()
+		public void MusicStartPlaysTheTuneAndAWrongNoteOffersResetWhichReopens()
 		{
 			using( Level level = new Level() )
 			{
 				level.Do( "MusicPuzzle", "console MusicPuzzle MusicPuzzle.gui|wait 1|click {W}\\Note2|wait 0.1" );
 				Assert.False( level.Get( "MusicPuzzle", "ResetButton" ).Visible );
-				level.Do( "MusicPuzzle", "click {W}\\Start|click {W}\\Note1|wait 1" );
+				// The tune (2 s of the Start sound) lights Note2 first; Start stays off until it ends.
+				level.Do( "MusicPuzzle", "click {W}\\Start|wait 0.1" );
+				Assert.False( level.Get( "MusicPuzzle", "Start" ).Enable );
+				Assert.False( ( (Button)level.Get( "MusicPuzzle", "Note2" ) ).DefaultControl.Visible );
+				level.Do( "MusicPuzzle", "click {W}\\Note1|wait 1" );
 				Assert.True( level.Get( "MusicPuzzle", "ResetButton" ).Visible );
+				level.Do( "MusicPuzzle", "wait 1" );
+				Assert.True( level.Get( "MusicPuzzle", "Start" ).Enable );
 				Control first = level.Get( "MusicPuzzle" );
 				level.Do( "MusicPuzzle", "click {W}\\ResetButton\\ResetButton|wait 0.5" );
 				Assert.NotNull( level.Get( "MusicPuzzle" ) );
@@ -169,13 +175,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ZamokMissUnlocksAndStopsTheRings()
+		public void ZamokMissShowsTheErrorAndUnlocksAndStopsTheRings()
 		{
 			using( Level level = new Level() )
 			{
 				level.Do( "ZamokPuzzle", "console ZamokPuzzle ZamokPuzzle.gui|wait 1|click {W}\\start|wait 1.6|click {W}\\ok|wait 0.1" );
 				Assert.True( level.Get( "ZamokPuzzle", "hand1" ).Visible );
+				Assert.False( level.Get( "ZamokPuzzle", "Error" ).Visible );
 				level.Do( "ZamokPuzzle", "click {W}\\ok|wait 1" );
+				Assert.True( level.Get( "ZamokPuzzle", "Error" ).Visible );
+				Assert.False( level.Get( "ZamokPuzzle", "Info" ).Visible );
 				Assert.True( level.Get( "ZamokPuzzle", "hand0" ).Visible );
 				Assert.False( level.Get( "ZamokPuzzle", "hand1" ).Visible );
 				Assert.DoesNotContain( "OnDialogClosed", level.Log );

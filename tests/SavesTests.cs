@@ -59,6 +59,7 @@ namespace Tests
 				Assert.Equal( "Slot1.world", first.SaveFile );
 				Assert.True( File.Exists( first.SaveFileFullPath ) );
 
+				// The test levels bring no preview: the slot shows Data's placeholder for Level2.
 				run.Do( "wait 1", Menu, PauseMenu + "Save" );
 				Assert.Contains( "Button Slot1 \"50%, " + first.LevelInfo + "\\n\rLevel2\"", run.Screen() );
 				run.Do( SaveWindow + @"HOSaveLevel\Slot1", SaveWindow + @"HOConfirmSaveWindow\HOConfirmSave\Cancel" );
@@ -99,7 +100,11 @@ namespace Tests
 		{
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
-				run.Do( Ball, Menu, PauseMenu + "Exit" );
+				run.Do( Ball, Menu );
+				// The one "Exit to main menu" the player sees is the wired button.
+				Assert.Contains( "Button Exit \"Exit to main menu\"", run.Screen() );
+				Assert.DoesNotContain( "Button ExitToMainMenu", run.Screen() );
+				run.Do( PauseMenu + "Exit" );
 				Assert.True( GameEngineApp.Instance.AutoSave );
 				Assert.Null( GameMap.Instance );
 				Assert.Contains( "Button Continue", run.Screen() );
