@@ -2,7 +2,8 @@
 // (HOBase.Status) and the hint effect (HOHelp). A click on an object checks the item the player holds,
 // collects the object if it is collectable (it flies to the inventory slot and disappears), switches to
 // a sub-scene if one is named, and fires the level's "Click:<name>" event. An object that took its item
-// or ran its one-time click event has done its part and is disabled (Help and the cheat pass it by).
+// or ran its one-time click event has done its part and is disabled (Help and the cheat pass it by),
+// unless it switches a sub-scene, which each click enters again.
 // A dancer dances its "moves" after its action, one at a time, round and round; a move the player gives a
 // dancer that "copies" another is judged against the other's current move. Map example:
 //     HOCollected
@@ -226,7 +227,7 @@ namespace GameEntities
 					toggler.Toggle( true );
 			}
 
-			if( ( map.RaiseEvent( "Click:" + Name ) || tookItem ) && !map.CanRaise( "Click:" + Name ) )
+			if( ( map.RaiseEvent( "Click:" + Name ) || tookItem ) && !map.CanRaise( "Click:" + Name ) && toggleScene == "" )
 				enabled = false;
 		}
 

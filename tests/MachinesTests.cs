@@ -112,7 +112,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void PogrebExitAndSolvedShahtaSwitchTheCameraBack()
+		public void PogrebOpensAgainAfterItsEventAndExitAndSolvedShahtaSwitchTheCameraBack()
 		{
 			using( GameRun run = Load( "Machines" ) )
 			{
@@ -124,8 +124,11 @@ namespace Tests
 				run.Do( "click " + Hud + @"\ToggleExitDialog\ToggleExitDialog\Exit", "wait 1.5" );
 				Assert.Equal( home, camera.Position );
 				Assert.Contains( "Control Camera", run.Screen() );
-				// Escape leaves the cellar too.
-				run.Do( "click 0.37 0.5", "wait 1.5", "key Escape", "wait 1.5" );
+				// The door opens the cellar again, though its one-time click event ran; Escape leaves it too.
+				run.Do( "click 0.37 0.5", "wait 1.5" );
+				Assert.Equal( new Vec3( 50, 50, 5 ), camera.Position );
+				Assert.Equal( 5, GameMap.Instance.ProgressCurrent );
+				run.Do( "key Escape", "wait 1.5" );
 				Assert.Equal( home, camera.Position );
 
 				// The mine: a top view of the 6x6 sector; the cart dragged right to the edge (cell 23) leaves it.
@@ -136,7 +139,7 @@ namespace Tests
 				for( float x = 0.48f; x < 0.67f; x += 0.02f )
 					run.Do( "mouse " + x.ToString( System.Globalization.CultureInfo.InvariantCulture ) + " 0.478" );
 				run.Do( "up", "wait 2" );
-				Assert.Equal( 10, GameMap.Instance.ProgressCurrent );
+				Assert.Equal( 15, GameMap.Instance.ProgressCurrent );
 				Assert.Equal( home, camera.Position );
 				Assert.DoesNotContain( "ShahtaPuzzle", run.Screen() );
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Engine.MathEx;
 using Engine.UISystem;
@@ -284,6 +285,15 @@ namespace Tests
 				level.Do( root, "console cmd KartinaPuzzle|wait 0.1" );
 				Assert.Equal( 1, level.Get( root ).Parent.ColorMultiplier.Alpha );
 				Assert.Equal( 0, level.Get( root, "p1" ).ColorMultiplier.Alpha );
+				// Help shows its stars on the first spot still empty.
+				Action<string> helpShows = delegate( string spot )
+				{
+					level.Do( root, "click {W}\\Help" );
+					Vec2 at = level.Get( root ).Controls.OfType<EffectStar>().Last().GetScreenRectangle().GetCenter(), want = level.Get( root, spot ).GetScreenRectangle().GetCenter();
+					Assert.Equal( want.X, at.X, 3 );
+					Assert.Equal( want.Y, at.Y, 3 );
+				};
+				helpShows( "p1" );
 				// A piece on another spot is not taken; a right click puts it back.
 				level.Do( root, "click {W}\\p1_ico|click {W}\\p2|click 0.5 0.5 right" );
 				Assert.Equal( 0, level.Get( root, "p2" ).ColorMultiplier.Alpha );
@@ -291,6 +301,7 @@ namespace Tests
 				level.Do( root, "click {W}\\p1_ico|click {W}\\p1" );
 				Assert.Equal( 1, level.Get( root, "p1" ).ColorMultiplier.Alpha );
 				Assert.False( level.Get( root, "p1_ico" ).Visible );
+				helpShows( "p2" );
 			}
 		}
 
