@@ -214,6 +214,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TextBoxesWithoutAFontDrawWithTheDefaultFont()
+		{
+			using( GameRun run = new GameRun() )
+			{
+				ExtraTextBox help = new ExtraTextBox();
+				help.Text = "Find the objects";
+				MenuTextBox profile = new MenuTextBox();
+				profile.WordWrap = true;
+				profile.Text = "Alice\nBob";
+				run.App.ControlManager.Controls.Add( help );
+				run.App.ControlManager.Controls.Add( profile );
+				run.Do( "wait 0.1" );
+				Assert.Contains( "Text \"Find the objects\"", run.Screen() );
+				Assert.Contains( "Text \"Bob\"", run.Screen() );
+			}
+		}
+
+		[Fact]
 		public void AboutOpensFromPauseMenuAndCloses()
 		{
 			using( GameRun run = GameRun.StartLevel( false ) )

@@ -58,6 +58,11 @@ namespace Game
 		{
 			base.OnRenderUI( renderer );
 
+			// Font may be unset, so drawing falls back to the renderer's default font, as layout does.
+			Font font = this.font;
+			if( font == null )
+				font = renderer.DefaultFont;
+
 			Vec2 vPos = GetScreenPosition();
 
 			// Layout is built once and kept; changes to Text, Font or size do not rebuild it while
@@ -180,6 +185,7 @@ namespace Game
 					// Text gathered so far on the current line is discarded here and the rule
 					// takes its place.
 					curString = " ";
+					curStringWidth = 0;
 					MyString mystr = new MyString();
 					curString = curString.Replace( "\n", "" );
 					mystr.str = curString.Trim();

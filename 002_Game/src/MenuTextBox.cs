@@ -138,6 +138,10 @@ namespace Game
 				// alignment offset from above.
 				Vec2 pos = GetScreenPosition();
 				localPos = ScreenToLocal( pos );
+				// Font may be unset, so the line height comes from the renderer's default font.
+				Font font = this.font;
+				if( font == null )
+					font = renderer.DefaultFont;
 				// Empty entries are removed, so "\r\n" and blank lines produce no empty rows.
 				string[] strings = localizedText.Split( new string[] { "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries );
 
