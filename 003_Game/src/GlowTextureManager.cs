@@ -195,7 +195,7 @@ namespace Game
 		}
 		public void RemoveGlow( MapGeneralObject obj )
 		{
-			if( UnregisterGlowObject( obj ) )
+			if( obj != null && UnregisterGlowObject( obj ) )
 			{
 				ActivateGlowRender();
 			}
@@ -221,9 +221,9 @@ namespace Game
 		{
 			get
 			{
-				// Throws when objects are registered but the texture was never created, since
+				// Also null when objects are registered but the texture was never created, since
 				// listener is then null.
-				if( HasObjectsToGlow && listener.GlowRenderStage == GlowRenderStage.GlowRenderDisabled )
+				if( HasObjectsToGlow && listener != null && listener.GlowRenderStage == GlowRenderStage.GlowRenderDisabled )
 					return glowTexture;
 				return null;
 			}
