@@ -93,6 +93,11 @@ namespace Game
 			// The world can already be gone on detach, so values are cleared only while it exists.
 			if( World.Instance != null )
 			World.Instance.ClearAllCustomSerializationValues();
+			if (cameraTexture != null)
+			{
+				cameraTexture.Dispose();
+				rmCamera.Dispose();
+			}
 		}
 
 		public override void OnBeforeWorldSave()
@@ -110,6 +115,12 @@ namespace Game
 		{
 			//create buffered image, render texture for camera FollowTargetView
 			const int rtTextureSize = 16;
+			// A repeated call replaces the texture and camera of the previous one.
+			if (cameraTexture != null)
+			{
+				cameraTexture.Dispose();
+				rmCamera.Dispose();
+			}
 			// A 16 by 16 RGB texture used as a render target for the hidden wireframe camera
 			// below.
 			cameraTexture = TextureManager.Instance.Create(
@@ -162,18 +173,23 @@ namespace Game
 					{
 						//файл истории
 						String filename = "d:\\temp.txt";
-						FileStream fileStream = new FileStream(filename, FileMode.Append);
-						StreamWriter streamWriter = new StreamWriter(fileStream);
+						try
+						{
+							using (FileStream fileStream = new FileStream(filename, FileMode.Append))
+							using (StreamWriter streamWriter = new StreamWriter(fileStream))
+							{
+								// One tab-separated row of game time, tree count and flex count, e.g.
+								// "125.5\t40\t12"; FileMode.Append keeps the earlier rows.
+								string str = GameMap.Instance.Time + "\t" + eTree.GetCount() + "\t" + eFlex.GetCount();
 
-						// One tab-separated row of game time, tree count and flex count, e.g.
-						// "125.5\t40\t12"; FileMode.Append keeps the earlier rows.
-						string str = GameMap.Instance.Time + "\t" + eTree.GetCount() + "\t" + eFlex.GetCount();
-
-						streamWriter.WriteLine(str);
-
-						streamWriter.Close();
-						fileStream.Close();
-						this.AddScreenMessage("history saved");
+								streamWriter.WriteLine(str);
+							}
+							this.AddScreenMessage("history saved");
+						}
+						catch (Exception ex)
+						{
+							this.AddScreenMessage("history not saved: " + ex.Message);
+						}
 
 						return 30.0f;
 					}
@@ -253,7 +269,7 @@ namespace Game
 			if (e.Key == EKeys.R)
 			{
 				InitCameraViewFromTarget();
-				// Every press of R creates a new texture and camera, and the History control shows
+				// Every press of R replaces the texture and camera, and the History control shows
 				// that camera's image as its background.
 				this.hudControl.Controls["History"].BackTexture = this.cameraTexture;
 			}

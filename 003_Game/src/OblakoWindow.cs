@@ -124,15 +124,16 @@ namespace Game
                     {
                         b.Visible = true;
                         isRain = true;
-                        // After 5 the rain is hidden and isRain cleared. isRain only ever becomes
-                        // true inside this null-checked branch.
+                        // 5 s after the last press the rain is hidden and isRain cleared. isRain
+                        // only ever becomes true inside this null-checked branch.
+                        HOFunctorMgr.Instance.RemoveFunctor(b);
                         HOFunctorMgr.Instance.AddFunctor(5, (object arg) =>
                         {
                             b.Visible = false;
                             isRain = false;
                             return 0;
 
-                        }, null);  
+                        }, b);  
                     }
                 }
             }            

@@ -403,7 +403,7 @@ namespace Game
             // l6a/l6b/l6c ones.
             if ((names.Length == 1) && names[0].EndsWith("*"))
             {
-                string part = names[0].Substring(0, names[0].Length - 1);
+                string part = names[0].Substring(0, names[0].Length - 1).ToLower();
 
                 searchName1 = part + "vagonetka";
                 searchName2 = part + "sektor";
@@ -423,9 +423,8 @@ namespace Game
             // и ищим обЪект HOCollectedType с именем Sector. 
             ents.Add(World.Instance);
 
-            // This is a breadth-first walk over the whole entity tree from the world root. Name
-            // matching is case-insensitive on the entity's side only, so the search prefixes must
-            // be lowercase.
+            // This is a breadth-first walk over the whole entity tree from the world root. Names
+            // are lowercased before matching, and so are the search prefixes.
             while (ents.Count > 0)
             {
                 Entity ent = ents[0];
