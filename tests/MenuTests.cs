@@ -53,6 +53,12 @@ namespace Tests
 				Assert.Equal( new[] { "Bob" }, HOUserProfileManager.Instance.UserProfiles );
 				Assert.Equal( 1, ProfileFiles( run ) );
 				Assert.Contains( "MenuTextBox ProfileName \"Bob\"", run.Screen() );
+
+				// Renaming a profile that is not current (Bob, while Dave is) keeps Dave current.
+				run.Do( "click " + Menu + "SelectProfile", "click " + select + @"ProfileSelect\AddProfile", "type Dave", "key Return" );
+				run.Do( "click " + Menu + "SelectProfile", "click 0.4 0.25", "click " + select + @"ProfileSelect\RenameProfile", "type by", "key Return",
+					"click " + select + @"ProfileSelect\Cancel" );
+				Assert.Contains( "MenuTextBox ProfileName \"Dave\"", run.Screen() );
 			}
 		}
 
@@ -214,7 +220,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AboutOpensFromPauseMenuAndCloses()
+		public void AboutAndHelpOpenFromPauseMenuAndClose()
 		{
 			using( GameRun run = GameRun.StartLevel( false ) )
 			{
@@ -223,6 +229,10 @@ namespace Tests
 				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\AboutWindow\AboutWindow\Quit" );
 				Assert.DoesNotContain( "AboutWindow", run.Screen() );
 				Assert.Contains( "Button Resume", run.Screen() );
+
+				// Help closed by Space leaves the level paused under the menu.
+				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Help", "key Space" );
+				Assert.True( run.App.GetGameWindow<HiddenObjectGameWindow>().Pause );
 			}
 		}
 

@@ -8,6 +8,8 @@ namespace Game
 {
 	public class HOHelpWindow : Control
 	{
+		bool oldPause;
+
 		public HOHelpWindow()
 		{
 
@@ -32,6 +34,7 @@ namespace Game
 			HiddenObjectGameWindow hidGameWindow = GameEngineApp.Instance.GetGameWindow<HiddenObjectGameWindow>();
 			if (hidGameWindow != null)
 			{
+				oldPause = hidGameWindow.Pause;
 				hidGameWindow.Pause = true;
 			}
 
@@ -43,7 +46,7 @@ namespace Game
 
 		void ExitToMainMenu_Click(Button sender)
 		{
-			SetShouldDetach();
+			Click(null, 0);
 		}
 
 		protected override void OnDetach()
@@ -63,7 +66,7 @@ namespace Game
 			HiddenObjectGameWindow hidGameWindow = GameEngineApp.Instance.GetGameWindow<HiddenObjectGameWindow>();
 			if (hidGameWindow != null)
 			{
-				hidGameWindow.Pause = false;
+				hidGameWindow.Pause = oldPause;
 			}
 
 			SetShouldDetach();

@@ -197,9 +197,9 @@ namespace Game
 		{
 			Vec2i videoMode = EngineApp.Instance.VideoMode;
 
-			// With no selection, videoMode stays equal to the current mode and the method returns
-			// false.
-			if( comboBoxResolution.SelectedIndex != -1 )
+			// With no selection, or in multi-monitor mode (whose only item is the current size with a
+			// suffix), videoMode stays equal to the current mode and the method returns false.
+			if( comboBoxResolution.SelectedIndex != -1 && !EngineApp.Instance.MultiMonitorMode )
 			{
 				string str = ( string )comboBoxResolution.SelectedItem;
 				// E.g. "1024x768" becomes "1024 768" for Vec2i.Parse.

@@ -54,14 +54,16 @@ namespace Game
                 IEnumerator<SomeType> enumer1 = someTypes1.GetEnumerator();
                 IEnumerator<SomeType> enumer2 = someTypes2.GetEnumerator();
 
-                while (enumer1.MoveNext() && enumer2.MoveNext())
+                bool next1;
+                while ((next1 = enumer1.MoveNext()) && enumer2.MoveNext())
                 {
                     // Items are compared pairwise in enumeration order.
                     if (!enumer1.Current.Equals(enumer2.Current))
                         return false; 
                 }
 
-                return true;
+                // Equal only when both sequences ended together.
+                return !next1 && !enumer2.MoveNext();
             }
 
             return false;

@@ -35,8 +35,8 @@ namespace Game
                 }
 
                 HOUserProfileManager.Instance.ChangeUserName(oldName , ProfileName);
-                // The renamed profile becomes the current profile name.
-                GameEngineApp.CurrentProfileName = ProfileName;
+                // The current profile name follows the manager's current profile, renamed or not.
+                GameEngineApp.CurrentProfileName = HOUserProfileManager.CurrentUserName;
             }
 
             return true;

@@ -1195,8 +1195,7 @@ namespace Game
 
 		/// <summary>
 		/// Returns an existing profile of that name instead of creating a duplicate. The profile
-		/// becomes current in memory, but the flag is not written here and the previous profile
-		/// keeps its flag.
+		/// becomes current, and the flag moves to it from the previous profile on disk too.
 		/// </summary>
 		public HOUserProfile CreateUserProfile(string a_userName)
 		{
@@ -1216,8 +1215,14 @@ namespace Game
 				}
 				if (result != null)
 				{
+					if (_currentUserProfile != null)
+					{
+						_currentUserProfile.Current = false;
+						_currentUserProfile.SaveProfile();
+					}
 					_currentUserProfile = result;
 					_currentUserProfile.Current = true;
+					_currentUserProfile.SaveProfile();
 				}
 			}
 			return result;
@@ -1225,7 +1230,7 @@ namespace Game
 
 		/// <summary>
 		/// Names differing only in case count as the same and are refused. The dictionary keys
-		/// change only after the profile saves.
+		/// change only after the profile saves; if it cannot save, the old name stays.
 		/// </summary>
 		public bool ChangeUserName(string a_oldName, string a_newName)
 		{
@@ -1248,10 +1253,9 @@ namespace Game
 									_userProfiles[a_newName] = up;
 								}
 
+								return true;
 							}
-							// Returns true even when SaveProfile failed, and in that case the
-							// in-memory name has still changed.
-							return true;
+							up.Name = a_oldName;
 						}
 					}
 				}
@@ -1391,9 +1395,9 @@ namespace Game
 								}
 							}
 						}
-						// When no profile is flagged current, the last directory read is used,
-						// which may be null or a profile left out for having no name.
-						if (_currentUserProfile == null) _currentUserProfile = up;
+						// When no profile is flagged current, the last profile read is used.
+						if (_currentUserProfile == null)
+							foreach (HOUserProfile p in _userProfiles.Values) _currentUserProfile = p;
 					}
 				}
 			}
