@@ -255,7 +255,7 @@ namespace Tests
 
 				run.Do( "key Escape" );
 				Assert.Contains( "HOMenuWindow", run.Screen() );
-				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
+				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\ExitToMainMenu" );
 				Assert.Null( GameMap.Instance );
 				Assert.Contains( "Button Continue", run.Screen() );
 				Assert.Single( Directory.GetFiles( run.UserDirectory, "autosave.world", SearchOption.AllDirectories ) );

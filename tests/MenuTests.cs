@@ -251,6 +251,10 @@ namespace Tests
 				// Help closed by Space leaves the level paused under the menu.
 				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Help", "key Space" );
 				Assert.True( run.App.GetGameWindow<HiddenObjectGameWindow>().Pause );
+
+				// Exit ends the program from the pause menu.
+				run.Do( @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit", "wait 2" );
+				Assert.True( run.Ended );
 			}
 		}
 
@@ -292,7 +296,7 @@ namespace Tests
 		{
 			using( GameRun run = GameRun.StartLevel( false ) )
 			{
-				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
+				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\ExitToMainMenu" );
 				run.Do( "click " + Menu + "NewGame", @"click HOMainMenuWindow\HOConfirmNewGameWindow\HOConfirmNewGame\" + answer );
 				Assert.Equal( savesLeft, HOUserProfileManager.Instance.CurentUserProfile.Saves.Count );
 				Assert.Contains( "Control Newspaper", run.Screen() );
@@ -304,7 +308,7 @@ namespace Tests
 		{
 			using( GameRun run = GameRun.StartLevel( false ) )
 			{
-				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\Exit" );
+				run.Do( "key Escape", @"click HiddenObjectGameWindow\HOMenuWindow\HOMenu\ExitToMainMenu" );
 				Assert.Contains( "Button Continue", run.Screen() );
 				run.Do( "click " + Menu + "Continue", @"click HOMainMenuWindow\HOConfirmContinueWindow\HOConfirmContinue\OK" );
 				Assert.Contains( "Control HUD", run.Screen() );

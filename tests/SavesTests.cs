@@ -101,10 +101,7 @@ namespace Tests
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
 				run.Do( Ball, Menu );
-				// The one "Exit to main menu" the player sees is the wired button.
-				Assert.Contains( "Button Exit \"Exit to main menu\"", run.Screen() );
-				Assert.DoesNotContain( "Button ExitToMainMenu", run.Screen() );
-				run.Do( PauseMenu + "Exit" );
+				run.Do( PauseMenu + "ExitToMainMenu" );
 				Assert.True( GameEngineApp.Instance.AutoSave );
 				Assert.Null( GameMap.Instance );
 				Assert.Contains( "Button Continue", run.Screen() );
@@ -120,7 +117,7 @@ namespace Tests
 		{
 			using( GameRun run = StartLevel( "Level2" ) )
 			{
-				run.Do( Menu, PauseMenu + "Exit", @"click HOMainMenuWindow\HOMainMenu\Continue", @"click HOMainMenuWindow\HOConfirmContinueWindow\HOConfirmContinue\Cancel" );
+				run.Do( Menu, PauseMenu + "ExitToMainMenu", @"click HOMainMenuWindow\HOMainMenu\Continue", @"click HOMainMenuWindow\HOConfirmContinueWindow\HOConfirmContinue\Cancel" );
 				run.Do( @"click HOMainMenuWindow\HOMapWindow\Control\Load" );
 				Assert.Contains( "HOLoadWindow", run.Screen() );
 				run.Do( @"click HOMainMenuWindow\HOMapWindow\HOLoadWindow\HOLoadLevel\Quit", @"click HOMainMenuWindow\HOMapWindow\Control\Cancel" );

@@ -21,7 +21,8 @@ namespace Game
 			((Button)w.Controls["Help"]).Click += helpButton_Click;
 			((Button)w.Controls["Options"]).Click += optionsButton_Click;
 			((Button)w.Controls["About"]).Click += aboutButton_Click;
-			((Button)w.Controls["Exit"]).Click += exitToMainMenuButton_Click;
+			((Button)w.Controls["Exit"]).Click += exitButton_Click;
+			((Button)w.Controls["ExitToMainMenu"]).Click += exitToMainMenuButton_Click;
 
 			// Exit to main menu is disabled when no game window exists.
 			if (GameWindow.Instance == null)
