@@ -306,6 +306,23 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void KosmonaftCompletesOnceAfterTheLastPartLands()
+		{
+			using( Level level = new Level( easy: false ) )
+			{
+				const string R = "KosmonaftPuzzle";
+				level.Open( R, R );
+				for( int n = 1; n <= 6; n++ )
+					level.Click( R, "Part" + n );
+				// Part6 glides longest, about 3.5 s; the puzzle completes 2 s after and fades out.
+				level.Run.Do( "wait 5" );
+				Assert.DoesNotContain( "OnDialogClosed", level.Log );
+				level.Run.Do( "wait 1.5" );
+				Assert.Single( System.Text.RegularExpressions.Regex.Matches( level.Log, "OnDialogClosed: " + R + "Complete" ) );
+			}
+		}
+
 		// Easy mode: Reset hides the button and play goes on; normal mode: the puzzle opens again from the start.
 		[Theory]
 		[InlineData( true )]

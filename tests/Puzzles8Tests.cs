@@ -91,6 +91,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MagicRingsUnevenRingOpensAndIsSolvedByTrying()
+		{
+			using( Level level = new Level() )
+			{
+				// The layout's gems moved to 0, 40, 80, 180, 220 and 260 degrees round the ring.
+				string dir = Path.Combine( level.Run.UserDirectory, "Uneven" );
+				Directory.CreateDirectory( Path.Combine( dir, "Gui", "MyGUI" ) );
+				File.WriteAllText( Path.Combine( dir, "Gui", "MyGUI", "Uneven.gui" ), File.ReadAllText( Path.Combine( Engine.FileSystem.VirtualFileSystem.ResourceDirectoryPath,
+					"Gui", "MyGUI", "MagicRingsOnePuzzle.gui" ) ).Replace( "0.5700 0.6432", "0.6232 0.5986" ).Replace( "0.3700 0.6432", "0.5047 0.6670" )
+					.Replace( "0.3700 0.2968", "0.3168 0.3414" ).Replace( "0.5700 0.2968", "0.4353 0.2730" ) );
+				Engine.FileSystem.VirtualFileSystem.ExtraDirectoryPaths.Add( dir );
+				const string R = "MagicRingsOnePuzzle";
+				System.Threading.Thread open = new System.Threading.Thread( () => level.Do( R, "console MagicRingsPuzzle Uneven.gui|wait 1" ) ) { IsBackground = true };
+				open.Start();
+				Assert.True( open.Join( 20000 ) );
+				for( int i = 0; i < 6 && level.Get( R ) != null; i++ )
+					level.Do( R, "click {W}\\left1|wait 0.6" );
+				level.Do( R, "wait 2" );
+				Assert.Contains( "OnDialogClosed: " + R + "Complete", level.Log );
+			}
+		}
+
+		[Fact]
 		public void DialogsCloseWithTheirName()
 		{
 			using( Level level = new Level() )
@@ -164,7 +187,9 @@ namespace Tests
 				Assert.False( ( (Button)level.Get( "MusicPuzzle", "Note2" ) ).DefaultControl.Visible );
 				level.Do( "MusicPuzzle", "click {W}\\Note1|wait 1" );
 				Assert.True( level.Get( "MusicPuzzle", "ResetButton" ).Visible );
-				level.Do( "MusicPuzzle", "wait 1" );
+				// After the wrong note the right ones no longer count.
+				level.Do( "MusicPuzzle", "click {W}\\Note2|click {W}\\Note1|wait 2" );
+				Assert.DoesNotContain( "MusicPuzzleComplete", level.Log );
 				Assert.True( level.Get( "MusicPuzzle", "Start" ).Enable );
 				Control first = level.Get( "MusicPuzzle" );
 				level.Do( "MusicPuzzle", "click {W}\\ResetButton\\ResetButton|wait 0.5" );

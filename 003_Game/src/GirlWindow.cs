@@ -53,7 +53,7 @@ namespace Game
                     {
                         
                         Vec2 mouse = EngineApp.Instance.MousePosition;
-                        if (GetScreenRectangle().IsContainsPoint(mouse) == true)
+                        if (sender.GetScreenRectangle().IsContainsPoint(mouse) == true)
                         if (button == EMouseButtons.Left)
                         {
                            
@@ -86,10 +86,10 @@ namespace Game
                     c.MouseDown += delegate(Control sender, EMouseButtons button)
                     {
                         Vec2 mouse = EngineApp.Instance.MousePosition;
-                        if (GetScreenRectangle().IsContainsPoint(mouse) == true)
+                        if (sender.GetScreenRectangle().IsContainsPoint(mouse) == true)
                         if (button == EMouseButtons.Left)
                         {
-                            if (attachedItem != null)
+                            if ((attachedItem != null) && (sender.Enable))
                             {
                                 Control ctrl = Controls[Name].Controls[sender.Text];
                                 if (ctrl!=null)

@@ -14,6 +14,7 @@ namespace Game
         protected List<MoveTask>[] tasks = new List<MoveTask>[2] { new List<MoveTask>(), new List<MoveTask>() };
         private int _currentIndex = 0;
         private int currentNumber = 1;
+        private int landedNumber = 0;
 
         public KosmonaftWindow()
         {
@@ -159,12 +160,12 @@ namespace Game
 
 
         /// <summary>
-        /// currentNumber becomes 7 after Part6 is accepted, so the puzzle completes when the last
-        /// of six parts finishes gliding.
+        /// Called as each part finishes gliding; the puzzle completes when the sixth part has
+        /// landed.
         /// </summary>
         protected bool TestForComplite()
         {
-            if (currentNumber == 7)
+            if (++landedNumber == 6)
             {
                 PuzzleComplete(2.0f);
             }

@@ -110,10 +110,8 @@ namespace Game
           Vec2 current = controls[0].Position.Value;
           Vec2 centerToCurrent = (current - center);
           Vec2 curLine = centerToCurrent.GetNormalize();
-          // Each pass picks, from the slots not yet taken, the one with positive dot and positive
-          // cross X against the current direction and the smallest dot, meaning the widest angle
-          // below 90° on one side. If no slot qualifies, nothing is added and the loop keeps
-          // running.
+          // Each pass picks, from the slots not yet taken, the one with positive cross X against
+          // the current direction and the largest dot, meaning the nearest angle on that side.
           while (_order.Count < 6)
           {
             Vec2? minPoint = null;
@@ -127,7 +125,7 @@ namespace Game
                 Vec2 normLine = centerToCurrent.GetNormalize();
                 float dst = Vec2.Dot(normLine, curLine);
                 Vec2 vec = Vec2.Cross(normLine, curLine);
-                if ((dst < minDist || !minPoint.HasValue) && (dst > 0 && (vec.X > 0)))
+                if ((dst > minDist || !minPoint.HasValue) && (vec.X > 0))
                 {
                   minPoint = normLine;
                   minControl = c;

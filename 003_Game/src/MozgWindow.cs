@@ -214,7 +214,7 @@ namespace Game
 		{
 			if (a_button1 != null && a_button2 != null && a_button1 != a_button2)
 			{
-				Regex buttonReg = new Regex(@"Pair(\d)(\d)");
+				Regex buttonReg = new Regex(@"Pair(\d+)(\d)");
 				Match match1 = buttonReg.Match(a_button1.Name);
 				Match match2 = buttonReg.Match(a_button2.Name);
 

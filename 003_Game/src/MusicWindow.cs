@@ -119,6 +119,7 @@ namespace Game
             }
             else
             {
+                active = false;
                 HideControl(Name + "\\Info");
                 ShowControl(Name + "\\ResetButton");
             }

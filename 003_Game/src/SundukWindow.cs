@@ -54,7 +54,7 @@ namespace Game
                     {
                         Vec2 point = EngineApp.Instance.MousePosition;
 
-                        if (GetScreenRectangle().IsContainsPoint(point))
+                        if (sender.GetScreenRectangle().IsContainsPoint(point))
                         {
                             // A click is ignored while a turn is still animating, so oldAngle and
                             // newAngle are never overwritten mid-animation.
@@ -156,14 +156,15 @@ namespace Game
             // by the final angle.
             rotcontr.Text = newAngle.ToString();
 
-            //swap data
-            if (a_angle > 0.0f)
+            //swap data: one place per 120 degrees, so a whole turn leaves it as it is
+            float turn = a_angle % 360.0f;
+            if (turn == 120.0f || turn == -240.0f)
             {
                 string data = a_control.Text;
                 string newdata = new string(new char[]{data[2], data[0], data[1]});
                 a_control.Text = newdata;
             }
-            else
+            else if (turn == -120.0f || turn == 240.0f)
             {
                 string data = a_control.Text;
                 string newdata = new string(new char[] { data[1], data[2], data[0] });
