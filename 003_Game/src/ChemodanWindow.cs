@@ -45,7 +45,7 @@ namespace Game
                         TestForAvatarDialog();
 
                         Engine.MathEx.Vec2 m_pos = Engine.EngineApp.Instance.MousePosition;
-                        if (sender.GetScreenRectangle().IsContainsPoint(m_pos))
+                        if (GetScreenRectangle().IsContainsPoint(m_pos))
 						if (sender.Name == arr[currentZamok])
                         {
                             // Only a left click changes the lock's look, but any button that hits

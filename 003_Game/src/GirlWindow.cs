@@ -53,7 +53,7 @@ namespace Game
                     {
                         
                         Vec2 mouse = EngineApp.Instance.MousePosition;
-                        if (sender.GetScreenRectangle().IsContainsPoint(mouse) == true)
+                        if (GetScreenRectangle().IsContainsPoint(mouse) == true)
                         if (button == EMouseButtons.Left)
                         {
                            
@@ -86,7 +86,7 @@ namespace Game
                     c.MouseDown += delegate(Control sender, EMouseButtons button)
                     {
                         Vec2 mouse = EngineApp.Instance.MousePosition;
-                        if (sender.GetScreenRectangle().IsContainsPoint(mouse) == true)
+                        if (GetScreenRectangle().IsContainsPoint(mouse) == true)
                         if (button == EMouseButtons.Left)
                         {
                             if ((attachedItem != null) && (sender.Enable))

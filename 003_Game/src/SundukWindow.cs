@@ -54,7 +54,7 @@ namespace Game
                     {
                         Vec2 point = EngineApp.Instance.MousePosition;
 
-                        if (sender.GetScreenRectangle().IsContainsPoint(point))
+                        if (GetScreenRectangle().IsContainsPoint(point))
                         {
                             // A click is ignored while a turn is still animating, so oldAngle and
                             // newAngle are never overwritten mid-animation.
