@@ -1215,14 +1215,7 @@ namespace Game
 				}
 				if (result != null)
 				{
-					if (_currentUserProfile != null)
-					{
-						_currentUserProfile.Current = false;
-						_currentUserProfile.SaveProfile();
-					}
-					_currentUserProfile = result;
-					_currentUserProfile.Current = true;
-					_currentUserProfile.SaveProfile();
+					SetCurrentUserProfile(a_userName);
 				}
 			}
 			return result;
