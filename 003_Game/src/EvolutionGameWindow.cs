@@ -93,11 +93,7 @@ namespace Game
 			// The world can already be gone on detach, so values are cleared only while it exists.
 			if( World.Instance != null )
 			World.Instance.ClearAllCustomSerializationValues();
-			if (cameraTexture != null)
-			{
-				cameraTexture.Dispose();
-				rmCamera.Dispose();
-			}
+			DisposeCameraView();
 		}
 
 		public override void OnBeforeWorldSave()
@@ -111,16 +107,21 @@ namespace Game
 
 		/////////////////////////////////////////
 
-		void InitCameraViewFromTarget()
+		void DisposeCameraView()
 		{
-			//create buffered image, render texture for camera FollowTargetView
-			const int rtTextureSize = 16;
-			// A repeated call replaces the texture and camera of the previous one.
 			if (cameraTexture != null)
 			{
 				cameraTexture.Dispose();
 				rmCamera.Dispose();
 			}
+		}
+
+		void InitCameraViewFromTarget()
+		{
+			//create buffered image, render texture for camera FollowTargetView
+			const int rtTextureSize = 16;
+			// A repeated call replaces the texture and camera of the previous one.
+			DisposeCameraView();
 			// A 16 by 16 RGB texture used as a render target for the hidden wireframe camera
 			// below.
 			cameraTexture = TextureManager.Instance.Create(
