@@ -35,15 +35,14 @@ namespace Game
 		{
 			base.OnRenderUI( renderer );
 
-			float sin = (float)Math.Sin( (float)localTime );
+			float sin = (float)Math.Sin( localTime );
 
 			// Width and height pulse in opposite phase, each between 0 and 0.1, so the bubble
 			// squashes one way while stretching the other.
 			float pulseWidth = ( sin + 1 ) * 0.05f;
 			float pulseHeight = ( 1 - sin ) * 0.05f;
 
-			Rect backCoord = new Rect( 0, 0, 1, 1 );
-			backCoord = BackTextureCoord;
+			Rect backCoord = BackTextureCoord;
 			backCoord.Left = 0 - pulseWidth;
 			backCoord.Right = 1 + pulseWidth;
 			backCoord.Top = 0 - pulseHeight;
@@ -57,8 +56,8 @@ namespace Game
 
 			localTime += delta * speed * 1000;
 
-			ScaleValue Position = base.Position;
-			Vec2 vPos = Position.Value;
+			ScaleValue position = base.Position;
+			Vec2 vPos = position.Value;
 			vPos += ( dir * delta * speed * 50 );
 			// Only the direction flips at an edge. The position may step slightly past 0..1 before
 			// it turns back.
@@ -70,8 +69,8 @@ namespace Game
 				dir.Y = Math.Abs( dir.Y );
 			if( vPos.Y > 1 )
 				dir.Y = -Math.Abs( dir.Y );
-			Position.Value = vPos;
-			base.Position = Position;
+			position.Value = vPos;
+			base.Position = position;
 		}
 	}
 }
