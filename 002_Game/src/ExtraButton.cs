@@ -47,9 +47,9 @@ namespace Game
 						// Progress fraction: at currentTime 2 of respawnTime 4 the overlay is
 						// clipped to its lower half. A respawnTime of 0 gives a non-finite
 						// fraction.
-						float temp = currentTime / respawnTime;
+						float progress = currentTime / respawnTime;
 						float range = rect.Bottom - rect.Top;
-						rect.Top = rect.Bottom - (range * temp);
+						rect.Top = rect.Bottom - (range * progress);
 						control.SetScreenClipRectangle( rect );
 					}
 					else
