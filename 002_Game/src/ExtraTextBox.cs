@@ -22,7 +22,7 @@ namespace Game
 		public class MyString
 		{
 			public string str;
-			public float strLenght = 0;
+			public float strLength = 0;
 			public float strBalance = 0;
 			public int align = 0;
 		}
@@ -85,14 +85,14 @@ namespace Game
 					if( strContent.Length > 1 ) //As line must be greater then 2 word
 					{
 						Vec2 vStrPos = vPos;
-						float f_bal = (float)(strContent.Length - 1);
+						float gapCount = strContent.Length - 1;
 						foreach( String str in strContent )
 						{
 							renderer.AddText( font, str, vStrPos, HorizontalAlign.Left, VerticalAlign.Top, ColorMultiplier );
 							vStrPos.X += font.GetTextLength( renderer, str ) + font.GetCharacterWidth( renderer, ' ' );
 							// Each gap gets an equal share of the spare width: with 3 words and a
 							// balance of 0.06, each of the 2 gaps grows by 0.03.
-							vStrPos.X += 1.0f / f_bal * myStr.strBalance;
+							vStrPos.X += 1.0f / gapCount * myStr.strBalance;
 						}
 					}
 				}
@@ -103,7 +103,7 @@ namespace Game
 					// half a line, so a rule takes about half a line of height.
 					vStartPos.Y += font.Height / 4.0f;
 					Vec2 vEndPos = vStartPos;
-					vEndPos.X += myStr.strLenght;
+					vEndPos.X += myStr.strLength;
 					renderer.AddLine( vStartPos, vEndPos, ColorMultiplier );
 					vPos.Y -= font.Height * 0.5f;
 					continue;
@@ -168,7 +168,7 @@ namespace Game
 					MyString mystr = new MyString();
 					curString = curString.Replace( "\n", "" );
 					mystr.str = curString.Trim();
-					mystr.strLenght = curStringWidth;
+					mystr.strLength = curStringWidth;
 					strings.Add( mystr );
 					fullHeight += fnt.Height + intervalSize;
 					// Layout stops once the accumulated height reaches the control's height, so
@@ -189,7 +189,7 @@ namespace Game
 					MyString mystr = new MyString();
 					curString = curString.Replace( "\n", "" );
 					mystr.str = curString.Trim();
-					mystr.strLenght = size.X;
+					mystr.strLength = size.X;
 					mystr.strBalance = 0;
 					mystr.align = 2;
 					strings.Add( mystr );
@@ -216,7 +216,7 @@ namespace Game
 						MyString mystr = new MyString();
 						curString = curString.Replace( "\n", "" );
 						mystr.str = curString.Trim();
-						mystr.strLenght = curStringWidth;
+						mystr.strLength = curStringWidth;
 						mystr.strBalance = size.X - curStringWidth;
 						mystr.align = 1;
 						strings.Add( mystr );
@@ -242,7 +242,7 @@ namespace Game
 					MyString mystr = new MyString();
 					last = last.Replace( "\n", "" );
 					mystr.str = last;
-					mystr.strLenght = curStringWidth;
+					mystr.strLength = curStringWidth;
 					strings.Add( mystr );
 				}
 				strCount++;
