@@ -76,8 +76,7 @@ namespace Game
             base.ColorMultiplier = this.m_color;
             Control.ScaleValue size = base.Size;
             size.Type = Control.ScaleType.Pixels;
-            Vec2 texCoord = new Vec2(base.BackTexture.SourceSize.X, base.BackTexture.SourceSize.Y);
-            size.Value = texCoord;
+            size.Value = new Vec2(base.BackTexture.SourceSize.X, base.BackTexture.SourceSize.Y);
             base.Size = size;
             if (float.IsNaN(this.m_pos.X))
             {

@@ -205,12 +205,10 @@ namespace Game
 				int b = 0;
 				foreach (Entity entity in Entities.Instance.EntitiesCollection)
 				{
-					Entity object1 = entity;
-
 					//определим существо травоядное или хищник
 					//по массе мяса и массе травы.
 
-					eFlex flex = object1 as eFlex;
+					eFlex flex = entity as eFlex;
 					if (flex != null)
 					{
 						// A creature counts as a herbivore only when Grass is strictly greater
@@ -284,10 +282,7 @@ namespace Game
 				//полечить все флексы
 				foreach (Entity entity in Entities.Instance.EntitiesCollection)
 				{
-					Entity object1 = entity;
-
-
-					eFlex flex = object1 as eFlex;
+					eFlex flex = entity as eFlex;
 					if (flex != null)
 					{
 						flex.Energy = 100.0f;
@@ -301,10 +296,7 @@ namespace Game
 				//Убить все деревья
 				foreach (Entity entity in Entities.Instance.EntitiesCollection)
 				{
-					Entity object1 = entity;
-
-
-					eTree tree = object1 as eTree;
+					eTree tree = entity as eTree;
 					if (tree != null)
 					{
 						tree.SetDeleted();
@@ -497,9 +489,7 @@ namespace Game
 						// The camera stays at the curve position but turns to face the followed
 						// object; up stays as the curve gives it.
 						position = mapCameraCurve.Position;
-						Vec3 targetPosiotion = followObject.Position;
-
-						forward = (targetPosiotion - position).GetNormalize();
+						forward = (followObject.Position - position).GetNormalize();
 					}
 				}
 			}

@@ -223,8 +223,7 @@ namespace Game
 						// if yes, cast and print the Copyright property.
 						GameEngineApp.Instance.AddScreenMessage(((System.Reflection.AssemblyCopyrightAttribute)attrib).Copyright);
 				}
-				string info = String.Format("{0}, version = {1}", assemName.Name, assemName.Version.ToString());
-				GameEngineApp.Instance.AddScreenMessage(info);
+				GameEngineApp.Instance.AddScreenMessage(String.Format("{0}, version = {1}", assemName.Name, assemName.Version.ToString()));
 			}
 
 		}

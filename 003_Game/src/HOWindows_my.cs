@@ -103,9 +103,7 @@ namespace Game
         {
             // Result lies in [minValue, maxValue). For example, min 2, max 6 and a draw of 0.25
             // give 3.
-            float retval = minValue + (maxValue - minValue) * (float)_random.NextDouble();
-
-            return retval;
+            return minValue + (maxValue - minValue) * (float)_random.NextDouble();
         }
 
         public static bool IsControlsIntersects(Control a_ctrl1, Control a_ctrl2)

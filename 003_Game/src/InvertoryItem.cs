@@ -55,8 +55,7 @@ namespace Game
             Engine.UISystem.Control.ScaleValue t = Size;
             t.Type = Engine.UISystem.Control.ScaleType.Texture;
             // The control is sized to the texture's source size in pixels.
-            Vec2 size = new Vec2(BackTexture.SourceSize.X, BackTexture.SourceSize.Y);
-            t.Value = size;
+            t.Value = new Vec2(BackTexture.SourceSize.X, BackTexture.SourceSize.Y);
             Size = t;
             Position = m_pos;
 

@@ -47,7 +47,7 @@ namespace Game
             base.OnAttach();
 
             ((Button)window.Controls["Start"]).Click += new Button.ClickDelegate(ClickFire);
-            ((Button)(Button)window.Controls["Ok"]).MouseDown += new Control.MouseButtonDelegate(ClickOK);
+            ((Button)window.Controls["Ok"]).MouseDown += new Control.MouseButtonDelegate(ClickOK);
 
 
             arrow = window.Controls["Strelka"];

@@ -214,9 +214,8 @@ namespace Game
 			if (_dragData.Control != null && _dragData.Control == sender)
 			{
 				// A drop onto another gear is rejected and the gear returns to its start.
-				foreach (var ctrl in _gearPositions.Keys)
+				foreach (var gear in _gearPositions.Keys)
 				{
-					var gear = ctrl;
 					if (gear == _dragData.Control)
 						continue;
 					if (gear.GetScreenRectangle().IsIntersectsRect(_dragData.Control.GetScreenRectangle()))
@@ -225,9 +224,8 @@ namespace Game
 						return;
 					}
 				}
-				foreach (var ctrl in _gearPlacePositions.Keys)
+				foreach (var place in _gearPlacePositions.Keys)
 				{
-					var place = ctrl;
 					if (place.GetScreenRectangle().IsIntersectsRect(_dragData.Control.GetScreenRectangle()))
 					{
 						var gear = _dragData.Control as ControlEx;

@@ -85,8 +85,8 @@ namespace Game
 			Button finisBut = window.Controls["ok"] as Button;
 			finisBut.MouseDown += new Control.MouseButtonDelegate(ClickFinish);
 
-			hand0 = window.Controls["hand0"] as Control;
-			hand1 = window.Controls["hand1"] as Control;
+			hand0 = window.Controls["hand0"];
+			hand1 = window.Controls["hand1"];
 			if( hand0 != null )
 			{
 				handOrigPos = hand0.Position;
@@ -132,8 +132,7 @@ namespace Game
 			{
 				var pos = key.Position;
 				// The key stays offset by 50,50 until ClickStart puts it back at keyOrigPos.
-				Vec2 moveVally = new Vec2(50, 50);
-				pos.Value += moveVally;
+				pos.Value += new Vec2(50, 50);
 				key.Position = pos;
 			}
 
