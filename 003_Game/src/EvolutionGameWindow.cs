@@ -201,8 +201,8 @@ namespace Game
 
 			if( e.Key == EKeys.F3 )
 			{
-				int a = 0;
-				int b = 0;
+				int predators = 0;
+				int herbivores = 0;
 				foreach (Entity entity in Entities.Instance.EntitiesCollection)
 				{
 					//определим существо травоядное или хищник
@@ -215,16 +215,16 @@ namespace Game
 						// than Meat, so a tie such as 5 and 5 is counted as a predator.
 						if (flex.Grass > flex.Meat)
 						{
-							++b;
+							++herbivores;
 						}
 						else
 						{
-							++a;
+							++predators;
 						}
 					}
 				}
 
-				AddScreenMessage("Травоядных - " + b + "   Хищников - " + a);
+				AddScreenMessage("Травоядных - " + herbivores + "   Хищников - " + predators);
 			}
 
 			//Отображение информации
@@ -561,94 +561,94 @@ namespace Game
 			}
 
 			//Render GAME TIME
-			int x = (int)GameMap.Instance.Time;
-			int min = x / 60;
-			int sec = x % 60;
-			String t = LanguageManager.Instance.Translate("UI", "Time:") + min.ToString("00") + ":" + sec.ToString("00");
+			int totalSeconds = (int)GameMap.Instance.Time;
+			int min = totalSeconds / 60;
+			int sec = totalSeconds % 60;
+			String timeText = LanguageManager.Instance.Translate("UI", "Time:") + min.ToString("00") + ":" + sec.ToString("00");
 
-			Vec2 pos2 = new Vec2(0.005f, 0.03f);
-			ColorValue color2 = new ColorValue( 1, 1, 1, 1);
-			renderer.AddText(t, pos2, HorizontalAlign.Left, VerticalAlign.Top, color2);
+			Vec2 countersPos = new Vec2(0.005f, 0.03f);
+			ColorValue textColor = new ColorValue( 1, 1, 1, 1);
+			renderer.AddText(timeText, countersPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-			pos2.Y += renderer.DefaultFont.Height;
-			renderer.AddText("TREE count = " + eTree.GetCount(), pos2, HorizontalAlign.Left, VerticalAlign.Top, color2);
+			countersPos.Y += renderer.DefaultFont.Height;
+			renderer.AddText("TREE count = " + eTree.GetCount(), countersPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-			pos2.Y += renderer.DefaultFont.Height;
-			renderer.AddText("FLEX count = " + eFlex.GetCount(), pos2, HorizontalAlign.Left, VerticalAlign.Top, color2);
+			countersPos.Y += renderer.DefaultFont.Height;
+			renderer.AddText("FLEX count = " + eFlex.GetCount(), countersPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
 			//Отображение состояния flex object
 
 			if ( selectedObjects.Count > 0 )
 			{
-				Vec2 pos3 = new Vec2(0.005f, 0.12f);
+				Vec2 infoPos = new Vec2(0.005f, 0.12f);
 				foreach (MapObject o in selectedObjects)
 				{
 					eFlex flex = o as eFlex;
 					if (flex != null)
 					{
-						color2 = new ColorValue(1, 0, 1, 1);
-						renderer.AddText("FLEX " + flex.Name, pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						textColor = new ColorValue(1, 0, 1, 1);
+						renderer.AddText("FLEX " + flex.Name, infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
+						infoPos.Y += renderer.DefaultFont.Height;
 						// The "###" format rounds to a whole number and prints nothing at all for
 						// zero, so a value of 0 leaves the label bare.
-						renderer.AddText("Age " + flex.Age.ToString("###"), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						renderer.AddText("Age " + flex.Age.ToString("###"), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
-						renderer.AddText("Energy " + flex.Energy.ToString("###"), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						infoPos.Y += renderer.DefaultFont.Height;
+						renderer.AddText("Energy " + flex.Energy.ToString("###"), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
-						renderer.AddText("Hungry " + flex.Hungry.ToString("###"), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						infoPos.Y += renderer.DefaultFont.Height;
+						renderer.AddText("Hungry " + flex.Hungry.ToString("###"), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
-						renderer.AddText("CURRENT TASK " + flex.CurrentTask.ToString(), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						infoPos.Y += renderer.DefaultFont.Height;
+						renderer.AddText("CURRENT TASK " + flex.CurrentTask.ToString(), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
+						infoPos.Y += renderer.DefaultFont.Height;
 					}
 
 					eTree tree = o as eTree;
 					if (tree != null)
 					{
-						color2 = new ColorValue(1, 1, 0, 1);
-						renderer.AddText("TREE " + tree.Name, pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						textColor = new ColorValue(1, 1, 0, 1);
+						renderer.AddText("TREE " + tree.Name, infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
-						renderer.AddText("Age " + tree.Age.ToString("###"), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						infoPos.Y += renderer.DefaultFont.Height;
+						renderer.AddText("Age " + tree.Age.ToString("###"), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
-						pos3.Y += renderer.DefaultFont.Height;
-						renderer.AddText("Energy " + tree.Energy.ToString("###"), pos3, HorizontalAlign.Left, VerticalAlign.Top, color2);
+						infoPos.Y += renderer.DefaultFont.Height;
+						renderer.AddText("Energy " + tree.Energy.ToString("###"), infoPos, HorizontalAlign.Left, VerticalAlign.Top, textColor);
 
 
-						pos3.Y += renderer.DefaultFont.Height;
+						infoPos.Y += renderer.DefaultFont.Height;
 					}
 
 					// Leaves a gap of three quarters of a line between the blocks of separate
 					// objects.
-					pos3.Y += renderer.DefaultFont.Height*0.75f;
+					infoPos.Y += renderer.DefaultFont.Height*0.75f;
 				}
 
 
 				// Only the first selected object drives the remote camera and the history text,
 				// and only on ticks when its history was updated.
-				eFlex flex2 = selectedObjects[0] as eFlex;
-				if( flex2 != null && flex2.IsHistoryUpdated == true)
+				eFlex firstFlex = selectedObjects[0] as eFlex;
+				if( firstFlex != null && firstFlex.IsHistoryUpdated == true)
 				{
 
 
 					if (rmCamera != null)
 					{
-						rmCamera.Position = flex2.Position + new Vec3(0, 0, 4.0f);
+						rmCamera.Position = firstFlex.Position + new Vec3(0, 0, 4.0f);
 
 
 						// Points along the last step of movement, from OldPosition to Position.
-						rmCamera.Direction = flex2.Position - flex2.OldPosition;
-						rmCamera.FixedUp = flex2.Rotation.GetUp();
+						rmCamera.Direction = firstFlex.Position - firstFlex.OldPosition;
+						rmCamera.FixedUp = firstFlex.Rotation.GetUp();
 					}
 
 
 					this.hudControl.Controls["History"].Text = "";
 
-					foreach (String str in flex2.History)
+					foreach (String str in firstFlex.History)
 					{
 						hudControl.Controls["History"].Text += str + "\n";
 					}
@@ -690,21 +690,21 @@ namespace Game
 			if (float.IsNaN(ray.Direction.X))
 				return null;
 
-			MapObject rez = null;
+			MapObject picked = null;
 			// Returning false after the first non-null object stops the enumeration, so the first
 			// object the map reports is the one picked, whatever follows along the ray.
 			Map.Instance.GetObjects(ray,
 					delegate( MapObject obj, float scale )
 					{
 						if( obj != null ){
-							rez = obj;
+							picked = obj;
 							return false;
 						}
 						return true;
 					}
 				);
 
-			return rez;
+			return picked;
 		}
 
 		public void AddScreenMessage(String text)

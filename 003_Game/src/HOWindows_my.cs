@@ -26,21 +26,21 @@ namespace Game
         public static IEnumerable<SomeType> RandomizeOrder<SomeType>(IEnumerable<SomeType> someTypes)
         {
             Random random = new Random(DateTime.Now.Millisecond);
-            Dictionary<double, SomeType> dic = new Dictionary<double, SomeType>();
+            Dictionary<double, SomeType> itemsByKey = new Dictionary<double, SomeType>();
             foreach (SomeType someType in someTypes)
-                dic[random.NextDouble()] = someType;
+                itemsByKey[random.NextDouble()] = someType;
 
-            List<double> ln = new List<double>(dic.Count);
-            ln.AddRange(dic.Keys);
+            List<double> keys = new List<double>(itemsByKey.Count);
+            keys.AddRange(itemsByKey.Keys);
             // Three-way comparison of the keys.
-            ln.Sort(delegate(double a, double b) { return (a - b) > 0 ? +1 : (a - b) == 0 ? 0 : -1; });
+            keys.Sort(delegate(double a, double b) { return (a - b) > 0 ? +1 : (a - b) == 0 ? 0 : -1; });
 
-            List<SomeType> l = new List<SomeType>(dic.Count);
-            foreach (double key in ln)
+            List<SomeType> ordered = new List<SomeType>(itemsByKey.Count);
+            foreach (double key in keys)
             {
-                l.Add(dic[key]);
+                ordered.Add(itemsByKey[key]);
             }
-            return l;
+            return ordered;
         }
 
         public static bool IsEqual<SomeType>(IEnumerable<SomeType> someTypes1, IEnumerable<SomeType> someTypes2)

@@ -330,7 +330,7 @@ namespace Game
 			Dictionary<ControlEx, int> wrongGears = new Dictionary<ControlEx, int>();
 			for (int i = 0, k = 0; i < _gearSetNames.Length; i += 5, k++)
 			{
-				bool same = true;
+				bool rowSolved = true;
 				for (int j = 0; j < 5; ++j)
 				{
 					if (!string.IsNullOrEmpty(_gearSetNames[i + j]))
@@ -344,7 +344,7 @@ namespace Game
 								if (baseCtrl != null && ctrl != null && 
 									string.Compare(baseCtrl.BackTexture.Name, ctrl.BackTexture.Name, true) == 0)
 								{
-									same = false;
+									rowSolved = false;
 									break;
 								}
 							}
@@ -352,7 +352,7 @@ namespace Game
 							{
 								if (!incomplete)
 									incomplete = true;
-								same = false;
+								rowSolved = false;
 								break;
 							}
 						}   
@@ -361,7 +361,7 @@ namespace Game
 					{
 						if (!incomplete)
 							incomplete = true;
-						same = false;
+						rowSolved = false;
 					}
 				}
 
@@ -373,8 +373,8 @@ namespace Game
 					if (g != null && _gearAngles.TryGetValue(g, out data))
 					{
 						// Gears in solved rows spin freely. Gears in other rows keep oscillating.
-						data.NoLimit = same;
-						if (!same)
+						data.NoLimit = rowSolved;
+						if (!rowSolved)
 							wrongGears[g] = i + _gearPlaceIndexes[k * 2];
 					}
 				}
@@ -385,13 +385,13 @@ namespace Game
 					var g = window.Controls[gearName] as ControlEx;
 					if (g != null && _gearAngles.TryGetValue(g, out data))
 					{
-						data.NoLimit = same;
-						if (!same)
+						data.NoLimit = rowSolved;
+						if (!rowSolved)
 							wrongGears[g] = i + _gearPlaceIndexes[k * 2 + 1];
 					}
 				}
 
-				if (same)
+				if (rowSolved)
 					complete++;
 			}
 
@@ -436,20 +436,20 @@ namespace Game
 		/// true shows Info and hides Error, false does the reverse. The reset button is always kept
 		/// hidden.
 		/// </summary>
-		protected void ShowMessage(bool showMessage)
+		protected void ShowMessage(bool showInfo)
 		{
 			var ctrl = window.Controls["Error"];
 			if (ctrl != null)
 			{
 				ctrl.Controls["ResetButton"].Visible = false;
 				ctrl.Controls["ResetButton"].Enable = false;
-				ctrl.Visible = !showMessage;
+				ctrl.Visible = !showInfo;
 			}
 
 			ctrl = window.Controls["Info"];
 			if (ctrl != null)
 			{
-				ctrl.Visible = showMessage;
+				ctrl.Visible = showInfo;
 			}
 		}
 

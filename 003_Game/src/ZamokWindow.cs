@@ -82,8 +82,8 @@ namespace Game
 			Button start = window.Controls["start"] as Button;
 			start.Click += new Button.ClickDelegate(ClickStart);
 
-			Button finisBut = window.Controls["ok"] as Button;
-			finisBut.MouseDown += new Control.MouseButtonDelegate(ClickFinish);
+			Button finishButton = window.Controls["ok"] as Button;
+			finishButton.MouseDown += new Control.MouseButtonDelegate(ClickFinish);
 
 			hand0 = window.Controls["hand0"];
 			hand1 = window.Controls["hand1"];
@@ -161,8 +161,8 @@ namespace Game
 
 		void ClickFinish( Control sender, EMouseButtons button )
 		{
-			int num = 0;
-			int numAll = 0;
+			int stoppedCount = 0;
+			int stoppedBefore = 0;
 			// Only the first ring not yet stopped is tested, and the loop breaks there whether it
 			// hit or not.
 			for( int i = 0; i < _ringAngles.Count; i++ )
@@ -179,28 +179,28 @@ namespace Game
 						ScaleValue pos = keyOrigPos;
 						// The key slides up and left as rings lock. Index 0 gives 0.2*7 = 1.4,
 						// index 2 gives 14, and the last ring gives 4*8 = 32.
-						float statementShift = (i == 0) ? 0.2f : i;
-						float statementShift2 = ( i == _ringAngles.Count-1 ) ? 8 : 7;
-						pos.Value = new Vec2( pos.Value.X - statementShift * statementShift2, pos.Value.Y - statementShift * statementShift2 );
+						float shiftFactor = (i == 0) ? 0.2f : i;
+						float shiftStep = ( i == _ringAngles.Count-1 ) ? 8 : 7;
+						pos.Value = new Vec2( pos.Value.X - shiftFactor * shiftStep, pos.Value.Y - shiftFactor * shiftStep );
 						key.Position = pos;
 
 
 						_ringState[i] = true;
-						num++;
+						stoppedCount++;
 					}
 					break;
 				}
 				else
-					num++;
-					// This runs after the if/else, but the first branch always breaks. So numAll
-					// counts rings stopped earlier, while num also counts one stopped now, and
-					// they are equal exactly when this click stopped nothing.
-					numAll++;
+					stoppedCount++;
+					// This runs after the if/else, but the first branch always breaks. So
+					// stoppedBefore counts rings stopped earlier, while stoppedCount also counts one
+					// stopped now, and they are equal exactly when this click stopped nothing.
+					stoppedBefore++;
 			}
 
 			// TestForComplite is always evaluated first, because it also closes the window once
 			// every ring is stopped.
-			if( TestForComplite() == false && numAll == num )
+			if( TestForComplite() == false && stoppedBefore == stoppedCount )
 			{
 				// ShowError(true) calls Reset, so a miss unlocks every ring stopped so far.
 				ShowError(true);
@@ -290,7 +290,7 @@ namespace Game
 			
 			if( _state == State.Running )
 			{
-				int num = 0;
+				int stoppedCount = 0;
 				for( int i = 0; i < _rings.Count; i++ )
 				{
 					if( _ringState[i] == false )
@@ -318,7 +318,7 @@ namespace Game
 						_ringAngles[i] = ( _ringRangeDefines[i].Minimum + _ringRangeDefines[i].Maximum ) * 0.5F;
 						Rect rect = _rings[i].GetScreenRectangle();
 						_rings[i].Rotate( ( _ringSpeeds[i] < 0 ) ? -_ringAngles[i] : _ringAngles[i], (rect.Minimum + rect.Maximum) * 0.5f );
-						num++;
+						stoppedCount++;
 					}
 
 				}
@@ -329,10 +329,10 @@ namespace Game
 					ScaleValue pos = key.Position;
 					// The key offset is rebuilt every tick from the count of stopped rings,
 					// overwriting what ClickFinish set.
-					float statementShift = (num == 0) ? 0.2f : num;
+					float shiftFactor = (stoppedCount == 0) ? 0.2f : stoppedCount;
 					dif *= 3;
-					float statementShift2 = ( num == _ringAngles.Count-1 ) ? 8 : 7;
-					pos.Value = new Vec2( keyOrigPos.Value.X - statementShift2 * statementShift + dif, keyOrigPos.Value.Y - statementShift2 * statementShift + dif );
+					float shiftStep = ( stoppedCount == _ringAngles.Count-1 ) ? 8 : 7;
+					pos.Value = new Vec2( keyOrigPos.Value.X - shiftStep * shiftFactor + dif, keyOrigPos.Value.Y - shiftStep * shiftFactor + dif );
 					key.Position = pos;
 				}
 
