@@ -85,20 +85,20 @@ namespace Game
                 // star is centred on the given point.
                 if (base.Position.Type == base.Size.Type)
                 {
-                    Vec2 vec2 = base.Position.Value;
-                    vec2 -= base.Size.Value * 0.5f;
+                    Vec2 topLeft = base.Position.Value;
+                    topLeft -= base.Size.Value * 0.5f;
                     Control.ScaleValue position = base.Position;
-                    position.Value = vec2;
+                    position.Value = topLeft;
                     base.Position = position;
                 }
             }
             else
             {
-                Control.ScaleValue value4 = base.Position;
+                Control.ScaleValue position = base.Position;
 
-                value4.Type = Control.ScaleType.Relative;
-                value4.Value = this.m_pos;
-                base.Position = value4;
+                position.Type = Control.ScaleType.Relative;
+                position.Value = this.m_pos;
+                base.Position = position;
                 base.VerticalAlign = Engine.Renderer.VerticalAlign.VA_Center;
                 base.HorizontalAlign = Engine.Renderer.HorizontalAlign.HA_Center;
             }
@@ -148,8 +148,8 @@ namespace Game
             }
             if (this.m_effectType == 1)
             {
-                ColorValue value3;
-                ColorValue value4;
+                ColorValue hiddenColor;
+                ColorValue fadeColor;
                 Control.ScaleValue position = base.Position;
 
                 position.Type = Control.ScaleType.Relative;
@@ -162,31 +162,31 @@ namespace Game
                 base.BackTextureCoord = new Rect(0f, 0f, 1f, 1f);
                 // The fade is based on Y+0.5: invisible above -0.5, fading in up to Y=0, fading
                 // out by Y=0.5, then it detaches.
-                float num = this.m_pos.Y + 0.5f;
-                if (num < 0f)
+                float shiftedY = this.m_pos.Y + 0.5f;
+                if (shiftedY < 0f)
                 {
                     base.Visible = false;
-                    value3 = base.ColorMultiplier;
+                    hiddenColor = base.ColorMultiplier;
 
-                    value3.Alpha = 0f;
-                    base.ColorMultiplier = value3;
+                    hiddenColor.Alpha = 0f;
+                    base.ColorMultiplier = hiddenColor;
                     return;
                 }
-                if (num < 0.5f)
+                if (shiftedY < 0.5f)
                 {
                     base.Visible = true;
-                    value4 = base.ColorMultiplier;
+                    fadeColor = base.ColorMultiplier;
 
-                    value4.Alpha = num * 2f;
-                    base.ColorMultiplier = value4;
+                    fadeColor.Alpha = shiftedY * 2f;
+                    base.ColorMultiplier = fadeColor;
                     return;
                 }
-                if (num < 1f)
+                if (shiftedY < 1f)
                 {
-                    value4 = base.ColorMultiplier;
+                    fadeColor = base.ColorMultiplier;
 
-                    value4.Alpha = 1f - ((num - 0.5f) * 2f);
-                    base.ColorMultiplier = value4;
+                    fadeColor.Alpha = 1f - ((shiftedY - 0.5f) * 2f);
+                    base.ColorMultiplier = fadeColor;
                     return;
                 }
                 base.SetShouldDetach();

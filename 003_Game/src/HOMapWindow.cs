@@ -54,20 +54,20 @@ namespace Game
 					{
 						// "Level3" maps to the marker "Select3". Markers do not react while a
 						// button is hidden or while the load window has cleared active.
-						String arow_name = sender.Name.Replace( "Level", "Select" );
-						Control arow = window.Controls[arow_name];
-						if ( sender.Visible && arow != null && active )
+						String marker_name = sender.Name.Replace( "Level", "Select" );
+						Control marker = window.Controls[marker_name];
+						if ( sender.Visible && marker != null && active )
 						{
-							arow.Visible = true;
+							marker.Visible = true;
 						}
 					};
 					c.MouseLeave += delegate( Control sender )
 					{
-						String arow_name = sender.Name.Replace( "Level", "Select" );
-						Control arow = window.Controls[arow_name];
-						if ( sender.Visible && arow != null && active )
+						String marker_name = sender.Name.Replace( "Level", "Select" );
+						Control marker = window.Controls[marker_name];
+						if ( sender.Visible && marker != null && active )
 						{
-							arow.Visible = false;
+							marker.Visible = false;
 						}
 					};
 				}
@@ -112,11 +112,11 @@ namespace Game
 				}
 				// A missing BG or Arrow control is skipped, for example when "Level3" has no
 				// "Arrow3".
-				String arow_name = a_name.Replace( "Level", "Arrow" );
-				Control arow = window.Controls[arow_name];
-				if ( arow != null )
+				String arrow_name = a_name.Replace( "Level", "Arrow" );
+				Control arrow = window.Controls[arrow_name];
+				if ( arrow != null )
 				{
-					arow.Visible = true;
+					arrow.Visible = true;
 				}
 			}
 		} // EnableAndShowButton
@@ -138,11 +138,11 @@ namespace Game
 				{
 					BG.Visible = true;
 				}
-				String arow_name = a_save.LevelName.Replace( "Level", "Arrow" );
-				Control arow = window.Controls[arow_name];
-				if ( arow != null )
+				String arrow_name = a_save.LevelName.Replace( "Level", "Arrow" );
+				Control arrow = window.Controls[arrow_name];
+				if ( arrow != null )
 				{
-					arow.Visible = true;
+					arrow.Visible = true;
 				}
 
 				if ( a_save.IsPassed )

@@ -52,11 +52,11 @@ namespace Game
 			base.OnAttach();
 
             BackTexture = TextureManager.Instance.Load(@"Gui\MyGUI\Icons\" + Text, Engine.Renderer.Texture.Type.Type2D);
-            Engine.UISystem.Control.ScaleValue t = Size;
-            t.Type = Engine.UISystem.Control.ScaleType.Texture;
+            Engine.UISystem.Control.ScaleValue size = Size;
+            size.Type = Engine.UISystem.Control.ScaleType.Texture;
             // The control is sized to the texture's source size in pixels.
-            t.Value = new Vec2(BackTexture.SourceSize.X, BackTexture.SourceSize.Y);
-            Size = t;
+            size.Value = new Vec2(BackTexture.SourceSize.X, BackTexture.SourceSize.Y);
+            Size = size;
             Position = m_pos;
 
             ColorValue c = ColorMultiplier;

@@ -231,7 +231,7 @@ namespace Game
         /// <summary>
         /// Shows "ReTry" after a miss and "Try" otherwise; either may be absent.
         /// </summary>
-        void ShowError(bool yes)
+        void ShowError(bool showError)
         {
             Control Quest = window.Controls["Quest"];
             if (Quest != null)
@@ -239,9 +239,9 @@ namespace Game
                 Control Try = Quest.Controls["Try"];
                 Control ReTry = Quest.Controls["ReTry"];
                 if (Try != null)
-                    Try.Visible = !yes;
+                    Try.Visible = !showError;
                 if (ReTry != null)
-                    ReTry.Visible = yes;
+                    ReTry.Visible = showError;
             }
         }
     }

@@ -58,8 +58,8 @@ namespace Game
 				if (control.Name.StartsWith("Piece"))
 				{
 					control.MouseDown += delegate(Control sender, EMouseButtons button) {
-						Engine.MathEx.Vec2 m_pos = Engine.EngineApp.Instance.MousePosition;
-						if (GetScreenRectangle().IsContainsPoint(m_pos))
+						Engine.MathEx.Vec2 pos = Engine.EngineApp.Instance.MousePosition;
+						if (GetScreenRectangle().IsContainsPoint(pos))
 							if (button == EMouseButtons.Left)
 						{
 							SwapSafe(helperItem, sender);
@@ -218,20 +218,20 @@ namespace Game
         /// </summary>
         protected void EnableGears(Control control)
         {
-            foreach (Control control1 in Controls[Name].Controls)
+            foreach (Control neighbour in Controls[Name].Controls)
             {
 
                 // The "Pie" prefix covers PieStart, Piece and PiecFinish alike.
-                if (control1.Name.StartsWith("Pie"))
+                if (neighbour.Name.StartsWith("Pie"))
                 {
-                    if (TestGearToEnable(control,control1))
+                    if (TestGearToEnable(control,neighbour))
                     {
-                        if(control1.Enable == false)
+                        if(neighbour.Enable == false)
                         {
-                            control1.Enable = true;
+                            neighbour.Enable = true;
 
-                            control1.ColorMultiplier = new ColorValue(1, 0, 0);
-                            EnableGears(control1);
+                            neighbour.ColorMultiplier = new ColorValue(1, 0, 0);
+                            EnableGears(neighbour);
                         }
                     }
                 }
@@ -265,11 +265,11 @@ namespace Game
                 {
                     coef = 1;
                 }
-                Vec2 newcoef = Vec2.Lerp(srcPos, destPos, coef);
+                Vec2 newPos = Vec2.Lerp(srcPos, destPos, coef);
 
 
                 Control.ScaleValue p = controlledItem.Position;
-                p.Value = newcoef;
+                p.Value = newPos;
                 controlledItem.Position = p;
 
 

@@ -43,24 +43,24 @@ namespace Game
 							if ( GetScreenRectangle().IsContainsPoint( pos ) )
 								if ( button == Engine.EMouseButtons.Left )
 								{
-									string glow = "glow" + sender.Name;
-									Control c1 = Controls[ Name + "\\" + glow ];
+									string glowName = "glow" + sender.Name;
+									Control glow = Controls[ Name + "\\" + glowName ];
 									// A glow with no status is treated as Manual; only Manual
 									// glows toggle on click.
-									if ( c1.UserData == null )
+									if ( glow.UserData == null )
 									{
-										c1.UserData = WindowStatus.Manual;
+										glow.UserData = WindowStatus.Manual;
 									}
-									if ( ( WindowStatus )c1.UserData == WindowStatus.Manual )
+									if ( ( WindowStatus )glow.UserData == WindowStatus.Manual )
 									{
-										if ( c1.Visible )
+										if ( glow.Visible )
 										{
-											HideControl( c1 );
+											HideControl( glow );
 											glowCount--;
 										}
 										else
 										{
-											ShowControl( c1 );
+											ShowControl( glow );
 											glowCount++;
 										}
 										TestForComplite();
