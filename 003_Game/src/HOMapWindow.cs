@@ -260,9 +260,9 @@ namespace Game
 			SetShouldDetach();
 			if ( Parent is HOMainMenuWindow )
 				return;
-			HOMainMenuWindow window = new HOMainMenuWindow();
-			window.UseFade = false;
-			GameEngineApp.Instance.ControlManager.Controls.Add(window);
+			HOMainMenuWindow mainMenu = new HOMainMenuWindow();
+			mainMenu.UseFade = false;
+			GameEngineApp.Instance.ControlManager.Controls.Add(mainMenu);
 		}
 
 		protected override void OnControlDetach( Control control )
