@@ -251,7 +251,7 @@ namespace Game
                 }
                 else                  
                 {
-                  ((ControlManager)GameEngineApp.Instance.ControlManager).PlaySound("HO/Sounds/main_logic_bad.ogg");
+                  GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_logic_bad.ogg");
                   ShowControl(Name + "\\ResetButton");
                   HideControl(Name + "\\Info");
                   Engine.UISystem.Button ctrl2 = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;

@@ -54,30 +54,30 @@ namespace Game
 
             Controls.Add(window);
 
-            ((Button)(Button)window.Controls["buttonDOWN"]).MouseDown += delegate(Control sender, EMouseButtons button)
+            ((Button)window.Controls["buttonDOWN"]).MouseDown += delegate(Control sender, EMouseButtons button)
             {
                 // OR rather than assign, so pressing a second button adds a direction instead of
                 // replacing the first.
                 oblakoMove |= OblakoMove.Down;
             };
-            ((Button)(Button)window.Controls["buttonUP"]).MouseDown += delegate(Control sender, EMouseButtons button)
+            ((Button)window.Controls["buttonUP"]).MouseDown += delegate(Control sender, EMouseButtons button)
             {
                 oblakoMove |= OblakoMove.Up;
             };
         
-            ((Button)(Button)window.Controls["buttonLEFT"]).MouseDown += delegate(Control sender, EMouseButtons button)
+            ((Button)window.Controls["buttonLEFT"]).MouseDown += delegate(Control sender, EMouseButtons button)
             {
                 oblakoMove |= OblakoMove.Left;
             };
-            ((Button)(Button)window.Controls["buttonRIGHT"]).MouseDown += delegate(Control sender, EMouseButtons button)
+            ((Button)window.Controls["buttonRIGHT"]).MouseDown += delegate(Control sender, EMouseButtons button)
             {
                 oblakoMove |= OblakoMove.Right;
             };
 
-            ((Button)(Button)window.Controls["buttonDOWN"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)(Button)window.Controls["buttonUP"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)(Button)window.Controls["buttonLEFT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)(Button)window.Controls["buttonRIGHT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
+            ((Button)window.Controls["buttonDOWN"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
+            ((Button)window.Controls["buttonUP"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
+            ((Button)window.Controls["buttonLEFT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
+            ((Button)window.Controls["buttonRIGHT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
 
             ((Button)window.Controls["buttonRain"]).Click += new Button.ClickDelegate(MyButton_ClickRain);
             ((Button)window.Controls["buttonMolnia"]).Click += new Button.ClickDelegate(MyButton_ClickMolnia);

@@ -359,8 +359,8 @@ namespace Game
             Control bg = Parent.Controls["HUD\\BG"];
             if (bg != null)
             {
-                ((Control)bg).BackColor = new ColorValue(0f, 0f, 0f, 0.75f);
-                ((Control)bg).Visible = true;
+                bg.BackColor = new ColorValue(0f, 0f, 0f, 0.75f);
+                bg.Visible = true;
             }
         }
 
@@ -622,7 +622,7 @@ namespace Game
             //cycle
             while (allCtrls.Count > 0)
             {
-                Control ctrl = (Control)allCtrls[allCtrls.Count - 1];
+                Control ctrl = allCtrls[allCtrls.Count - 1];
                 allCtrls.RemoveAt(allCtrls.Count - 1);
 
                 ColorValue c = ctrl.ColorMultiplier;
