@@ -148,7 +148,7 @@ namespace Game
     /// </summary>
     protected bool TestForComplite()
     {
-      bool comlited = true;
+      bool completed = true;
       int animalCount = 0;
       if (fon != null)
       {
@@ -158,7 +158,7 @@ namespace Game
           {
             if (ctrl.Enable)
             {
-              comlited = false;
+              completed = false;
               animalCount++;
             }
           }
@@ -166,7 +166,7 @@ namespace Game
       }
       AddSmallNote("Night_C", "animals", animalCount);
 
-      if (comlited)
+      if (completed)
       {
         StrikeoutNotes("Night");
         PuzzleComplete(1.0f);
@@ -219,9 +219,9 @@ namespace Game
               if (sender.Enable)
               {
                 HideControl(Name + "\\Error");
-                Control ctrl = base.Controls[Name + "\\ResetButton"];
-                if (ctrl != null)
-                  if (ctrl.Visible)
+                Control resetPanel = base.Controls[Name + "\\ResetButton"];
+                if (resetPanel != null)
+                  if (resetPanel.Visible)
                   {
                     HideControl(Name + "\\ResetButton");
                     ShowControl(Name + "\\Info");
@@ -254,18 +254,18 @@ namespace Game
                   GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_logic_bad.ogg");
                   ShowControl(Name + "\\ResetButton");
                   HideControl(Name + "\\Info");
-                  Engine.UISystem.Button ctrl2 = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
+                  Engine.UISystem.Button resetButton = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
                   // In easy mode the inner reset button is hidden and disabled, so a wrong pick
                   // only shows the error state.
-                  if (ctrl2 != null)
+                  if (resetButton != null)
                     if( GameEngineApp.Instance.EasyMode)
                     {
-                      ctrl2.Enable = false;
-                      ctrl2.Visible = false;
+                      resetButton.Enable = false;
+                      resetButton.Visible = false;
                     }
                     else
                     {
-                      ctrl2.Enable = true;
+                      resetButton.Enable = true;
                     }
                 }
               }
@@ -278,9 +278,9 @@ namespace Game
 
     protected override void Reset()
     {
-      Engine.UISystem.Button ctrl2 = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
-      if (ctrl2 != null)
-        ctrl2.Enable = false;
+      Engine.UISystem.Button resetButton = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
+      if (resetButton != null)
+        resetButton.Enable = false;
       // In easy mode the base reset runs in place. Otherwise this window is detached and the same
       // .gui is requested again through a screen message.
       if( GameEngineApp.Instance.EasyMode)
@@ -384,7 +384,7 @@ namespace Game
 
     protected void TestLamps()
     {
-      bool test = true;
+      bool allLit = true;
       // The generated lamps are distinct and exactly currentLevel lamps are lit, so if all of them
       // are active the player's choice matches exactly.
       foreach (string name in lightedLamps)
@@ -394,12 +394,12 @@ namespace Game
         {
           if (!button.Active)
           {
-            test = false;
+            allLit = false;
           }
         }
       }
 
-      if (test)
+      if (allLit)
       {
         ((Button)window.Controls["Start" + currentLevel]).Active = true;
         currentLevel++;
@@ -735,13 +735,13 @@ namespace Game
 
       if (poplavok != null)
       {
-        Control.ScaleValue scale = poplavok.Position;
-        Vec2 vec = scale.Value;
+        Control.ScaleValue position = poplavok.Position;
+        Vec2 point = position.Value;
         // Y is always recomputed from the original position plus the tweened offset, so the
         // offsets never add up across ticks.
-        vec.Y = poplavokOrigPos.Value.Y + PoplavokY;
-        scale.Value = vec;
-        poplavok.Position = scale;
+        point.Y = poplavokOrigPos.Value.Y + PoplavokY;
+        position.Value = point;
+        poplavok.Position = position;
       }
     }
   }
@@ -751,7 +751,7 @@ namespace Game
     VideoBox video = null;
     bool active = false;
     Control currentFrame = null;
-    float myTimer = 0.0f; 
+    float frameTimer = 0.0f; 
     public VideoWindow()
     {
     }
@@ -778,13 +778,13 @@ namespace Game
     void FindNextFrame()
     {
       currentFrame = null;
-      foreach (Control crtl in base.Controls[Name].Controls)
+      foreach (Control ctrl in base.Controls[Name].Controls)
       {
-        if (crtl.Name.StartsWith("Frame"))
+        if (ctrl.Name.StartsWith("Frame"))
         {
           // Only the first "Frame" child is taken. The following one becomes first only after this
           // one is removed below.
-          currentFrame = crtl;
+          currentFrame = ctrl;
           break;
 
         }
@@ -799,9 +799,9 @@ namespace Game
         MapSystemWorld.MapDestroy();
         EntitySystemWorld.Instance.WorldDestroy();
 
-        foreach (Control crtl in GameEngineApp.Instance.ControlManager.Controls)
+        foreach (Control ctrl in GameEngineApp.Instance.ControlManager.Controls)
         {
-          crtl.SetShouldDetach();
+          ctrl.SetShouldDetach();
         }
         // The menu is added after the loop, so it is not marked for detaching and the collection
         // does not change during enumeration.
@@ -836,7 +836,7 @@ namespace Game
               if (currentFrame.UserData == null)
               {
                 ShowControl(currentFrame);
-                myTimer = 0.0f;
+                frameTimer = 0.0f;
               }
               else
               {
@@ -847,12 +847,12 @@ namespace Game
             }
             else
             {
-              myTimer += delta;
+              frameTimer += delta;
               // Each caption stays visible for 5 s of accumulated tick time before it is hidden.
-              if (myTimer > 5.0f)
+              if (frameTimer > 5.0f)
               {
                 HideControl(currentFrame);
-                myTimer = 0.0f;
+                frameTimer = 0.0f;
               }
             }
           }

@@ -46,11 +46,11 @@ namespace Game
             // targetVal keeps the layout position as the slide-in end point. The window itself
             // starts at Y = 1 so OnTick can raise it.
             targetVal = window.Position;
-            ScaleValue targetVal1 = targetVal;
-            Engine.MathEx.Vec2 v = targetVal1.Value; 
+            ScaleValue startVal = targetVal;
+            Engine.MathEx.Vec2 v = startVal.Value; 
             v.Y = 1;
-            targetVal1.Value = v;
-            window.Position = targetVal1;
+            startVal.Value = v;
+            window.Position = startVal;
 
             Controls.Add(window);
 
@@ -74,13 +74,13 @@ namespace Game
                 oblakoMove |= OblakoMove.Right;
             };
 
-            ((Button)window.Controls["buttonDOWN"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)window.Controls["buttonUP"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)window.Controls["buttonLEFT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
-            ((Button)window.Controls["buttonRIGHT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(MyButton_Up);
+            ((Button)window.Controls["buttonDOWN"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(DirectionButton_Up);
+            ((Button)window.Controls["buttonUP"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(DirectionButton_Up);
+            ((Button)window.Controls["buttonLEFT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(DirectionButton_Up);
+            ((Button)window.Controls["buttonRIGHT"]).MouseUp += new Engine.UISystem.Control.MouseButtonDelegate(DirectionButton_Up);
 
-            ((Button)window.Controls["buttonRain"]).Click += new Button.ClickDelegate(MyButton_ClickRain);
-            ((Button)window.Controls["buttonMolnia"]).Click += new Button.ClickDelegate(MyButton_ClickMolnia);
+            ((Button)window.Controls["buttonRain"]).Click += new Button.ClickDelegate(RainButton_Click);
+            ((Button)window.Controls["buttonMolnia"]).Click += new Button.ClickDelegate(MolniaButton_Click);
             ((Button)window.Controls["Close"]).Click += new Button.ClickDelegate(CloseButton_Click);
 
             // The entity may be absent from the map; every later use, except the isRain block,
@@ -112,47 +112,47 @@ namespace Game
 
         }
        
-        void MyButton_ClickRain(Control sender)
+        void RainButton_Click(Control sender)
         {
             if (Oblako != null)
             {
                 MapObjectAttachedObject attachedParticle = Oblako.GetAttachedObjectByAlias("Rain");
                 if (attachedParticle != null)
                 {
-                    MapObjectAttachedParticle b = attachedParticle as MapObjectAttachedParticle;              
-                    if (b != null)
+                    MapObjectAttachedParticle rain = attachedParticle as MapObjectAttachedParticle;              
+                    if (rain != null)
                     {
-                        b.Visible = true;
+                        rain.Visible = true;
                         isRain = true;
                         // 5 s after the last press the rain is hidden and isRain cleared. isRain
                         // only ever becomes true inside this null-checked branch.
-                        HOFunctorMgr.Instance.RemoveFunctor(b);
+                        HOFunctorMgr.Instance.RemoveFunctor(rain);
                         HOFunctorMgr.Instance.AddFunctor(5, (object arg) =>
                         {
-                            b.Visible = false;
+                            rain.Visible = false;
                             isRain = false;
                             return 0;
 
-                        }, b);  
+                        }, rain);  
                     }
                 }
             }            
         }
 
-        void MyButton_ClickMolnia(Control sender)
+        void MolniaButton_Click(Control sender)
         {
             if (Oblako != null)
             {
                 MapObjectAttachedObject attachedParticle = Oblako.GetAttachedObjectByAlias("Molnia");
                 if (attachedParticle != null)
                 {
-                    MapObjectAttachedParticle b = attachedParticle as MapObjectAttachedParticle;
-                    if (b != null)
+                    MapObjectAttachedParticle lightning = attachedParticle as MapObjectAttachedParticle;
+                    if (lightning != null)
                     {
-                        b.Visible = true;
+                        lightning.Visible = true;
                         HOFunctorMgr.Instance.AddFunctor(1, (object arg) =>
                         {
-                            b.Visible = false;
+                            lightning.Visible = false;
                             return 0;
                         }, null);  
                         // The ray starts at the cloud and points straight down (negative Z) to
@@ -173,11 +173,11 @@ namespace Game
                                         if (Flame != null)
                                         {
                                             Flame.Visible = true;
-                                            HOCollected hworld = obj as HOCollected;
-                                            if (hworld != null)
+                                            HOCollected fakel = obj as HOCollected;
+                                            if (fakel != null)
                                             {
-                                                hworld.Status = 1;
-                                                hworld.doAction();
+                                                fakel.Status = 1;
+                                                fakel.doAction();
                                             }
                                         }
                                     }
@@ -193,7 +193,7 @@ namespace Game
         /// <summary>
         /// Releasing any one button clears every direction, not just the one released.
         /// </summary>
-        void MyButton_Up(Control sender, EMouseButtons button)
+        void DirectionButton_Up(Control sender, EMouseButtons button)
         {
             oblakoMove = OblakoMove.None;
         }
@@ -299,22 +299,22 @@ namespace Game
                 MapObjectAttachedObject attachedParticle = Oblako.GetAttachedObjectByAlias("Rain");
                 if (attachedParticle != null)
                 {
-                    MapObjectAttachedParticle a = attachedParticle as MapObjectAttachedParticle;
-                    if (a != null)
+                    MapObjectAttachedParticle rain = attachedParticle as MapObjectAttachedParticle;
+                    if (rain != null)
                     {
-                        if (a.SceneNode != null)
+                        if (rain.SceneNode != null)
                         {
-                            Bounds ControlBounds = a.SceneNode.GetWorldBounds();
-                            Map.Instance.GetObjects(ControlBounds, (obj) =>
+                            Bounds rainBounds = rain.SceneNode.GetWorldBounds();
+                            Map.Instance.GetObjects(rainBounds, (obj) =>
                             {
                                 if (obj != null)
                                 {
                                     if (obj.Name.StartsWith("badtree"))
                                     {
-                                        HOCollected hworld = obj as HOCollected;
-                                        if (hworld != null)
+                                        HOCollected tree = obj as HOCollected;
+                                        if (tree != null)
                                         {
-                                            hworld.doAction();
+                                            tree.doAction();
                                         }
                                     }
                                 }

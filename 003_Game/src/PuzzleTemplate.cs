@@ -93,10 +93,10 @@ namespace Game
             m_extraPos.Y += 0.05f;
             MoveWindow(0);
 
-			Button b = window.Controls["Close"] as Button;
-			if (b != null)
+			Button closeButton = window.Controls["Close"] as Button;
+			if (closeButton != null)
 			{
-				b.Click += new Button.ClickDelegate(ClickClose);
+				closeButton.Click += new Button.ClickDelegate(ClickClose);
 			}
             // This static registry is what NotifyAll iterates. Access to it is always under this
             // lock.
@@ -105,10 +105,10 @@ namespace Game
                 _attachedInstancies.Add(this);
             }
 
-            Button b2 = (Controls[Name].Controls["ResetButton\\ResetButton"]) as Button;
-            if (b2 != null)
+            Button resetButton = (Controls[Name].Controls["ResetButton\\ResetButton"]) as Button;
+            if (resetButton != null)
             {
-                b2.Click += @sender => Reset();
+                resetButton.Click += @sender => Reset();
             }
             ExtraButton skipButton = (Controls[Name].Controls["SkipButton"]) as ExtraButton;
             ExtraButton skipButtonBG = (Controls[Name].Controls["SkipButtonBG"]) as ExtraButton;
@@ -610,9 +610,9 @@ namespace Game
 
         /// <summary>
         /// Walks all descendants of window using the list as a stack instead of recursion, and sets
-        /// each one's alpha to alphaRange.
+        /// each one's alpha to the given value.
         /// </summary>
-        protected void SetAlpha(float alphaRange)
+        protected void SetAlpha(float alpha)
         {
             //get all controls
             List<Control> allCtrls = new List<Control>();
@@ -626,7 +626,7 @@ namespace Game
                 allCtrls.RemoveAt(allCtrls.Count - 1);
 
                 ColorValue c = ctrl.ColorMultiplier;
-                c.Alpha = alphaRange;
+                c.Alpha = alpha;
                 ctrl.ColorMultiplier = c;
 
                 if (ctrl.Controls != null)

@@ -118,8 +118,8 @@ namespace Game
 			int leftWeight = 0;
 			int rightWeight = 0;
 
-			int w = 0;
-			int wCount = 0;
+			int weight = 0;
+			int weightCount = 0;
 
 			Regex weightReg = new Regex(@"([\d]+)", RegexOptions.Compiled);
 
@@ -130,10 +130,10 @@ namespace Game
 					Match m = weightReg.Match(_giriLeft[i].Name);
 					if (m.Success)
 					{
-						if (int.TryParse(m.Value, out w))
+						if (int.TryParse(m.Value, out weight))
 						{
-							leftWeight += w;
-							wCount++;
+							leftWeight += weight;
+							weightCount++;
 						}
 					}
 
@@ -143,20 +143,20 @@ namespace Game
 					Match m = weightReg.Match(_giriRight[i].Name);
 					if (m.Success)
 					{
-						if (int.TryParse(m.Value, out w))
+						if (int.TryParse(m.Value, out weight))
 						{
-							rightWeight += w;
-							wCount++;
+							rightWeight += weight;
+							weightCount++;
 						}
 					}
 
 				}
 			}
 
-			if (wCount > 0)
+			if (weightCount > 0)
 			{
 				angle = (rightWeight - leftWeight) * _weightCoeff;
-				_completePuzzle = angle == 0.0f && wCount == 6;
+				_completePuzzle = angle == 0.0f && weightCount == 6;
 				return true;
 			}
 			else
@@ -286,23 +286,23 @@ namespace Game
 					Vec2 giriPosition = _dragData.Control.GetScreenPosition();
 					if(seifRect.IsContainsPoint(giriPosition))
 					{
-						Rect lnb = new Rect(seifRect);
-						lnb.Right = seifRect.Left + seifRect.Size.X * 0.25f;
+						Rect basketRect = new Rect(seifRect);
+						basketRect.Right = seifRect.Left + seifRect.Size.X * 0.25f;
 
-						Rect ln = new Rect(seifRect);
-						ln.Left = seifRect.Left + seifRect.Size.X * 0.25f;
-						ln.Right = ln.Left + seifRect.Size.X * (0.375f);
+						Rect leftBowlRect = new Rect(seifRect);
+						leftBowlRect.Left = seifRect.Left + seifRect.Size.X * 0.25f;
+						leftBowlRect.Right = leftBowlRect.Left + seifRect.Size.X * (0.375f);
 
-						Rect rnb = new Rect(seifRect);
-						rnb.Left = seifRect.Left + seifRect.Size.X * 0.625f;
+						Rect rightBowlRect = new Rect(seifRect);
+						rightBowlRect.Left = seifRect.Left + seifRect.Size.X * 0.625f;
 
-						if (lnb.IsContainsPoint(giriPosition))
+						if (basketRect.IsContainsPoint(giriPosition))
 						{
 							// Back in basket somethere
 							_dragData.DragStop(true);
 						}
 
-						if (ln.IsContainsPoint(giriPosition))
+						if (leftBowlRect.IsContainsPoint(giriPosition))
 						{
 							RemoveFromChasha(_dragData.Control);
 							_dragData.DragStop(true);
@@ -329,7 +329,7 @@ namespace Game
 
 							_dragData.DragStop(true);
 						}
-						else if (rnb.IsContainsPoint(giriPosition))
+						else if (rightBowlRect.IsContainsPoint(giriPosition))
 						{
 							_dragData.DragStop(true);
 
