@@ -37,8 +37,8 @@ namespace Game
 									piecename = piecename.Replace("Part", "");
 									// Names must be "Part" plus a number; any other suffix makes
 									// int.Parse throw.
-									int apiece = int.Parse(piecename);
-									if (apiece == currentPiece)
+									int pieceNumber = int.Parse(piecename);
+									if (pieceNumber == currentPiece)
 									{
 										HideControl(sender);
 										// Disabling the placed part stops a second click on it
@@ -46,8 +46,8 @@ namespace Game
 										sender.Enable = false;
 										// Each part "PartN" has an assembled twin "zPartN" that
 										// appears in its place.
-										string assemble = @"BalistaPuzzle\z" + sender.Name;
-										ShowControl(Controls[assemble]);
+										string assembledName = @"BalistaPuzzle\z" + sender.Name;
+										ShowControl(Controls[assembledName]);
 										currentPiece += 1;
 										TestForComplite();
 									}

@@ -56,10 +56,10 @@ namespace Game
 				GameMap.Instance.OnDialogClosed(Name + "Reset");
 			};
 
-			Button bt = Controls[Name].Controls["Restart"] as Button;
-			if(bt != null)
+			Button restartButton = Controls[Name].Controls["Restart"] as Button;
+			if(restartButton != null)
             {
-				bt.Click += delegate(Button sender)
+				restartButton.Click += delegate(Button sender)
 				{
 					this.SetShouldDetach();
 					GameMap.Instance.OnDialogClosed(Name + "Reset");
@@ -112,14 +112,14 @@ namespace Game
             // A bridge may be named in either direction, so "bridge_2_5" and "bridge_5_2" are both
             // tried. On the first click with no current node, prev is empty and no bridge is
             // expected to match.
-            Control x = Controls[Name].Controls["bridge_" + prev + "_" + cur];
-            if(x == null)
+            Control bridge = Controls[Name].Controls["bridge_" + prev + "_" + cur];
+            if(bridge == null)
             {
-                 x = Controls[Name].Controls["bridge_" + cur + "_" + prev ];
+                 bridge = Controls[Name].Controls["bridge_" + cur + "_" + prev ];
             }
-            if(x != null)
+            if(bridge != null)
             {
-                x.Visible = true;
+                bridge.Visible = true;
             }
         }
 
@@ -145,17 +145,17 @@ namespace Game
             
             // Neighbour ids come from the node's Text. An id that doesn't resolve to a Button is
             // ignored.
-            string[] spl = currentItem.Text.Split(new char[] { ' ' });
-            foreach(string n in spl)
+            string[] neighbourIds = currentItem.Text.Split(new char[] { ' ' });
+            foreach(string id in neighbourIds)
         {
-                Control control1 = Controls[Name].Controls["button" + n];
-                Button btn1 = control1 as Button;
-                if (btn1 != null )
+                Control neighbourControl = Controls[Name].Controls["button" + id];
+                Button neighbour = neighbourControl as Button;
+                if (neighbour != null )
                 {
-                    if(btn1.Active == false)
+                    if(neighbour.Active == false)
                     { 
-                        btn1.Visible = true;
-                        btn1.Enable = true;
+                        neighbour.Visible = true;
+                        neighbour.Enable = true;
 
 					complete = false;
                     }
@@ -177,14 +177,14 @@ namespace Game
 
         foreach (Control control in Controls[Name].Controls)
         {
-            Button btn1 = control as Button;
-            if (btn1 != null)
+            Button btn = control as Button;
+            if (btn != null)
             {
-				        if (btn1.Active)
+				        if (btn.Active)
 				        {
-                    if( btn1.Name.StartsWith("button"))
+                    if( btn.Name.StartsWith("button"))
                     { 
-					            return btn1;
+					            return btn;
                     }
                 }
 			}
@@ -203,12 +203,12 @@ namespace Game
             bool complete = true;
             foreach (Control control in Controls[Name].Controls)
             {
-                Button btn1 = control as Button;
-                if (btn1 != null)
+                Button btn = control as Button;
+                if (btn != null)
                 {
-                    if(btn1.Active == false)
+                    if(btn.Active == false)
                     { 
-                        if(btn1.Name.StartsWith("button"))
+                        if(btn.Name.StartsWith("button"))
                         { 
                         complete = false;
                     }

@@ -91,24 +91,24 @@ namespace Game
                         {
                             if ((attachedItem != null) && (sender.Enable))
                             {
-                                Control ctrl = Controls[Name].Controls[sender.Text];
-                                if (ctrl!=null)
+                                Control partner = Controls[Name].Controls[sender.Text];
+                                if (partner!=null)
                                 {
                                     Control.ScaleValue pos = attachedItem.Position;
-                                    Vec2 v0 = attachedItem.Size.Value;
-                                    Control.ScaleValue pos1 = ctrl.Position;
-                                    Vec2 v1 = ctrl.Size.Value;
+                                    Vec2 itemSize = attachedItem.Size.Value;
+                                    Control.ScaleValue partnerPos = partner.Position;
+                                    Vec2 partnerSize = partner.Size.Value;
                                     // Centres the figure over the partner control: partner
                                     // position plus half its size minus half the figure's size.
-                                    Vec2 v2 = pos1.Value + v1 * 0.5f - v0 * 0.5f;
-                                    pos = pos1;
-                                    pos.Value = v2;
+                                    Vec2 centred = partnerPos.Value + partnerSize * 0.5f - itemSize * 0.5f;
+                                    pos = partnerPos;
+                                    pos.Value = centred;
                                     attachedItem.Position = pos;
                                     // A placed figure and its target are locked even when the pair
                                     // is wrong; the mismatch shows only when all figures are
                                     // placed.
                                     attachedItem.Enable = false;
-                                    if (attachedItem.BackTexture == ctrl.BackTexture)
+                                    if (attachedItem.BackTexture == partner.BackTexture)
                                     {
                                         // Text "true" marks a correct pair; TestForComplite reads
                                         // it.
@@ -136,40 +136,40 @@ namespace Game
                 Vec2 mouse = EngineApp.Instance.MousePosition;
 
 
-                Control.ScaleValue vec;
+                Control.ScaleValue followPos;
 
-                vec = new Control.ScaleValue();
+                followPos = new Control.ScaleValue();
                 // The carried figure follows the mouse each frame, centred on it.
-                vec.Value = mouse - sz*0.5f;
-                vec.Type = Control.ScaleType.Screen;
+                followPos.Value = mouse - sz*0.5f;
+                followPos.Type = Control.ScaleType.Screen;
 
 
-                attachedItem.Position = vec;
+                attachedItem.Position = followPos;
             }
         }
 
         protected bool TestForComplite()
         {
-            bool a = true;
-            bool b = true;
+            bool allCorrect = true;
+            bool allPlaced = true;
             foreach (Control c in Controls[Name].Controls)
             {
                 if (c.Name.StartsWith("Geisha"))
                 {
                     if (c.Text != "true")
                     {
-                        a = false;
+                        allCorrect = false;
                     }
                     if (c.Enable)
                     {
-                        b = false;
+                        allPlaced = false;
                     }
                 }
             }
 
             // When every figure is placed but at least one is wrong, the error panel with its
             // reset button is shown instead of completing.
-            if ((b)&&(a==false))
+            if ((allPlaced)&&(allCorrect==false))
             {
                 HideControl(Controls[Name+"\\Info"]);
                 ShowControl(Controls[Name + "\\Error"]);
@@ -178,7 +178,7 @@ namespace Game
                 Controls[Name + "\\Error\\ResetButton"].Enable = true;
 
             }
-            if (a)
+            if (allCorrect)
             {
                 PuzzleComplete(1f);
             }

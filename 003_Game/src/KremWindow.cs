@@ -96,10 +96,10 @@ namespace Game
                 List<GuiRenderer.CustomShaderModeParameter> parameters = new List<GuiRenderer.CustomShaderModeParameter>();
 
                 // Fraction of the current minute. For example, Time 90 gives 0.5.
-                float sec = EngineApp.Instance.Time / 60.0f % 1f;
+                float phase = EngineApp.Instance.Time / 60.0f % 1f;
                 Vec2 mousePosition = EngineApp.Instance.MousePosition;
 
-                parameters.Add(new GuiRenderer.CustomShaderModeParameter("parameter", new Vec4(sec, mousePosition.X, mousePosition.Y, 0f)));
+                parameters.Add(new GuiRenderer.CustomShaderModeParameter("parameter", new Vec4(phase, mousePosition.X, mousePosition.Y, 0f)));
                 // Enabled before the children render and disabled after them, so the shader
                 // applies only to this render pass.
                 _shelvesPane.EnableCustomShaderMode(true, @"Materials\Common\KremGuiRendering.cg_hlsl", null, parameters);

@@ -39,13 +39,13 @@ namespace Game
 			m_extraPos = m_origPos;
 			MoveWindow( 0 );
 
-			foreach( Control b in Controls[ "MolbertPuzzle" ].Controls )
+			foreach( Control item in Controls[ "MolbertPuzzle" ].Controls )
 			{
-				if( b.Name.StartsWith( "Item" ) )
+				if( item.Name.StartsWith( "Item" ) )
 				{
 					// Only a left click while the pointer is inside this window hides the item and
 					// counts it; disabling it stops a second click from counting it again.
-					b.MouseDown += delegate(Control sender, EMouseButtons button)
+					item.MouseDown += delegate(Control sender, EMouseButtons button)
 					{
 						Vec2 vecMouse = EngineApp.Instance.MousePosition;
 						if( GetScreenRectangle().IsContainsPoint( vecMouse ) )
@@ -68,13 +68,13 @@ namespace Game
 			}
 
 
-			Button butt = (Button)window.Controls[ "Close" ];
-			if( butt != null )
-				butt.Click += new Button.ClickDelegate( ClickClose );
+			Button closeButton = (Button)window.Controls[ "Close" ];
+			if( closeButton != null )
+				closeButton.Click += new Button.ClickDelegate( ClickClose );
 
-			Button butt2 = (Button)window.Controls[ "Help" ];
-			if( butt2 != null )
-				butt2.Click += new Button.ClickDelegate( ClickHelp );
+			Button helpButton = (Button)window.Controls[ "Help" ];
+			if( helpButton != null )
+				helpButton.Click += new Button.ClickDelegate( ClickHelp );
 
 			Control paint = window.Controls[ "paint" ];
 			if( paint != null )
@@ -136,9 +136,9 @@ namespace Game
 		private void UpdatePanel()
 		{
 			// This is the number of differences still to find; 9 found shows "3 x".
-			int a = 12 - items;
+			int remaining = 12 - items;
 
-			if( a == 0 )
+			if( remaining == 0 )
 			{
 				GameMap.Instance.StrikeoutNote( "d32" );
 				GameMap.Instance.RemoveNote( "d32" );
@@ -147,7 +147,7 @@ namespace Game
 			}
 			else
 			{
-				GameMap.Instance.AddNote( "d32", a.ToString() + " x " + LanguageManager.Instance.Translate( "PuzzleMessages", "differents" ), SmallSize, Black );
+				GameMap.Instance.AddNote( "d32", remaining.ToString() + " x " + LanguageManager.Instance.Translate( "PuzzleMessages", "differents" ), SmallSize, Black );
 				// The d34 note holds only a newline, acting as a spacer under the counter.
 				GameMap.Instance.AddNote( "d34", "\n", SmallSize, Black );
 			}
@@ -158,11 +158,11 @@ namespace Game
 		protected override void ClickClose( object sender )
 		{
 			// Closing also fades and disables the MolbertBG backdrop, if present.
-			PuzzleTemplate puzz = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
-			if( puzz != null )
+			PuzzleTemplate molbertBG = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
+			if( molbertBG != null )
 			{
-				puzz.Status = WindowStatus.WindowFadeOff;
-				puzz.enabled = false;
+				molbertBG.Status = WindowStatus.WindowFadeOff;
+				molbertBG.enabled = false;
 			}
 
 			m_status = WindowStatus.WindowFadeOff;
@@ -180,11 +180,11 @@ namespace Game
 		{
 			base.Skip();
 
-			PuzzleTemplate puzz = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
-			if( puzz != null )
+			PuzzleTemplate molbertBG = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
+			if( molbertBG != null )
 			{
-				puzz.Status = WindowStatus.WindowFadeOff;
-				puzz.enabled = false;
+				molbertBG.Status = WindowStatus.WindowFadeOff;
+				molbertBG.enabled = false;
 			}
 
 			m_status = WindowStatus.WindowFadeOff;
@@ -204,11 +204,11 @@ namespace Game
 			{
 				PuzzleComplete();
 
-				PuzzleTemplate puzz = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
-				if( puzz != null )
+				PuzzleTemplate molbertBG = Parent.Controls[ "MolbertBG" ] as PuzzleTemplate;
+				if( molbertBG != null )
 				{
-					puzz.Status = WindowStatus.WindowFadeOff;
-					puzz.enabled = false;
+					molbertBG.Status = WindowStatus.WindowFadeOff;
+					molbertBG.enabled = false;
 				}
 
 			}
@@ -229,16 +229,16 @@ namespace Game
 
 		protected void DoHelp()
 		{
-			foreach( Control b in Controls[ "MolbertPuzzle" ].Controls )
+			foreach( Control item in Controls[ "MolbertPuzzle" ].Controls )
 			{
-				if( b.Name.StartsWith( "Item" ) )
+				if( item.Name.StartsWith( "Item" ) )
 				{
-					if( b.Visible == true )
+					if( item.Visible == true )
 					{
 						ColorValue color = new ColorValue( 1.0f, 1.0f, 1.0f );
-						Vec2 vecPos = b.Position.Value;
+						Vec2 vecPos = item.Position.Value;
 
-						Vec2 vecSize = b.Size.Value;
+						Vec2 vecSize = item.Size.Value;
 						vecSize *= 0.5f;
 						// This gives the item's centre minus 0.5 on each axis; position (100,50)
 						// with size (40,20) gives (119.5,59.5).

@@ -47,7 +47,7 @@ namespace Game
 			Button closeButton = window.Controls["Close"] as Button;
 			if(closeButton != null)
 			{
-				closeButton.Click += new Button.ClickDelegate(MyButton_Click);
+				closeButton.Click += new Button.ClickDelegate(CloseButton_Click);
 			}
 			// A click anywhere on the dialog starts the fade-out, just like the close button.
 			MouseDown += delegate(Control sender, EMouseButtons button)
@@ -61,7 +61,7 @@ namespace Game
 			ColorMultiplier = color;
 		}
 
-		void MyButton_Click(object sender)
+		void CloseButton_Click(object sender)
 		{
 			Hide();
 		}

@@ -68,28 +68,28 @@ namespace Game
 			// constructors set it before attach.
 			BackTexture = TextureManager.Instance.Load( "Gui\\MyGUI\\Pics\\" + Text.Trim(), Texture.Type.Type2D );
 
-			ScaleValue val = Size;
-			val.Type = ScaleType.Texture;
+			ScaleValue size = Size;
+			size.Type = ScaleType.Texture;
 
 			// Size and picSize change only when the texture loaded; otherwise they keep their
 			// previous values.
 			if( BackTexture != null )
 			{
-				Vec2 v = new Vec2( BackTexture.SourceSize.X, BackTexture.SourceSize.Y );
+				Vec2 sourceSize = new Vec2( BackTexture.SourceSize.X, BackTexture.SourceSize.Y );
 
-				val.Value = v; 
-				picSize = v;
+				size.Value = sourceSize; 
+				picSize = sourceSize;
 
-				Size = val; 
+				Size = size; 
 			}
 
 			Position = m_pos;
 
 			// Alpha starts at zero, so the picture is fully transparent until the fade-in in
 			// OnTick.
-			ColorValue val2 = ColorMultiplier;
-			val2.Alpha = 0.0f;
-			ColorMultiplier = val2;
+			ColorValue color = ColorMultiplier;
+			color.Alpha = 0.0f;
+			ColorMultiplier = color;
 		}
 
 		/// <summary>
@@ -111,39 +111,39 @@ namespace Game
 			{
 				Visible = true;
 
-				ColorValue val = ColorMultiplier;
+				ColorValue color = ColorMultiplier;
 				// Fade-in adds 1.0 per unit of delta: with delta 0.02 per tick, full opacity takes
 				// 50 ticks.
-				val.Alpha += 1.0f * delta;
+				color.Alpha += 1.0f * delta;
 
-				if( val.Alpha > 1.0f )
+				if( color.Alpha > 1.0f )
 				{
-					val.Alpha = 1.0f;
+					color.Alpha = 1.0f;
 					m_status = WindowStatus.WindowShown;
 				}
 
-				ColorMultiplier = val;
+				ColorMultiplier = color;
 			}
 			else
 			if( m_status == WindowStatus.WindowFadeOff )
 			{
 				Visible = true;
 
-				ColorValue val = ColorMultiplier;
+				ColorValue color = ColorMultiplier;
 				// Fade-out runs twice as fast, so from full alpha it takes 0.5 of accumulated
 				// delta.
-				val.Alpha -= 2.0f * delta;
+				color.Alpha -= 2.0f * delta;
 
-				if( val.Alpha < 0.0f )
+				if( color.Alpha < 0.0f )
 				{
-					val.Alpha = 0.0f;
+					color.Alpha = 0.0f;
 					// Once fully transparent, the picture asks to be detached, and no further
 					// fading is applied.
 					SetShouldDetach();
 					return;
 				}
 
-				ColorMultiplier = val;
+				ColorMultiplier = color;
 			}
 			else
 			if( m_status == WindowStatus.WindowHidden )

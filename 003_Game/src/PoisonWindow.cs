@@ -38,7 +38,7 @@ namespace Game
 		int snake = 0;
 
 		float angle = 0;
-		float angle2 = 0;
+		float handPhase = 0;
 
 		public PoisonWindow()
 		{
@@ -225,16 +225,16 @@ namespace Game
 			if( hand0 != null && hand1 != null )
 			{
 				// Both hands wobble 6 px at 6 rad/s around hand0's original X.
-				angle2 += delta * 6;
+				handPhase += delta * 6;
 				ScaleValue pos = hand0.Position;
 				Vec2 coord = pos.Value;
-				coord.X = handOrigPos.Value.X + MathFunctions.Sin(angle2) * 6;
+				coord.X = handOrigPos.Value.X + MathFunctions.Sin(handPhase) * 6;
 				pos.Value = coord;
 				hand0.Position = pos;
 
 				ScaleValue pos2 = hand1.Position;
 				Vec2 coord2 = pos2.Value;
-				coord2.X = handOrigPos.Value.X + MathFunctions.Sin(angle2) * 6;
+				coord2.X = handOrigPos.Value.X + MathFunctions.Sin(handPhase) * 6;
 				pos2.Value = coord2;
 				hand1.Position = pos2;
 			}

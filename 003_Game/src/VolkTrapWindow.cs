@@ -88,22 +88,22 @@ namespace Game
 			if( kletka != null )
 			{
 				Control.ScaleValue pos = kletka.Position;
-				Vec2 oldPos = pos.Value;
+				Vec2 kletkaPoint = pos.Value;
 				posVolk = volk.Position.Value.X;
 				float volkSize = volk.Size.Value.X;
 				// Rerolls until the cage starts at least one wolf width from the wolf, so the
 				// puzzle never begins already solved.
 				do
 				{
-					oldPos.X = Utilites.GetRandomNumber( limitsKletka.Minimum, limitsKletka.Maximum );
+					kletkaPoint.X = Utilites.GetRandomNumber( limitsKletka.Minimum, limitsKletka.Maximum );
 				}
-				while( Math.Abs( oldPos.X - posVolk ) < volkSize );
+				while( Math.Abs( kletkaPoint.X - posVolk ) < volkSize );
 
-				posKletka = oldPos.X;
+				posKletka = kletkaPoint.X;
 
 				// The one on the left starts moving left and the other right, so they start moving
 				// apart.
-				if( oldPos.X < posVolk )
+				if( kletkaPoint.X < posVolk )
 				{
 					posKletka = -posKletka;
 				}
@@ -112,7 +112,7 @@ namespace Game
 					posVolk = -posVolk;
 				}
 
-				pos.Value = oldPos;
+				pos.Value = kletkaPoint;
 				kletka.Position = pos;
 			}
 
@@ -198,15 +198,15 @@ namespace Game
 			{
 				period += delta * 6;
 				Control.ScaleValue pos = hand0.Position;
-				Vec2 oldPos = pos.Value;
-				oldPos.X = handOrigPos.Value.X + MathFunctions.Sin( period ) * 6;
-				pos.Value = oldPos;
+				Vec2 handPoint = pos.Value;
+				handPoint.X = handOrigPos.Value.X + MathFunctions.Sin( period ) * 6;
+				pos.Value = handPoint;
 				hand0.Position = pos;
 
 				pos = hand1.Position;
-				oldPos = pos.Value;
-				oldPos.X = handOrigPos.Value.X + MathFunctions.Sin( period ) * 6;
-				pos.Value = oldPos;
+				handPoint = pos.Value;
+				handPoint.X = handOrigPos.Value.X + MathFunctions.Sin( period ) * 6;
+				pos.Value = handPoint;
 				hand1.Position = pos;
 			}
 
