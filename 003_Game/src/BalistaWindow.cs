@@ -26,7 +26,6 @@ namespace Game
 					control.MouseDown += delegate(Engine.UISystem.Control sender, Engine.EMouseButtons button)
 					{
 						Engine.MathEx.Vec2 mousecoord = Engine.EngineApp.Instance.MousePosition;
-						Engine.MathEx.Rect piecerect = sender.GetScreenRectangle();
 
 						if (sender.GetScreenRectangle().IsContainsPoint(mousecoord))
 							if (PixelCollisionDetect(sender))

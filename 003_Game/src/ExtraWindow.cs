@@ -552,8 +552,7 @@ namespace Game
 
       // The hand and OK button are switched off at the start of every cycle, so a catch can only
       // be made during the Eat window.
-      Control ctrl = null;
-      ctrl = window.Controls["Hand"];
+      Control ctrl = window.Controls["Hand"];
       if (ctrl != null) ctrl.Visible = false;
       ctrl = window.Controls["buttonOk"];
       if (ctrl != null) ctrl.Enable = false;
@@ -663,8 +662,7 @@ namespace Game
     {
       if (!active) return;
 
-      Control ctrl = null;
-      ctrl = window.Controls["Hand"];
+      Control ctrl = window.Controls["Hand"];
       if (ctrl != null) ctrl.Visible = true;
       ctrl = window.Controls["buttonOk"];
       if (ctrl != null) ctrl.Enable = true;

@@ -130,15 +130,12 @@ namespace Game
             base.OnRenderUI(renderer);
             if (attachedItem != null)
             {
-                Vec2 pos = attachedItem.GetScreenPosition();
                 Vec2 sz = attachedItem.GetScreenSize();
 
                 Vec2 mouse = EngineApp.Instance.MousePosition;
 
 
-                Control.ScaleValue followPos;
-
-                followPos = new Control.ScaleValue();
+                Control.ScaleValue followPos = new Control.ScaleValue();
                 // The carried figure follows the mouse each frame, centred on it.
                 followPos.Value = mouse - sz*0.5f;
                 followPos.Type = Control.ScaleType.Screen;

@@ -97,8 +97,7 @@ namespace Game
 
 				ScaleValue pos = new ScaleValue();
 
-				Vec2 v = sender.ScreenToLocal( vecMouse );
-				Vec2 vecPos = v;
+				Vec2 vecPos = sender.ScreenToLocal( vecMouse );
 				vecPos *= sender.Size.Value;
 				vecPos += sender.Position.Value;
 

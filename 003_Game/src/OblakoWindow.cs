@@ -182,7 +182,7 @@ namespace Game
                                         }
                                     }
                                 }
-                                return obj == null ? false : true;
+                                return obj != null;
                             });
                         
                     }
