@@ -542,7 +542,7 @@ namespace Game
     float poplavokY = 0.0f;
     Control poplavok = null;
     Control.ScaleValue poplavokOrigPos;
-    FishingTypes fishingTypes = FishingTypes.Idle;
+    FishingTypes fishingState = FishingTypes.Idle;
     int fishCount = 0;
     bool active = true;
 
@@ -560,29 +560,29 @@ namespace Game
       // Next() is non-negative, so randomVal is 0..9. From Idle: 30% Idle, 70% TryEat. From
       // TryEat: 20% Idle, 20% TryEat, 60% Eat. Eat always falls back to TryEat.
       int randomVal = World.Instance.Random.Next() % 10;
-      if (fishingTypes == FishingTypes.Idle)
+      if (fishingState == FishingTypes.Idle)
       {
         if (randomVal < 3)
-          fishingTypes = FishingTypes.Idle;
+          fishingState = FishingTypes.Idle;
         else
-          fishingTypes = FishingTypes.TryEat;
+          fishingState = FishingTypes.TryEat;
       }
-      else if (fishingTypes == FishingTypes.TryEat)
+      else if (fishingState == FishingTypes.TryEat)
       {
         if( randomVal < 2)
-          fishingTypes = FishingTypes.Idle;
+          fishingState = FishingTypes.Idle;
         else
         if( randomVal < 4)
-          fishingTypes = FishingTypes.TryEat;
+          fishingState = FishingTypes.TryEat;
         else
-          fishingTypes = FishingTypes.Eat;
+          fishingState = FishingTypes.Eat;
       }
-      else if (fishingTypes == FishingTypes.Eat)
+      else if (fishingState == FishingTypes.Eat)
       {
-        fishingTypes = FishingTypes.TryEat;
+        fishingState = FishingTypes.TryEat;
       }
 
-      if (fishingTypes == FishingTypes.Idle)
+      if (fishingState == FishingTypes.Idle)
       {
         // Dip depth grows with the state: Idle goes to 5, TryEat to 10 and Eat to 18. Each dip
         // then tweens back to 0 and starts the next cycle.
@@ -598,7 +598,7 @@ namespace Game
                           , this);
       }
       else
-        if (fishingTypes == FishingTypes.TryEat)
+        if (fishingState == FishingTypes.TryEat)
         {
           HOFunctorMgr.Instance.AddFunctor(0.001f, delegate(Object arg)
                                 {
@@ -612,7 +612,7 @@ namespace Game
                             , this);
       }
       else
-        if (fishingTypes == FishingTypes.Eat)
+        if (fishingState == FishingTypes.Eat)
         {
           HOFunctorMgr.Instance.AddFunctor(0.001f, delegate(Object arg)
                                 {
@@ -685,13 +685,13 @@ namespace Game
     {
       if (!active) return;
 
-      if (fishingTypes == FishingTypes.Eat)
+      if (fishingState == FishingTypes.Eat)
       {
         window.Controls["Hand"].Visible = false;
         window.Controls["buttonOk"].Enable = false;
         // Moving to TryEat blocks a second catch from the same bite. The cycle that is already
         // queued still runs.
-        fishingTypes = FishingTypes.TryEat;
+        fishingState = FishingTypes.TryEat;
         fishCount++;
         // Fish controls are named "Fish01", "Fish02"… with a literal "0", so this works only for
         // up to nine fish.

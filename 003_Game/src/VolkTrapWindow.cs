@@ -37,7 +37,7 @@ namespace Game
 		float speed = 120.0f;
 		float speedVolk = 100.0f;
 		float fallSpeed = 120.0f;
-		float startPos;
+		float fallY;
 		float bottomLimit;
 
 		enum State
@@ -154,7 +154,7 @@ namespace Game
 
 				if( volk != null && kletka != null )
 				{
-					startPos = kletka.Position.Value.Y;
+					fallY = kletka.Position.Value.Y;
 				}
 			}
 		}
@@ -267,8 +267,8 @@ namespace Game
 				float offset = fallSpeed * delta;
 				Control.ScaleValue kletkaPos = kletka.Position;
 				Vec2 kletkaPoint = kletkaPos.Value;
-				startPos += offset;
-				kletkaPoint.Y = startPos;
+				fallY += offset;
+				kletkaPoint.Y = fallY;
 				// Reaching the bottom ends the fall and judges the result in the same tick.
 				if( kletkaPoint.Y > bottomLimit )
 				{
