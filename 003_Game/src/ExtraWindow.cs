@@ -148,7 +148,7 @@ namespace Game
     /// </summary>
     protected bool TestForComplite()
     {
-      bool comlited = true;
+      bool completed = true;
       int animalCount = 0;
       if (fon != null)
       {
@@ -158,7 +158,7 @@ namespace Game
           {
             if (ctrl.Enable)
             {
-              comlited = false;
+              completed = false;
               animalCount++;
             }
           }
@@ -166,7 +166,7 @@ namespace Game
       }
       AddSmallNote("Night_C", "animals", animalCount);
 
-      if (comlited)
+      if (completed)
       {
         StrikeoutNotes("Night");
         PuzzleComplete(1.0f);
@@ -219,9 +219,9 @@ namespace Game
               if (sender.Enable)
               {
                 HideControl(Name + "\\Error");
-                Control ctrl = base.Controls[Name + "\\ResetButton"];
-                if (ctrl != null)
-                  if (ctrl.Visible)
+                Control resetPanel = base.Controls[Name + "\\ResetButton"];
+                if (resetPanel != null)
+                  if (resetPanel.Visible)
                   {
                     HideControl(Name + "\\ResetButton");
                     ShowControl(Name + "\\Info");
@@ -251,21 +251,21 @@ namespace Game
                 }
                 else                  
                 {
-                  ((ControlManager)GameEngineApp.Instance.ControlManager).PlaySound("HO/Sounds/main_logic_bad.ogg");
+                  GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_logic_bad.ogg");
                   ShowControl(Name + "\\ResetButton");
                   HideControl(Name + "\\Info");
-                  Engine.UISystem.Button ctrl2 = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
+                  Engine.UISystem.Button resetButton = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
                   // In easy mode the inner reset button is hidden and disabled, so a wrong pick
                   // only shows the error state.
-                  if (ctrl2 != null)
+                  if (resetButton != null)
                     if( GameEngineApp.Instance.EasyMode)
                     {
-                      ctrl2.Enable = false;
-                      ctrl2.Visible = false;
+                      resetButton.Enable = false;
+                      resetButton.Visible = false;
                     }
                     else
                     {
-                      ctrl2.Enable = true;
+                      resetButton.Enable = true;
                     }
                 }
               }
@@ -278,9 +278,9 @@ namespace Game
 
     protected override void Reset()
     {
-      Engine.UISystem.Button ctrl2 = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
-      if (ctrl2 != null)
-        ctrl2.Enable = false;
+      Engine.UISystem.Button resetButton = base.Controls[Name + "\\ResetButton\\ResetButton"] as Engine.UISystem.Button;
+      if (resetButton != null)
+        resetButton.Enable = false;
       // In easy mode the base reset runs in place. Otherwise this window is detached and the same
       // .gui is requested again through a screen message.
       if( GameEngineApp.Instance.EasyMode)
@@ -384,7 +384,7 @@ namespace Game
 
     protected void TestLamps()
     {
-      bool test = true;
+      bool allLit = true;
       // The generated lamps are distinct and exactly currentLevel lamps are lit, so if all of them
       // are active the player's choice matches exactly.
       foreach (string name in lightedLamps)
@@ -394,12 +394,12 @@ namespace Game
         {
           if (!button.Active)
           {
-            test = false;
+            allLit = false;
           }
         }
       }
 
-      if (test)
+      if (allLit)
       {
         ((Button)window.Controls["Start" + currentLevel]).Active = true;
         currentLevel++;
@@ -542,7 +542,7 @@ namespace Game
     float poplavokY = 0.0f;
     Control poplavok = null;
     Control.ScaleValue poplavokOrigPos;
-    FishingTypes fishingTypes = FishingTypes.Idle;
+    FishingTypes fishingState = FishingTypes.Idle;
     int fishCount = 0;
     bool active = true;
 
@@ -552,8 +552,7 @@ namespace Game
 
       // The hand and OK button are switched off at the start of every cycle, so a catch can only
       // be made during the Eat window.
-      Control ctrl = null;
-      ctrl = window.Controls["Hand"];
+      Control ctrl = window.Controls["Hand"];
       if (ctrl != null) ctrl.Visible = false;
       ctrl = window.Controls["buttonOk"];
       if (ctrl != null) ctrl.Enable = false;
@@ -561,29 +560,29 @@ namespace Game
       // Next() is non-negative, so randomVal is 0..9. From Idle: 30% Idle, 70% TryEat. From
       // TryEat: 20% Idle, 20% TryEat, 60% Eat. Eat always falls back to TryEat.
       int randomVal = World.Instance.Random.Next() % 10;
-      if (fishingTypes == FishingTypes.Idle)
+      if (fishingState == FishingTypes.Idle)
       {
         if (randomVal < 3)
-          fishingTypes = FishingTypes.Idle;
+          fishingState = FishingTypes.Idle;
         else
-          fishingTypes = FishingTypes.TryEat;
+          fishingState = FishingTypes.TryEat;
       }
-      else if (fishingTypes == FishingTypes.TryEat)
+      else if (fishingState == FishingTypes.TryEat)
       {
         if( randomVal < 2)
-          fishingTypes = FishingTypes.Idle;
+          fishingState = FishingTypes.Idle;
         else
         if( randomVal < 4)
-          fishingTypes = FishingTypes.TryEat;
+          fishingState = FishingTypes.TryEat;
         else
-          fishingTypes = FishingTypes.Eat;
+          fishingState = FishingTypes.Eat;
       }
-      else if (fishingTypes == FishingTypes.Eat)
+      else if (fishingState == FishingTypes.Eat)
       {
-        fishingTypes = FishingTypes.TryEat;
+        fishingState = FishingTypes.TryEat;
       }
 
-      if (fishingTypes == FishingTypes.Idle)
+      if (fishingState == FishingTypes.Idle)
       {
         // Dip depth grows with the state: Idle goes to 5, TryEat to 10 and Eat to 18. Each dip
         // then tweens back to 0 and starts the next cycle.
@@ -599,7 +598,7 @@ namespace Game
                           , this);
       }
       else
-        if (fishingTypes == FishingTypes.TryEat)
+        if (fishingState == FishingTypes.TryEat)
         {
           HOFunctorMgr.Instance.AddFunctor(0.001f, delegate(Object arg)
                                 {
@@ -613,7 +612,7 @@ namespace Game
                             , this);
       }
       else
-        if (fishingTypes == FishingTypes.Eat)
+        if (fishingState == FishingTypes.Eat)
         {
           HOFunctorMgr.Instance.AddFunctor(0.001f, delegate(Object arg)
                                 {
@@ -663,8 +662,7 @@ namespace Game
     {
       if (!active) return;
 
-      Control ctrl = null;
-      ctrl = window.Controls["Hand"];
+      Control ctrl = window.Controls["Hand"];
       if (ctrl != null) ctrl.Visible = true;
       ctrl = window.Controls["buttonOk"];
       if (ctrl != null) ctrl.Enable = true;
@@ -687,13 +685,13 @@ namespace Game
     {
       if (!active) return;
 
-      if (fishingTypes == FishingTypes.Eat)
+      if (fishingState == FishingTypes.Eat)
       {
         window.Controls["Hand"].Visible = false;
         window.Controls["buttonOk"].Enable = false;
         // Moving to TryEat blocks a second catch from the same bite. The cycle that is already
         // queued still runs.
-        fishingTypes = FishingTypes.TryEat;
+        fishingState = FishingTypes.TryEat;
         fishCount++;
         // Fish controls are named "Fish01", "Fish02"… with a literal "0", so this works only for
         // up to nine fish.
@@ -735,13 +733,13 @@ namespace Game
 
       if (poplavok != null)
       {
-        Control.ScaleValue scale = poplavok.Position;
-        Vec2 vec = scale.Value;
+        Control.ScaleValue position = poplavok.Position;
+        Vec2 point = position.Value;
         // Y is always recomputed from the original position plus the tweened offset, so the
         // offsets never add up across ticks.
-        vec.Y = poplavokOrigPos.Value.Y + PoplavokY;
-        scale.Value = vec;
-        poplavok.Position = scale;
+        point.Y = poplavokOrigPos.Value.Y + PoplavokY;
+        position.Value = point;
+        poplavok.Position = position;
       }
     }
   }
@@ -751,7 +749,7 @@ namespace Game
     VideoBox video = null;
     bool active = false;
     Control currentFrame = null;
-    float myTimer = 0.0f; 
+    float frameTimer = 0.0f; 
     public VideoWindow()
     {
     }
@@ -778,13 +776,13 @@ namespace Game
     void FindNextFrame()
     {
       currentFrame = null;
-      foreach (Control crtl in base.Controls[Name].Controls)
+      foreach (Control ctrl in base.Controls[Name].Controls)
       {
-        if (crtl.Name.StartsWith("Frame"))
+        if (ctrl.Name.StartsWith("Frame"))
         {
           // Only the first "Frame" child is taken. The following one becomes first only after this
           // one is removed below.
-          currentFrame = crtl;
+          currentFrame = ctrl;
           break;
 
         }
@@ -799,9 +797,9 @@ namespace Game
         MapSystemWorld.MapDestroy();
         EntitySystemWorld.Instance.WorldDestroy();
 
-        foreach (Control crtl in GameEngineApp.Instance.ControlManager.Controls)
+        foreach (Control ctrl in GameEngineApp.Instance.ControlManager.Controls)
         {
-          crtl.SetShouldDetach();
+          ctrl.SetShouldDetach();
         }
         // The menu is added after the loop, so it is not marked for detaching and the collection
         // does not change during enumeration.
@@ -836,7 +834,7 @@ namespace Game
               if (currentFrame.UserData == null)
               {
                 ShowControl(currentFrame);
-                myTimer = 0.0f;
+                frameTimer = 0.0f;
               }
               else
               {
@@ -847,12 +845,12 @@ namespace Game
             }
             else
             {
-              myTimer += delta;
+              frameTimer += delta;
               // Each caption stays visible for 5 s of accumulated tick time before it is hidden.
-              if (myTimer > 5.0f)
+              if (frameTimer > 5.0f)
               {
                 HideControl(currentFrame);
-                myTimer = 0.0f;
+                frameTimer = 0.0f;
               }
             }
           }
