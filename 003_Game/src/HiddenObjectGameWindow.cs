@@ -51,8 +51,8 @@ namespace Game
 		private MapObject followObject = null;
 
 		private float cameraOffset = 0; // Смещение камеры
-		private Vec3 v1 = new Vec3(0, 0, 0);
-		private Vec3 v2 = new Vec3(0, 0, 0);
+		private Vec3 cameraDrift = new Vec3(0, 0, 0);
+		private Vec3 previousCameraDrift = new Vec3(0, 0, 0);
 
 		public Vec2 mouseOffset;
 		Vec2 _startPositionOnGlow = new Vec2(0, 0);
@@ -135,11 +135,11 @@ namespace Game
 					// of the big one.
 					foreach (Control control in Controls)
 					{
-						KranWindow win = control as KranWindow;
-						KatapultaWindow win1 = control as KatapultaWindow;
-						KranVertoletWindow win2 = control as KranVertoletWindow;
+						KranWindow kran = control as KranWindow;
+						KatapultaWindow katapulta = control as KatapultaWindow;
+						KranVertoletWindow kranVertolet = control as KranVertoletWindow;
 
-						if (win != null || win1 != null || win2 != null)
+						if (kran != null || katapulta != null || kranVertolet != null)
 						{
 							currentDialogName="Panel\\DialogSmall";
 						}
@@ -153,10 +153,10 @@ namespace Game
 							msg.Text = LanguageManager.Instance.Translate(GameMap.Instance.Name + "Avatar", GameMap.Instance.AvatarHelp);
 						}
 
-						Control w = hudControl.Controls[currentDialogName];
-						if (w != null)
+						Control dialog = hudControl.Controls[currentDialogName];
+						if (dialog != null)
 						{
-							w.Text = "AvatarWin";
+							dialog.Text = "AvatarWin";
 						}
 					}
 				}
@@ -464,14 +464,14 @@ namespace Game
 		{
 
 			// The argument is parsed with the current culture, and a bad value throws.
-			float dif = float.Parse(arguments);
+			float time = float.Parse(arguments);
 			
 			foreach (Control control in Controls)
 			{
 				PuzzleTemplate puzzle = control as PuzzleTemplate;
 				if (puzzle != null)
 				{
-					puzzle.SetSkipButtonTime( dif );
+					puzzle.SetSkipButtonTime( time );
 				}
 			}
 		}
@@ -516,14 +516,14 @@ namespace Game
 		{
 			Control skip = hudControl.Controls["Panel\\SkipButton"];
 
-			string s_text = arguments.Trim();
+			string skipName = arguments.Trim();
 								
 			if (skip != null)
 			{
 				// "none", "false" or "hide" hide the skip button and unlock zoom and menu. Any
 				// other text names the skip. Zoom and menu are locked even when the button is not
 				// shown outside easy mode.
-				if (s_text == "none" || s_text == "false" || s_text == "hide")
+				if (skipName == "none" || skipName == "false" || skipName == "hide")
 				{
 					skip.Visible = false;
 					ZoomEnable();
@@ -535,7 +535,7 @@ namespace Game
 					{
 						// A new skip name restarts the button's respawn timer and disables it
 						// until then.
-						if (skip.Text != s_text)
+						if (skip.Text != skipName)
 						{
 							ExtraButton extraButton = skip as ExtraButton;
 							if (extraButton != null)
@@ -544,7 +544,7 @@ namespace Game
 								skip.Enable = false;
 							}
 						}
-						skip.Text = s_text;
+						skip.Text = skipName;
 						skip.Visible = true;
 					}
 
@@ -561,12 +561,12 @@ namespace Game
 		public void ConsoleDelayCommand(string arguments)
 		{
 			char[] space = {' '};
-			string[] sep = arguments.Split(space);
-			if (sep.Length < 2)
+			string[] parts = arguments.Split(space);
+			if (parts.Length < 2)
 				return;
 
-			float time = float.Parse(sep[0]);
-			arguments = arguments.Replace(sep[0] + " ", "");
+			float time = float.Parse(parts[0]);
+			arguments = arguments.Replace(parts[0] + " ", "");
 
 			HOFunctorMgr.Instance.AddFunctor(time, delegate(object arg)
 			{
@@ -667,10 +667,10 @@ namespace Game
 			{//Save inventory items into world entity
 				foreach (Control control in hudControl.Controls["Panel"].Controls)
 				{
-					InvertoryItem inv_message = control as InvertoryItem;
-					if (inv_message != null)
+					InvertoryItem inventoryItem = control as InvertoryItem;
+					if (inventoryItem != null)
 					{
-						World.Instance.SetCustomSerializationValue("command" + index.ToString(), inv_message.Command);
+						World.Instance.SetCustomSerializationValue("command" + index.ToString(), inventoryItem.Command);
 						index++;
 					}
 				}
@@ -679,10 +679,10 @@ namespace Game
 			{//Save pics into world entity
 				foreach (Control control in hudControl.Controls["Panel"].Controls)
 				{
-					PicItem pic_message = control as PicItem;
-					if (pic_message != null)
+					PicItem pic = control as PicItem;
+					if (pic != null)
 					{
-						World.Instance.SetCustomSerializationValue("command" + index.ToString(), pic_message.Command);
+						World.Instance.SetCustomSerializationValue("command" + index.ToString(), pic.Command);
 						index++;
 					}
 				}
@@ -713,10 +713,10 @@ namespace Game
 					World.Instance.SetCustomSerializationValue("avatarDialogName", hudControl.Controls[currentDialogName].Text);
 					World.Instance.SetCustomSerializationValue("avatarDialogMessage", hudControl.Controls[currentDialogName + "\\Message"].Text);
 					
-					Button but = (Button)hudControl.Controls["Panel\\Avatar"];
-					if (but != null)
+					Button avatar = (Button)hudControl.Controls["Panel\\Avatar"];
+					if (avatar != null)
 					{
-						World.Instance.SetCustomSerializationValue("avatarEmotion", but.DisableControl.Name);
+						World.Instance.SetCustomSerializationValue("avatarEmotion", avatar.DisableControl.Name);
 					}
 				}
 			}
@@ -1148,12 +1148,12 @@ namespace Game
 					else
 					{
 						bool playSound = true;
-						Control slot = hudControl.Controls["Panel"];
+						Control panel = hudControl.Controls["Panel"];
 						Vec2 screenPoint = EngineApp.Instance.MousePosition;
-						if (slot != null)
+						if (panel != null)
 						{
 							// Clicks on the HUD panel do not play the "bad click" sound.
-							if (slot.GetScreenRectangle().IsContainsPoint(screenPoint))
+							if (panel.GetScreenRectangle().IsContainsPoint(screenPoint))
 							{
 								playSound = false;
 							}
@@ -1631,18 +1631,18 @@ namespace Game
 				int mins = time % 3600 / 60;
 				int secs = time % 60;
 
-				string date;
+				string timeText;
 
 				if (hours > 0)
 				{
-					date = LanguageManager.Instance.Translate("UI", "Time:") + hours.ToString("0") + ":" + mins.ToString("00") + ":" + secs.ToString("00");
+					timeText = LanguageManager.Instance.Translate("UI", "Time:") + hours.ToString("0") + ":" + mins.ToString("00") + ":" + secs.ToString("00");
 				}
 				else
 				{
-					date = LanguageManager.Instance.Translate("UI", "Time:") + mins.ToString("00") + ":" + secs.ToString("00");
+					timeText = LanguageManager.Instance.Translate("UI", "Time:") + mins.ToString("00") + ":" + secs.ToString("00");
 				}
 
-				hudControl.Controls["Panel\\Time"].Text = date;
+				hudControl.Controls["Panel\\Time"].Text = timeText;
 			}
 
 			//обновить хелп систему
@@ -1730,16 +1730,16 @@ namespace Game
 
 				if (cameraControlByButtons)
 				{
-					// old/nev are ordered so the crossing test below works for both directions of
+					// lower/upper are ordered so the crossing test below works for both directions of
 					// travel.
-					double old = GameMap.Instance.CurrentCameraCurveTime;
+					double lower = GameMap.Instance.CurrentCameraCurveTime;
 					GameMap.Instance.CurrentCameraCurveTime += mapCameraCurveTimeDelta * 300 * delta;
-					double nev = GameMap.Instance.CurrentCameraCurveTime;
+					double upper = GameMap.Instance.CurrentCameraCurveTime;
 						
-					if (old > GameMap.Instance.CurrentCameraCurveTime)
+					if (lower > GameMap.Instance.CurrentCameraCurveTime)
 					{
-						nev = old;
-						old = GameMap.Instance.CurrentCameraCurveTime;
+						upper = lower;
+						lower = GameMap.Instance.CurrentCameraCurveTime;
 					}
 
 					if (mapCameraCurve != null)
@@ -1749,7 +1749,7 @@ namespace Game
 							// Button-driven travel stops exactly on the first curve point it
 							// passes, so each press moves one station. The left button's extra
 							// -0.001 nudge keeps the start point from counting as a crossing.
-							if (old < point.Time && nev > point.Time)
+							if (lower < point.Time && upper > point.Time)
 							{
 								cameraControlByButtons = false;
 								ReZoom(true);
@@ -1808,14 +1808,15 @@ namespace Game
 				delta = 0.5f;
 			}
 
-			// Phase advances 0.5 per second. About every 2π seconds (π / 0.5) v2 takes the old v1
-			// and v1 gets a new random vector in [-1, 1] on each axis.
+			// Phase advances 0.5 per second. About every 2π seconds (π / 0.5) previousCameraDrift
+			// takes the old cameraDrift and cameraDrift gets a new random vector in [-1, 1] on each
+			// axis.
 			cameraOffset += delta * 0.5f;
 			if (cameraOffset > (float)Math.PI)
 			{
 				cameraOffset -= (float)Math.PI;
-				v2 = v1;
-				v1 = new Vec3(World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter());
+				previousCameraDrift = cameraDrift;
+				cameraDrift = new Vec3(World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter());
 			}
 		}
 
@@ -1843,22 +1844,22 @@ namespace Game
 
 			if (mapCameraCurve != null)
 			{
-				Degree cameraFovDelta;
+				Degree curveFov;
 
-				mapCameraCurve.CalculateCameraPositionByTime(GameMap.Instance.CurrentCameraCurveTime, out position, out forward, out up, out cameraFovDelta);
+				mapCameraCurve.CalculateCameraPositionByTime(GameMap.Instance.CurrentCameraCurveTime, out position, out forward, out up, out curveFov);
 				// The final FOV is the average of the curve's FOV and the map FOV.
-				cameraFov = (cameraFovDelta + Map.Instance.Fov) * 0.5f;
+				cameraFov = (curveFov + Map.Instance.Fov) * 0.5f;
 
 				Control c = hudControl.Controls["Panel\\Invertory"];
 				if (c != null)
 				{
 					// Projects the inventory slot's screen centre 30 units into the world.
 					// Collected objects can then fly to GameMap.InvertoryPos.
-					Vec2 inner = c.GetScreenPosition() + c.GetScreenSize() / 2.0f;
-					Ray s = RendererWorld.Instance.DefaultCamera.GetCameraToViewportRay(inner);
+					Vec2 slotCentre = c.GetScreenPosition() + c.GetScreenSize() / 2.0f;
+					Ray ray = RendererWorld.Instance.DefaultCamera.GetCameraToViewportRay(slotCentre);
 					float r = 30.0f;
-					s.Direction = s.Direction.GetNormalize();
-					GameMap.Instance.InvertoryPos = s.GetPointOnRay(r);
+					ray.Direction = ray.Direction.GetNormalize();
+					GameMap.Instance.InvertoryPos = ray.GetPointOnRay(r);
 				}
 
 				if (cameraFollowObject)
@@ -1887,17 +1888,17 @@ namespace Game
 				mapCameraCurve.CalculateCameraPositionByTime(GameMap.Instance.CurrentCameraCurveTime, out position, out forward, out up, out GameWindow.fov);
 				Quat rotation = mapCameraCurve.CalculateCurveRotationByTime(GameMap.Instance.CurrentCameraCurveTime);
 				
-				Control slot = hudControl.Controls["Panel"];
-				Vec2 cornerSlot = new Vec2(0, 0); ;
-				if (slot != null)
+				Control panel = hudControl.Controls["Panel"];
+				Vec2 panelSize = new Vec2(0, 0); ;
+				if (panel != null)
 				{
-					cornerSlot = slot.GetScreenSize();
+					panelSize = panel.GetScreenSize();
 				}
 
 				Vec2 screenPoint = EngineApp.Instance.MousePosition;
 				
-				if (screenPoint.X < cornerSlot.X)
-					screenPoint.X = cornerSlot.X;
+				if (screenPoint.X < panelSize.X)
+					screenPoint.X = panelSize.X;
 				if (screenPoint.X > 1) screenPoint.X = 1;
 				if (screenPoint.Y < 0) screenPoint.Y = 0;
 				if (screenPoint.Y > 1) screenPoint.Y = 1;
@@ -1941,11 +1942,11 @@ namespace Game
 				Vec2 invPos = attachedItem.GetScreenPosition();
 				Vec2 invSize = attachedItem.GetScreenSize();
 
-				Vec2 im = EngineApp.Instance.MousePosition;
+				Vec2 mousePos = EngineApp.Instance.MousePosition;
 
 				Control.ScaleValue newPos = new Control.ScaleValue();
 				newPos.Type = Control.ScaleType.Relative;
-				newPos.Value = im - invSize * 0.5f;
+				newPos.Value = mousePos - invSize * 0.5f;
 				attachedItem.Position = newPos;
 			}
 
@@ -1956,7 +1957,7 @@ namespace Game
 			while (GameMap.Instance.ScreenMessagesCount() > 0)
 			{
 				string s = GameMap.Instance.PopScreenMessage();
-				string st = s;
+				string message = s;
 
 				if (s.StartsWith("Progress:"))
 				{
@@ -2068,7 +2069,7 @@ namespace Game
 					}
 
 					PicItem item = new PicItem(position, components[0]);
-					item.Command = st;
+					item.Command = message;
 
 					hudControl.Controls["Panel"].Controls.Add(item);
 
@@ -2100,7 +2101,7 @@ namespace Game
 					// pic_load is the saved form written by counter_add. Field 3 is the picture
 					// and field 0 the control name that counter_update looks up.
 					PicItem item = new PicItem(position, components[3]);
-					item.Command = st;
+					item.Command = message;
 					item.Name = components[0];
 
 					hudControl.Controls["Panel"].Controls.Add(item);
@@ -2111,17 +2112,17 @@ namespace Game
 
 					// Removes both a control named with ".png" and one named without it, so a
 					// picture and its counter fade out together.
-					PicItem item1 = hudControl.Controls["Panel\\" + s] as PicItem;
-					if (item1 != null)
+					PicItem picture = hudControl.Controls["Panel\\" + s] as PicItem;
+					if (picture != null)
 					{
-						item1.m_status = WindowStatus.WindowFadeOff;
+						picture.m_status = WindowStatus.WindowFadeOff;
 					}
 
 					s = s.Replace(".png", "");
-					PicItem item2 = hudControl.Controls["Panel\\" + s] as PicItem;
-					if (item2 != null)
+					PicItem counter = hudControl.Controls["Panel\\" + s] as PicItem;
+					if (counter != null)
 					{
-						item2.m_status = WindowStatus.WindowFadeOff;
+						counter.m_status = WindowStatus.WindowFadeOff;
 					}
 				}
 
@@ -2158,18 +2159,18 @@ namespace Game
 						}, null);
 
 
-					InvertoryItem inv_window = new InvertoryItem(position, components[0]);
-					inv_window.Command = st;
+					InvertoryItem inventoryItem = new InvertoryItem(position, components[0]);
+					inventoryItem.Command = message;
 
 					// Three fields make a draggable item. A fourth field makes a click-only item
 					// that reports that field to the map instead.
 					if (components.Length < 4)
 					{
-						inv_window.MouseDown += delegate(Control sender, EMouseButtons button)
+						inventoryItem.MouseDown += delegate(Control sender, EMouseButtons button)
 						{
 
 							Vec2 screenPoint = EngineApp.Instance.MousePosition;
-							if (inv_window.GetScreenRectangle().IsContainsPoint(screenPoint))
+							if (inventoryItem.GetScreenRectangle().IsContainsPoint(screenPoint))
 							if (button == EMouseButtons.Left)
 							{
 								// Only opaque pixels of the item pick it up. A click on the same
@@ -2180,7 +2181,7 @@ namespace Game
 								{
 									if (attachedItem == null)
 									{
-										attachedItem = inv_window;
+										attachedItem = inventoryItem;
 										attachedItem.TopMost = true;
 
 										GameMap.Instance.Cursor = attachedItem.Text;
@@ -2211,10 +2212,10 @@ namespace Game
 					}
 					else
 					{
-						inv_window.MouseDown += delegate(Control sender, EMouseButtons button)
+						inventoryItem.MouseDown += delegate(Control sender, EMouseButtons button)
 						{
 							Vec2 screenPoint = EngineApp.Instance.MousePosition;
-							if (inv_window.GetScreenRectangle().IsContainsPoint(screenPoint))
+							if (inventoryItem.GetScreenRectangle().IsContainsPoint(screenPoint))
 							if (button == EMouseButtons.Left)
 							{
 								GameMap.Instance.OnInvertoryItemClick(components[3]);
@@ -2222,7 +2223,7 @@ namespace Game
 						};
 					}
 
-					hudControl.Controls["Panel"].Controls.Add(inv_window);
+					hudControl.Controls["Panel"].Controls.Add(inventoryItem);
 
 					// 120 star sprites with random position, type 0..5 and a bluish random colour
 					// burst over the slot when an item arrives.
@@ -2283,26 +2284,26 @@ namespace Game
 				{
 					s = s.Replace("setCamera:", "");
 
-					string l_name = s;
-					float f = 0;
+					string curveName = s;
+					float delay = 0;
 					string[] components = s.Split(',');
 
 					// "setCamera:name, seconds" switches curves after a delay. Without a comma the
 					// switch is immediate.
 					if (components.Length >= 2)
 					{
-						l_name = components[0];
-						f = float.Parse(components[1]);
-						HOFunctorMgr.Instance.AddFunctor(f,
+						curveName = components[0];
+						delay = float.Parse(components[1]);
+						HOFunctorMgr.Instance.AddFunctor(delay,
 						delegate(object arg)
 						{
-							SetMapCameraCurve( Entities.Instance.GetByName(l_name) as MapCameraCurve );
+							SetMapCameraCurve( Entities.Instance.GetByName(curveName) as MapCameraCurve );
 							return 0;
 						}, null);
 					}
 					else
 					{
-						SetMapCameraCurve( Entities.Instance.GetByName(l_name) as MapCameraCurve );
+						SetMapCameraCurve( Entities.Instance.GetByName(curveName) as MapCameraCurve );
 					}
 				}
 				else if (s.StartsWith("Message:"))
@@ -2830,7 +2831,7 @@ namespace Game
 
 			HOCollected obj = null;
 			SceneNode foundNode = null;
-			bool rez = false;
+			bool found = false;
 
 			SceneManager.Instance.GetSceneNodes(ray, delegate(SceneNode node, float scale)
 				{
@@ -2843,9 +2844,9 @@ namespace Game
 							//если не курсором касается
 							Vec3 pos;
 							float distance;
-							bool f;
-							f = obj.OnGetEditorSelectionByRay1(ray, out pos, out distance);
-							if (!f)
+							bool hit;
+							hit = obj.OnGetEditorSelectionByRay1(ray, out pos, out distance);
+							if (!hit)
 							{
 								obj = null;
 								return true;
@@ -2853,7 +2854,7 @@ namespace Game
 							else
 							{
 								foundNode = node;
-								rez = true;
+								found = true;
 								return false;
 							}
 						}
@@ -2862,7 +2863,7 @@ namespace Game
 					return true;
 				});
 
-			if (rez)
+			if (found)
 			{
 				SetCursor("HO\\Cursors\\" + obj.GetCursorType() + ".cur");
 			}
@@ -2994,18 +2995,18 @@ namespace Game
 				{
 					if (!(function.Parameters.Count < 1))
 					{
-						Vec3 a = new Vec3(0, 0, 0);
+						Vec3 offset = new Vec3(0, 0, 0);
 						if (function.Parameters[0].GetType() == typeof(Vec3))
 						{
-							a = (Vec3)function.Parameters[0];
+							offset = (Vec3)function.Parameters[0];
 						}
 
 						if (function.Parameters.Count == 3 && function.Parameters[0].GetType() == typeof(float))
 						{
-							a = new Vec3((float)function.Parameters[0], (float)function.Parameters[1], (float)function.Parameters[2]);
+							offset = new Vec3((float)function.Parameters[0], (float)function.Parameters[1], (float)function.Parameters[2]);
 						}
 
-						RendererWorld.Instance.DefaultCamera.Position += a;
+						RendererWorld.Instance.DefaultCamera.Position += offset;
 					}
 				}
 				else if (String.Compare(function.Name, "SetCameraPos", true) == 0)
@@ -3027,10 +3028,10 @@ namespace Game
 				{
 					if (!(function.Parameters.Count < 1))
 					{
-						bool r;
-						if (bool.TryParse(function.Parameters[0].ToString(), out r))
+						bool controlCamera;
+						if (bool.TryParse(function.Parameters[0].ToString(), out controlCamera))
 						{
-							GameWindow.Instance.ControlCameraEnabled = r;
+							GameWindow.Instance.ControlCameraEnabled = controlCamera;
 						}
 					}
 				}
@@ -3086,8 +3087,8 @@ namespace Game
 	
 			zoom = ZoomState.ZoomIncrease;
 			HOFunctorMgr.Instance.RemoveFunctor(ZoomState.ZoomID);
-			float f = 0.01f;
-			HOFunctorMgr.Instance.AddFunctor(f, delegate(object arg)
+			float step = 0.01f;
+			HOFunctorMgr.Instance.AddFunctor(step, delegate(object arg)
 			{
 				zoomFactor += Entity.TickDelta * zoomSpeed;
 				// Highlight is dropped on every step because the picked object under the cursor
@@ -3113,7 +3114,7 @@ namespace Game
 
 					return 0;
 				}
-				return f;
+				return step;
 			}, ZoomState.ZoomID);
 		}
 
@@ -3135,8 +3136,8 @@ namespace Game
 
 			zoom = ZoomState.ZoomDecrease;
 			HOFunctorMgr.Instance.RemoveFunctor(ZoomState.ZoomID);
-			float f = 0.01f;
-			HOFunctorMgr.Instance.AddFunctor(f, delegate(object arg)
+			float step = 0.01f;
+			HOFunctorMgr.Instance.AddFunctor(step, delegate(object arg)
 			{
 				zoomFactor -= Entity.TickDelta * zoomSpeed;
 				HighlightedNode = null;
@@ -3160,7 +3161,7 @@ namespace Game
 
 					return 0;
 				}
-				return f;
+				return step;
 			}, ZoomState.ZoomID);
 		}
 
@@ -3253,34 +3254,34 @@ namespace Game
 		{
 			foreach (Control control in Controls)
 			{
-				CannonWindow win = control as CannonWindow;
-				if (win != null)
+				CannonWindow cannon = control as CannonWindow;
+				if (cannon != null)
 				{
-					win.HideForm();
+					cannon.HideForm();
 				}
 
-				KatapultaWindow win1 = control as KatapultaWindow;
-				if (win1 != null)
+				KatapultaWindow katapulta = control as KatapultaWindow;
+				if (katapulta != null)
 				{
-					win1.HideForm();
+					katapulta.HideForm();
 				}
 
-				KranWindow win2 = control as KranWindow;
-				if (win2 != null)
+				KranWindow kran = control as KranWindow;
+				if (kran != null)
 				{
-					win2.HideForm();
+					kran.HideForm();
 				}
 
-				OblakoWindow win3 = control as OblakoWindow;
-				if (win3 != null)
+				OblakoWindow oblako = control as OblakoWindow;
+				if (oblako != null)
 				{
-					win3.HideForm();
+					oblako.HideForm();
 				}
 
-				KranVertoletWindow win4 = control as KranVertoletWindow;
-				if (win4 != null)
+				KranVertoletWindow kranVertolet = control as KranVertoletWindow;
+				if (kranVertolet != null)
 				{
-					win4.HideForm();
+					kranVertolet.HideForm();
 				}
 			}
 		}
