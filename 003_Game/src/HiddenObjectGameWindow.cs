@@ -279,7 +279,7 @@ namespace Game
 
 			if (mapCameraCurve != null)
 			{
-				if (((MapCurve)mapCameraCurve).Points.Count == 1)
+				if (mapCameraCurve.Points.Count == 1)
 				{
 					hudControl.Controls["Camera"].Visible = false;
 				}
@@ -646,7 +646,7 @@ namespace Game
 			// the cursor is over an inventory item with nothing dragged.
 			if ( ( !GameWindow.Instance.ControlCameraEnabled || togglerActivated ) && ( !cameraControlByButtons && !cameraFlyToHome ) && !(CursorOverInvertoryItem() && attachedItem == null))
 			{
-				HOCollected obj = GetObjectByCursor(ref node);
+				GetObjectByCursor(ref node);
 			}
 
 			HighlightedNode = node;
@@ -754,7 +754,6 @@ namespace Game
 				//find animated items and active it
 				HOCollected active = null;
 
-				List<HOCollected> acs = new List<HOCollected>();
 				foreach (Entity entity in Map.Instance.Children)
 				{
 					HOCollected obj = entity as HOCollected;
@@ -1267,7 +1266,7 @@ namespace Game
 			// hidden.
 			float t = (GameMap.Instance.Time - showDialogTime) * 2.0f;
 
-			Control c = (Button)hudControl.Controls["Panel\\Avatar"];
+			Control c = hudControl.Controls["Panel\\Avatar"];
 			if (c != null)
 			{
 				c.Enable = false;
@@ -1417,7 +1416,7 @@ namespace Game
 
 			avatarDialogWin = WindowStatus.WindowHidden;
 
-			Control c = (Button)hudControl.Controls["Panel\\Avatar"];
+			Control c = hudControl.Controls["Panel\\Avatar"];
 			if (c != null)
 			{
 				c.Enable = true;
@@ -1789,7 +1788,7 @@ namespace Game
 				// Keeps the curve time inside the curve's own range whichever input moved it.
 				if (mapCameraCurve != null)
 				{
-					Range range = ((MapCurve)mapCameraCurve).GetCurveTimeRange();
+					Range range = mapCameraCurve.GetCurveTimeRange();
 					if (GameMap.Instance.CurrentCameraCurveTime < range.Minimum)
 					{
 						GameMap.Instance.CurrentCameraCurveTime = range.Minimum;
@@ -1836,8 +1835,7 @@ namespace Game
 			{
 				if (cameraFollowObject && followObject != null)
 				{
-					Vec3 ffff = followObject.Position;
-					forward = ( ffff - position ).GetNormalize();
+					forward = ( followObject.Position - position ).GetNormalize();
 				}
 				return;
 			}
@@ -1867,8 +1865,7 @@ namespace Game
 					if (followObject != null)
 					{
 						position = mapCameraCurve.Position;
-						Vec3 ffff = followObject.Position;
-						forward = (ffff - position).GetNormalize();
+						forward = (followObject.Position - position).GetNormalize();
 					}
 				}
 			}
@@ -1886,10 +1883,9 @@ namespace Game
 				// mapCameraCurve is not null-checked here. Zoom is only expected on maps that have
 				// a camera curve.
 				mapCameraCurve.CalculateCameraPositionByTime(GameMap.Instance.CurrentCameraCurveTime, out position, out forward, out up, out GameWindow.fov);
-				Quat rotation = mapCameraCurve.CalculateCurveRotationByTime(GameMap.Instance.CurrentCameraCurveTime);
 				
 				Control panel = hudControl.Controls["Panel"];
-				Vec2 panelSize = new Vec2(0, 0); ;
+				Vec2 panelSize = new Vec2(0, 0);
 				if (panel != null)
 				{
 					panelSize = panel.GetScreenSize();
@@ -1904,18 +1900,14 @@ namespace Game
 				if (screenPoint.Y > 1) screenPoint.Y = 1;
 
 				Camera cam = RendererWorld.Instance.DefaultCamera;
-				// The camera position must be set before building the rays, since
+				// The camera position must be set before building the ray, since
 				// GetCameraToViewportRay uses the camera's current state.
 				cam.Position = position;
 
-				Ray baseRay = cam.GetCameraToViewportRay(new Vec2(0.5f, 0.5f));
 				Ray ray = cam.GetCameraToViewportRay(screenPoint);
 
 				cameraFov = (fov + Map.Instance.Fov) * 0.5f;
 
-				float distance = 50;
-				Vec3 target = ray.Origin + ray.Direction.GetNormalize() * distance;				
-				
 				position = ray.Origin + ray.Direction.GetNormalize() * zoomFactor;
 
 				RendererWorld.Instance.DefaultCamera.Position = position;
@@ -1939,7 +1931,6 @@ namespace Game
 
 			if (attachedItem != null)
 			{
-				Vec2 invPos = attachedItem.GetScreenPosition();
 				Vec2 invSize = attachedItem.GetScreenSize();
 
 				Vec2 mousePos = EngineApp.Instance.MousePosition;
@@ -2023,9 +2014,7 @@ namespace Game
 							string pic = "Digit" + components[1].Trim() + ".png";
 							p.BackTexture = TextureManager.Instance.Load("Gui\\MyGUI\\Pics\\" + pic, Texture.Type.Type2D);
 
-							string newCommand = p.Command;
-
-							p.Command = newCommand.Replace(oldTextureName, pic);
+							p.Command = p.Command.Replace(oldTextureName, pic);
 							p.Text = pic;
 							if (components[1].Trim() == "0")
 								p.Command = "hidden";
@@ -2730,8 +2719,7 @@ namespace Game
 					InvertoryItem item = c as InvertoryItem;
 					if (item != null)
 					{
-						bool res = item.GetScreenRectangle().IsContainsPoint(screenPoint);
-						if (res)
+						if (item.GetScreenRectangle().IsContainsPoint(screenPoint))
 						{
 							SetCursor("HO\\Cursors\\Move.ani");
 							return true;
