@@ -19,7 +19,7 @@ namespace Game
         /// The lock names in the order they must be opened. OnAttach shuffles this array in place,
         /// so the required order differs on each attach.
         /// </summary>
-        string[] arr = { "zamok1", "zamok2", "zamok3", "zamok4", "zamok5", "zamok6", "zamok7" };
+        string[] zamokOrder = { "zamok1", "zamok2", "zamok3", "zamok4", "zamok5", "zamok6", "zamok7" };
         int currentZamok = 0;
 
 
@@ -44,9 +44,9 @@ namespace Game
                         // wrong.
                         TestForAvatarDialog();
 
-                        Engine.MathEx.Vec2 m_pos = Engine.EngineApp.Instance.MousePosition;
-                        if (GetScreenRectangle().IsContainsPoint(m_pos))
-						if (sender.Name == arr[currentZamok])
+                        Engine.MathEx.Vec2 mousePos = Engine.EngineApp.Instance.MousePosition;
+                        if (GetScreenRectangle().IsContainsPoint(mousePos))
+						if (sender.Name == zamokOrder[currentZamok])
                         {
                             // Only a left click changes the lock's look, but any button that hits
                             // the right lock still advances the sequence.
@@ -76,9 +76,9 @@ namespace Game
                 int ind1 = World.Instance.Random.Next()%7;
                 int ind2 = World.Instance.Random.Next() % 7;
 
-                string tmp = arr[ind1];
-                arr[ind1] = arr[ind2];
-                arr[ind2] = tmp;
+                string tmp = zamokOrder[ind1];
+                zamokOrder[ind1] = zamokOrder[ind2];
+                zamokOrder[ind2] = tmp;
             }
 		}
 
@@ -111,8 +111,8 @@ namespace Game
 
         protected bool TestForComplite()
         {
-            // Seven matches the length of arr. Adding a lock means changing both the array and
-            // this bound.
+            // Seven matches the length of zamokOrder. Adding a lock means changing both the array
+            // and this bound.
             if (currentZamok >= 7)
             {
                 this.SetShouldDetach();

@@ -54,19 +54,19 @@ namespace Game
 		protected virtual void Button_Click(object sender)
 		{
 
-			Control tmp = sender as Control;
+			Control clicked = sender as Control;
 
-			if (tmp == null)
+			if (clicked == null)
 				return;
 
 			if (!active) return;
 
 			// Get how many image will change it state
-			string[] subStrInfo = tmp.Text.Split(' ');
+			string[] imageNames = clicked.Text.Split(' ');
 
-			foreach (string tmpStr in (subStrInfo))
+			foreach (string imageName in (imageNames))
 			{
-				Control toShowHide = Controls[Name].Controls[tmpStr];
+				Control toShowHide = Controls[Name].Controls[imageName];
 				if (toShowHide != null)
 				{
 					if (toShowHide.Visible)

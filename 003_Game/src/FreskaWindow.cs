@@ -50,12 +50,12 @@ namespace Game
                         {
                             if ((button == EMouseButtons.Left)&&(sender.Enable))
                             {
-                                FurRotatePart(sender, 90.0f);
+                                RotatePartSmoothly(sender, 90.0f);
                                 GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_rock_logic.ogg");
                             }
                             else if ((button == EMouseButtons.Right)&&(sender.Enable))
                             {
-                                FurRotatePart(sender, -90.0f);
+                                RotatePartSmoothly(sender, -90.0f);
                                 GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_rock_logic.ogg");
                             }
                         }
@@ -78,7 +78,7 @@ namespace Game
             (sender as ControlEx).Rotate((float)sender.UserData, pos);
         }
 
-        private void FurRotatePart(Control sender, float a_angle)
+        private void RotatePartSmoothly(Control sender, float a_angle)
         {
             float destAngle = (float)sender.UserData + a_angle;
             float angle = (float)sender.UserData;
@@ -150,7 +150,7 @@ namespace Game
         //=========================================================================================
         protected bool TestForComplite()
         {
-            bool complite = true;
+            bool complete = true;
 
             foreach (Control control in Controls[Name].Controls)
             {
@@ -158,17 +158,17 @@ namespace Game
                 {
                     if ((float)control.UserData != 0.0f)
                     {
-                        complite = false;
+                        complete = false;
                     }
                 }
             }
 
-            if (complite)
+            if (complete)
             {
                 PuzzleComplete();
             }
 
-            return complite;
+            return complete;
         }
 
         //=========================================================================================

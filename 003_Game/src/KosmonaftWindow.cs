@@ -183,16 +183,16 @@ namespace Game
             // The two task lists are double-buffered, so finished-task callbacks can add new tasks
             // without changing the list being enumerated. Tasks that are still running are carried
             // over to the other list.
-            int copTask = _currentIndex;
+            int processingIndex = _currentIndex;
             _currentIndex ^= 1;
-            foreach (MoveTask task in tasks[copTask])
+            foreach (MoveTask task in tasks[processingIndex])
             {
                 if (task.Process(delta))
                 {
                     tasks[_currentIndex].Add(task);
                 }
             }
-            tasks[copTask].Clear();
+            tasks[processingIndex].Clear();
         }
     }
 }

@@ -55,12 +55,12 @@ namespace Game
                 // The order of names in the window Text is the expected order of clicks.
                 notes = window.Text.Split(' ');
 
-                string currentData = ((Button)window.Controls["Start"]).SoundClick;
+                string startSound = ((Button)window.Controls["Start"]).SoundClick;
                 noteIndex = 1;
-                if (notes != null && notes.Length > 0 && !string.IsNullOrEmpty(currentData))
+                if (notes != null && notes.Length > 0 && !string.IsNullOrEmpty(startSound))
                 {
                     // Create the sound.
-                    Sound sound = SoundWorld.Instance.SoundCreate(currentData, SoundMode.Mode3D);
+                    Sound sound = SoundWorld.Instance.SoundCreate(startSound, SoundMode.Mode3D);
                     if (sound != null && sound.Length > 0)
                     {
                         // Each note gets an equal share of the Start sound's length: a 4-second

@@ -65,19 +65,19 @@ namespace Game
 				Control ctrlH = base.Controls[Name + "\\Helper"];
 				Vec2 sz = GameEngineApp.Instance.ControlManager.GetScreenSize();
 				Control.ScaleValue pos = attachedItem.Position;
-				Vec2 v = pos.Value;
+				Vec2 dropPoint = pos.Value;
 				bool allow = false;
 				if (ctrlH != null && ctrlZ != null)
 				{
 					// The helper is centred on the slot's position, and the drop counts if the
 					// digit's top-left corner falls inside it.
 					ctrlH.Position = ctrlZ.Position;
-					Control.ScaleValue sz2 = ctrlH.Position;
-					var sz3 = ctrlH.Size;
-					sz2.Type = Control.ScaleType.Percents;
-					sz2.Value = sz2.Value - sz3.Value * 0.5f;
-					ctrlH.Position = sz2;
-					if (ctrlH.GetScreenRectangle().IsContainsPoint(v))
+					Control.ScaleValue helperPos = ctrlH.Position;
+					var helperSize = ctrlH.Size;
+					helperPos.Type = Control.ScaleType.Percents;
+					helperPos.Value = helperPos.Value - helperSize.Value * 0.5f;
+					ctrlH.Position = helperPos;
+					if (ctrlH.GetScreenRectangle().IsContainsPoint(dropPoint))
 					{
 						attachedItem.Position = ctrlZ.Position;
 						// Disabling marks the digit as placed; TestForComplite treats no enabled
@@ -109,10 +109,10 @@ namespace Game
 				Vec2 srcPos = attachedItem.GetScreenPosition();
 				Vec2 size = attachedItem.GetScreenSize();
 				Vec2 destPos = EngineApp.Instance.MousePosition;
-				Control.ScaleValue sc = default(Control.ScaleValue);
-				sc.Value = destPos - size * 0.5f;
-				sc.Type = Control.ScaleType.Pixels;
-				attachedItem.Position = sc;
+				Control.ScaleValue newPos = default(Control.ScaleValue);
+				newPos.Value = destPos - size * 0.5f;
+				newPos.Type = Control.ScaleType.Pixels;
+				attachedItem.Position = newPos;
 			}
 		}
 		protected override bool OnMouseUp(EMouseButtons button)
@@ -137,18 +137,18 @@ namespace Game
 
 		protected bool TestForComplite()
 		{
-			bool t = true;
+			bool complete = true;
 			foreach (Control ctrl in base.Controls[Name].Controls)
 			{
 				if (ctrl.Name.StartsWith("Number"))
 				{
 					if (ctrl.Enable)
 					{
-						t = false;
+						complete = false;
 					}
 				}
 			}
-			return t;
+			return complete;
 		}
 
 		protected override void OnTick(float delta)
