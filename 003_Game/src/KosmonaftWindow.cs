@@ -45,7 +45,7 @@ namespace Game
                 this.control = a_control;
                 // The target is the helper control's position minus half of this control's size,
                 // so that the control's centre ends up on the helper's position.
-                this.targetPosition = (Vec2)a_targetControl.Position.Value - ((Vec2)a_control.Size.Value * 0.5f);
+                this.targetPosition = a_targetControl.Position.Value - (a_control.Size.Value * 0.5f);
                 this.taskFinished = func;
             }
 

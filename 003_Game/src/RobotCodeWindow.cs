@@ -63,9 +63,7 @@ namespace Game
 				Control ctrlZ = base.Controls[Name + "\\" + nameZ];
 				Control ctrlC = base.Controls[Name + "\\" + nameC];
 				Control ctrlH = base.Controls[Name + "\\Helper"];
-				Vec2 sz = GameEngineApp.Instance.ControlManager.GetScreenSize();
-				Control.ScaleValue pos = attachedItem.Position;
-				Vec2 dropPoint = pos.Value;
+				Vec2 dropPoint = attachedItem.Position.Value;
 				bool allow = false;
 				if (ctrlH != null && ctrlZ != null)
 				{
@@ -106,7 +104,6 @@ namespace Game
 			if (attachedItem != null)
 			{
 				// The held digit is kept centred on the cursor every frame.
-				Vec2 srcPos = attachedItem.GetScreenPosition();
 				Vec2 size = attachedItem.GetScreenSize();
 				Vec2 destPos = EngineApp.Instance.MousePosition;
 				Control.ScaleValue newPos = default(Control.ScaleValue);
