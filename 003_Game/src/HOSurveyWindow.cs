@@ -1,17 +1,9 @@
-using UIWindow = Engine.UISystem;
-using UIWidgets = Engine.UISystem;
-using UIEditors = Engine.UISystem;
-using UILayers = Engine.UISystem;
-using UIControls = Engine.UISystem;
 using Engine.MathEx;
 using Engine.EntitySystem;
 using Engine.UISystem;
 
 namespace Game
 {
-  using UIButton = Engine.UISystem.Button;
-  using UIControl = Engine.UISystem.Control;
-
   /// <summary>
   /// Full-screen survey overlay. Either button closes it and then exits the game with a fade.
   /// </summary>
@@ -32,12 +24,12 @@ namespace Game
 
       MouseCover = true;
 
-      ((UIButton)window.Controls["Ok"]).Click += delegate(UIButton sender)
+      ((Button)window.Controls["Ok"]).Click += delegate(Button sender)
       {
         SetShouldDetach();
         GameEngineApp.Instance.SetFadeOutScreenAndExit();
       };
-      ((UIButton)window.Controls["Quit"]).Click += delegate(UIButton sender)
+      ((Button)window.Controls["Quit"]).Click += delegate(Button sender)
       {
         SetShouldDetach();
         GameEngineApp.Instance.SetFadeOutScreenAndExit();
