@@ -50,7 +50,7 @@ namespace Game
 		private bool cameraFollowObject = false;
 		private MapObject followObject = null;
 
-		private float cameraOffset = 0; // Смещение камеры
+		private float cameraDriftPhase = 0; // Смещение камеры
 		private Vec3 cameraDrift = new Vec3(0, 0, 0);
 		private Vec3 previousCameraDrift = new Vec3(0, 0, 0);
 
@@ -1810,10 +1810,10 @@ namespace Game
 			// Phase advances 0.5 per second. About every 2π seconds (π / 0.5) previousCameraDrift
 			// takes the old cameraDrift and cameraDrift gets a new random vector in [-1, 1] on each
 			// axis.
-			cameraOffset += delta * 0.5f;
-			if (cameraOffset > (float)Math.PI)
+			cameraDriftPhase += delta * 0.5f;
+			if (cameraDriftPhase > (float)Math.PI)
 			{
-				cameraOffset -= (float)Math.PI;
+				cameraDriftPhase -= (float)Math.PI;
 				previousCameraDrift = cameraDrift;
 				cameraDrift = new Vec3(World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter(), World.Instance.Random.NextFloatCenter());
 			}
