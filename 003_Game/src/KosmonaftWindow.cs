@@ -45,7 +45,7 @@ namespace Game
                 this.control = a_control;
                 // The target is the helper control's position minus half of this control's size,
                 // so that the control's centre ends up on the helper's position.
-                this.targetPosition = (Vec2)a_targetControl.Position.Value - ((Vec2)a_control.Size.Value * 0.5f);
+                this.targetPosition = a_targetControl.Position.Value - (a_control.Size.Value * 0.5f);
                 this.taskFinished = func;
             }
 
@@ -183,16 +183,16 @@ namespace Game
             // The two task lists are double-buffered, so finished-task callbacks can add new tasks
             // without changing the list being enumerated. Tasks that are still running are carried
             // over to the other list.
-            int copTask = _currentIndex;
+            int processingIndex = _currentIndex;
             _currentIndex ^= 1;
-            foreach (MoveTask task in tasks[copTask])
+            foreach (MoveTask task in tasks[processingIndex])
             {
                 if (task.Process(delta))
                 {
                     tasks[_currentIndex].Add(task);
                 }
             }
-            tasks[copTask].Clear();
+            tasks[processingIndex].Clear();
         }
     }
 }
