@@ -92,7 +92,7 @@ namespace Game
 					if (manager.CutSceneEnable)
 					{
 						EngineApp.Instance.KeysAndMouseButtonUpAll();
-						GameCommon.GamControlsManager.Instance.DoKeyUpAll();
+						GameCommon.GameControlsManager.Instance.DoKeyUpAll();
 
 						hudControl.Controls["Panel"].Visible = false;
 						hudControl.Controls["Camera"].Visible = false;

@@ -2,11 +2,11 @@
 // no avatar controls, so there is no key state to release.
 namespace GameCommon
 {
-	public class GamControlsManager
+	public class GameControlsManager
 	{
-		static readonly GamControlsManager instance = new GamControlsManager();
+		static readonly GameControlsManager instance = new GameControlsManager();
 
-		public static GamControlsManager Instance
+		public static GameControlsManager Instance
 		{
 			get { return instance; }
 		}
