@@ -182,7 +182,7 @@ namespace Game
                     Vec3 nextPoint = points[index];
                     currentPos.Z = nextPoint.Z;
 
-                    bool ninjasHere = false;
+                    bool blocked = false;
 
                     // Walks cell by cell while the moved leading end has passed the next grid
                     // point. It stops early when the grid edge or another cart blocks the way.
@@ -192,7 +192,7 @@ namespace Game
 
                         if (nextIndex == index)
                         {
-                            ninjasHere = true;
+                            blocked = true;
                             break;
                         }
 
@@ -209,14 +209,14 @@ namespace Game
                         currentPos = GetPosition(side) + offset;
                         if (prevIndex != index)
                         {
-                            Vec3 superPoint = points[index];
-                            superPoint.Z = currentPos.Z;
+                            Vec3 reachedPoint = points[index];
+                            reachedPoint.Z = currentPos.Z;
                             Vec3 prevPoint = points[prevIndex];
                             prevPoint.Z = currentPos.Z;
                             // Of the last two cells reached, the leading end takes whichever is
                             // nearer to its actual position, so a half-crossed cell is not claimed
                             // too early.
-                            if ((superPoint - currentPos).LengthSqr() > (prevPoint - currentPos).LengthSqr())
+                            if ((reachedPoint - currentPos).LengthSqr() > (prevPoint - currentPos).LengthSqr())
                                 index = prevIndex;
                         }
 
@@ -242,7 +242,7 @@ namespace Game
 
                     // When blocked, the cart is snapped back onto the grid instead of being moved
                     // freely. Only then is the exit cell checked.
-                    if (ninjasHere)
+                    if (blocked)
                     {
                         Magnet(points);
 
@@ -371,26 +371,26 @@ namespace Game
             _toggler = toggler;
 
             _actionState = ActionState.Playing;
-            int n = -1;
+            int variant = -1;
             // toggler.Name - PascalName имя объекта, во фрорматной строке после опциональной буквы могут идти цифры, 
             // которые мы ловим через регулярное выражение ниже.
             if (_toggler != null)
             {
-                Regex _rx = new Regex(@"([\d]+)$", RegexOptions.Compiled);
+                Regex numberRegex = new Regex(@"([\d]+)$", RegexOptions.Compiled);
 
-                Match _match = _rx.Match(_toggler.Name);
+                Match match = numberRegex.Match(_toggler.Name);
 
-                if (_match.Success && (_match.Groups.Count > 1))
+                if (match.Success && (match.Groups.Count > 1))
                 {
                     // а вот нужная нам информация - без первой группы
-                    int.TryParse(_match.Groups[1].Value, out n);
+                    int.TryParse(match.Groups[1].Value, out variant);
                 }
             }
 
-            // Only puzzle variants 1 to 3 exist, and "abc"[n - 1] needs n in that range, so
-            // anything else falls back to 1.
-            if ((n < 1) || (n > 3))
-                n = 1;
+            // Only puzzle variants 1 to 3 exist, and "abc"[variant - 1] needs variant in that
+            // range, so anything else falls back to 1.
+            if ((variant < 1) || (variant > 3))
+                variant = 1;
 
 
             string searchName1 = String.Empty;
@@ -410,9 +410,9 @@ namespace Game
             }
             else
             {
-                searchName1 = "l6" + "abc"[n - 1] + "_vagonetka";
+                searchName1 = "l6" + "abc"[variant - 1] + "_vagonetka";
 
-                searchName2 = "l6" + "abc"[n - 1] + "_sektor";
+                searchName2 = "l6" + "abc"[variant - 1] + "_sektor";
             }
 
 
@@ -454,32 +454,32 @@ namespace Game
                 Bounds bd = sectorObj.GetBounds();
                 Vec3 c = bd.GetCenter();
                 Vec3 s = bd.GetSize();
-                float ssX = s.X / 6.0f;
-                float ssY = s.Y / 6.0f;
+                float cellSizeX = s.X / 6.0f;
+                float cellSizeY = s.Y / 6.0f;
 
                 // pt is the centre of the first cell, half a cell in from the low X/Y corner. For
                 // example, a 6-wide sector centred at 0 gives a first centre of -2.5.
-                Vec3 pt = new Vec3(c.X - 0.5f * (s.X - ssX), c.Y - 0.5f * (s.Y - ssY), c.Z);
+                Vec3 pt = new Vec3(c.X - 0.5f * (s.X - cellSizeX), c.Y - 0.5f * (s.Y - cellSizeY), c.Z);
 
-                _completeDist[1] = ssX * 2.0f;
+                _completeDist[1] = cellSizeX * 2.0f;
 
-                int cnti = 0;
+                int column = 0;
 
                 for (int i = 0; i < 36; ++i)
                 {
                     _points[i] = pt;
 
-                    if (++cnti == 6)
+                    if (++column == 6)
                     {
-                        cnti = 0;
-                        pt.Y += ssY;
+                        column = 0;
+                        pt.Y += cellSizeY;
                         // At the end of each row, X goes back to the first column and Y advances
                         // one row, so index = row*6 + column.
-                        pt.X -= 5.0f * ssX;
+                        pt.X -= 5.0f * cellSizeX;
                     }
                     else
                     {
-                        pt.X += ssX;
+                        pt.X += cellSizeX;
                     }
                 }
 
@@ -491,9 +491,9 @@ namespace Game
                     _vagonetki.Keys.CopyTo(keys, 0);
                     foreach (GameEntities.HOCollected key in keys)
                     {
-                        Bounds vsz = key.GetBounds();
+                        Bounds cartBounds = key.GetBounds();
                         PositionData pd = _vagonetki[key];
-                        Vec3 sz = vsz.GetSize();
+                        Vec3 sz = cartBounds.GetSize();
                         pd.HalfSizeX = 0.5f * sz.X;
                         pd.HalfSizeY = 0.5f * sz.Y;
 
@@ -502,27 +502,27 @@ namespace Game
                         if (pd.HalfSizeX > pd.HalfSizeY)
                         {
                             pd.DirIndex = 0;
-                            pd.Step = ssX;
-                            pd.SetNumIndexes((int)(Math.Round((pd.HalfSizeX * 2.0f / ssX))));
+                            pd.Step = cellSizeX;
+                            pd.SetNumIndexes((int)(Math.Round((pd.HalfSizeX * 2.0f / cellSizeX))));
                         }
                         else
                         {
                             pd.DirIndex = 1;
-                            pd.Step = ssY;
-                            pd.SetNumIndexes((int)(Math.Round((pd.HalfSizeY * 2.0f / ssY))));
+                            pd.Step = cellSizeY;
+                            pd.SetNumIndexes((int)(Math.Round((pd.HalfSizeY * 2.0f / cellSizeY))));
                         }
 
                         // The cart's first cell is snapped to the nearest grid point, and the rest
                         // of its cells are laid out along its axis from there.
-                        Vec3 opos = pd.GetPosition(0);
-                        opos.Z = c.Z;
+                        Vec3 firstCellPos = pd.GetPosition(0);
+                        firstCellPos.Z = c.Z;
 
                         int index = 0;
-                        float distSqr = (opos - _points[0]).LengthSqr();
+                        float distSqr = (firstCellPos - _points[0]).LengthSqr();
 
                         for (int i = 1; i < 36; ++i)
                         {
-                            float sqr = (opos - _points[i]).LengthSqr();
+                            float sqr = (firstCellPos - _points[i]).LengthSqr();
                             if (sqr < distSqr)
                             {
                                 index = i;
@@ -530,7 +530,7 @@ namespace Game
                             }
                         }
 
-                        Vec3 offs = _points[index] - opos;
+                        Vec3 offs = _points[index] - firstCellPos;
 
                         GameEntities.HOCollected tmckey = pd.HOCollected;
                         tmckey.Position += offs;
@@ -706,12 +706,12 @@ namespace Game
 
                     if (obj != null)
                     {
-                        Vec3 offsd = newPinPoint - _lastPinPoint;
+                        Vec3 pinOffset = newPinPoint - _lastPinPoint;
                         _lastPinPoint = newPinPoint;
 
                         // The drag delta is measured between successive cursor hits on a cart, so
                         // moving the cursor off every cart pauses dragging.
-                        if (_draggedVagonetka.Move(offsd, _vagonetki, _points))
+                        if (_draggedVagonetka.Move(pinOffset, _vagonetki, _points))
                         {
                             _actionState = ActionState.Completing;
                         }
