@@ -298,7 +298,7 @@ namespace Game
                     goNext = true;
                     // For horizontal moves, a change of row means the step wrapped past the row
                     // end. For example, 5 to 6 crosses from row 0 to row 1, so it is rejected.
-                    if ((nextIndex < 0) || (nextIndex > 35) || ((dir == 0) && (((int)(beforeIndex / 6)) != ((int)(nextIndex / 6)))))
+                    if ((nextIndex < 0) || (nextIndex > 35) || ((dir == 0) && ((beforeIndex / 6) != (nextIndex / 6))))
                     {
                         nextIndex = beforeIndex;
                         break;
@@ -532,8 +532,7 @@ namespace Game
 
                         Vec3 offs = _points[index] - firstCellPos;
 
-                        GameEntities.HOCollected tmckey = pd.HOCollected;
-                        tmckey.Position += offs;
+                        pd.HOCollected.Position += offs;
 
                         pd.Indexes[0] = index;
                         for (int i = 1; i < pd.Indexes.Length; ++i)
@@ -576,8 +575,8 @@ namespace Game
                     _completeDist[0] += offs;
                     if (_completeDist[0] < _completeDist[1])
                     {
-                        GameEntities.HOCollected key = _draggedVagonetka.HOCollected;
-                        key.Position += offs * _draggedVagonetka.Dir;
+                        _draggedVagonetka.HOCollected.Position += offs * _draggedVagonetka.Dir;
+
                     }
                     else if (!complited)
                     {
