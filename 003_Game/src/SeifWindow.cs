@@ -36,10 +36,10 @@ namespace Game
         {
             if (sender.GetScreenRectangle().IsContainsPoint(EngineApp.Instance.MousePosition))
             {
-                Button button2 = sender as Button;
-                if ((button2 != null) && ((button == EMouseButtons.Left) || (button == EMouseButtons.Right)))
+                Button senderButton = sender as Button;
+                if ((senderButton != null) && ((button == EMouseButtons.Left) || (button == EMouseButtons.Right)))
                 {
-                    this.DoRotate(button2, false);
+                    this.DoRotate(senderButton, false);
                 }
             }
         }
@@ -52,16 +52,16 @@ namespace Game
         private void DoRotate(Button sender, bool clockWise)
         {
             QuaterRing ring = null;
-            bool flag = true;
-            foreach (QuaterRing ring2 in this._rings)
+            bool noneRotating = true;
+            foreach (QuaterRing candidate in this._rings)
             {
-                if (ring2.Button == sender)
+                if (candidate.Button == sender)
                 {
-                    ring = ring2;
+                    ring = candidate;
                 }
-                flag &= !ring2.IsRotating;
+                noneRotating &= !candidate.IsRotating;
             }
-            if (flag && (ring != null))
+            if (noneRotating && (ring != null))
             {
                 // The turn is animated over half a second; RING_SPEED is not used here.
                 ring.Rotate(0.5f, clockWise);
@@ -80,9 +80,9 @@ namespace Game
             while (index-- > 0)
             {
                 // Next(1, 3) yields 1 or 2 turns; the upper bound is exclusive.
-                int num2 = random.Next(1, 3);
+                int turns = random.Next(1, 3);
                 bool clockWise = random.Next(2) == 1;
-                while (num2-- > 0)
+                while (turns-- > 0)
                 {
                     // A zero duration makes the next tick overshoot it, which lands the gems on
                     // their final slots immediately.
@@ -101,14 +101,14 @@ namespace Game
         {
             base.OnAttach();
             RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant;
-            Regex regex = new Regex(@"strelka\d*", options);
-            List<Control> list = new List<Control>();
-            List<Control> list2 = new List<Control>();
+            Regex ringRegex = new Regex(@"strelka\d*", options);
+            List<Control> gemCandidates = new List<Control>();
+            List<Control> nearestGems = new List<Control>();
             foreach (Control control in this.window.Controls)
             {
                 if (!string.IsNullOrEmpty(control.Name))
                 {
-                    if (regex.Match(control.Name).Success)
+                    if (ringRegex.Match(control.Name).Success)
                     {
                         this._rings.Add(new QuaterRing { Button = control });
                         Button button = control as Button;
@@ -122,7 +122,7 @@ namespace Game
                     {
                         // Every named control that is not a ring button becomes a gem candidate;
                         // the colour filter is applied later, once per ring.
-                        list.Add(control);
+                        gemCandidates.Add(control);
                     }
                 }
             }
@@ -132,34 +132,35 @@ namespace Game
                 {
                     Rect rect = ring.Button.GetScreenRectangle();
                     Vec2 center = rect.GetCenter();
-                    Dictionary<Control, float> dictionary = new Dictionary<Control, float>();
-                    Dictionary<float, Control> dictionary2 = new Dictionary<float, Control>();
-                    List<float> list3 = new List<float>();
-                    Regex regex2 = new Regex(@"(Red|Green|Blue)+\d*", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-                    foreach (Control control2 in list)
+                    Dictionary<Control, float> distanceByGem = new Dictionary<Control, float>();
+                    Dictionary<float, Control> gemByDistance = new Dictionary<float, Control>();
+                    List<float> sortedDistances = new List<float>();
+                    Regex gemRegex = new Regex(@"(Red|Green|Blue)+\d*", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                    foreach (Control gem in gemCandidates)
                     {
-                        if (regex2.Match(control2.Name).Success)
+                        if (gemRegex.Match(gem.Name).Success)
                         {
-                            rect = control2.GetScreenRectangle();
+                            rect = gem.GetScreenRectangle();
                             center = (rect.Minimum + rect.Maximum) * 0.5f;
                             // Distance from this gem's centre to the ring button's centre, used to
                             // rank gems by nearness.
-                            float num = (center - ring.Center).Length();
+                            float distance = (center - ring.Center).Length();
                             // Equal distances are nudged up by 1e-5 until unique, so that the
                             // distance-to-control map keeps both gems. With two at 40.0, the
                             // second is stored as 40.00001.
-                            while (dictionary2.ContainsKey(num))
+                            while (gemByDistance.ContainsKey(distance))
                             {
-                                num += 1E-05f;
+                                distance += 1E-05f;
                             }
-                            dictionary[control2] = num;
-                            dictionary2[num] = control2;
-                            // Insertion sort keeps list3 ascending, so its first four entries are
-                            // the four closest gems.
+                            distanceByGem[gem] = distance;
+                            gemByDistance[distance] = gem;
+                            // Insertion sort keeps sortedDistances ascending, so its first four
+                            // entries are the four closest gems.
+
                             int index = -1;
-                            for (int j = 0; j < list3.Count; j++)
+                            for (int j = 0; j < sortedDistances.Count; j++)
                             {
-                                if (num < list3[j])
+                                if (distance < sortedDistances[j])
                                 {
                                     index = j;
                                     break;
@@ -167,29 +168,29 @@ namespace Game
                             }
                             if (index < 0)
                             {
-                                list3.Add(num);
+                                sortedDistances.Add(distance);
                             }
                             else
                             {
-                                list3.Insert(index, num);
+                                sortedDistances.Insert(index, distance);
                             }
                         }
                     }
                     // A ring with fewer than four colour gems gets an empty list, and
                     // VerifyControls then leaves it unconfigured.
-                    if (list3.Count >= 4)
+                    if (sortedDistances.Count >= 4)
                     {
                         for (int k = 0; k < 4; k++)
                         {
-                            if (dictionary2.ContainsKey(list3[k]))
+                            if (gemByDistance.ContainsKey(sortedDistances[k]))
                             {
-                                list2.Add(dictionary2[list3[k]]);
+                                nearestGems.Add(gemByDistance[sortedDistances[k]]);
                             }
                         }
                     }
-                    ring.VerifyControls(list2);
-                    // list2 is reused for the next ring.
-                    list2.Clear();
+                    ring.VerifyControls(nearestGems);
+                    // nearestGems is reused for the next ring.
+                    nearestGems.Clear();
                 }
                 for (int i = 0; i < (this._rings.Count - 1); i++)
                 {
@@ -208,12 +209,12 @@ namespace Game
         protected override void OnTick(float delta)
         {
             base.OnTick(delta);
-            bool flag = false;
+            bool turnFinished = false;
             foreach (QuaterRing ring in this._rings)
             {
-                flag |= ring.OnTick(delta);
+                turnFinished |= ring.OnTick(delta);
             }
-            if (flag)
+            if (turnFinished)
             {
                 this.TestForComplite();
             }
@@ -221,16 +222,16 @@ namespace Game
 
         protected bool TestForComplite()
         {
-            bool flag = true;
+            bool complete = true;
             foreach (QuaterRing ring in this._rings)
             {
-                flag &= ring.TestForComplete();
+                complete &= ring.TestForComplete();
             }
-            if (flag)
+            if (complete)
             {
                 base.PuzzleComplete();
             }
-            return flag;
+            return complete;
         }
 
         /// <summary>
@@ -254,7 +255,7 @@ namespace Game
             {
                 if ((positions != null) && (positions.Count > 0))
                 {
-                    bool flag = false;
+                    bool added = false;
                     using (List<Vec2>.Enumerator enumerator = positions.GetEnumerator())
                     {
                         Vec2 p;
@@ -267,11 +268,11 @@ namespace Game
                             }) < 0)
                             {
                                 this._sharedPositions.Add(p);
-                                flag = true;
+                                added = true;
                             }
                         }
                     }
-                    return flag;
+                    return added;
                 }
                 return false;
             }
@@ -354,70 +355,70 @@ namespace Game
                 if (this._clockWise.HasValue)
                 {
                     this._rotateTime[0] += delta;
-                    bool flag = false;
+                    bool finished = false;
                     if (this._rotateTime[0] > this._rotateTime[1])
                     {
                         this._rotateTime[0] = this._rotateTime[1];
-                        flag = true;
+                        finished = true;
                     }
                     for (int i = 0; i < this._order.Count; i++)
                     {
-                        Vec2 vec2 = this._order[i];
+                        Vec2 pos = this._order[i];
                         if (this._clockWise.GetValueOrDefault(true))
                         {
-                            if (flag)
+                            if (finished)
                             {
                                 // Clockwise, the gem in slot i moves to slot i+1, wrapping 3 to 0.
-                                int num2 = i + 1;
-                                if (num2 == this._order.Count)
+                                int next = i + 1;
+                                if (next == this._order.Count)
                                 {
-                                    num2 = 0;
+                                    next = 0;
                                 }
-                                vec2 = this._order[num2];
+                                pos = this._order[next];
                             }
                             else
                             {
-                                vec2 += ((this._rotateTime[0] / this._rotateTime[1]) * this._orderChunks[i].Length) * this._orderChunks[i].Direction;
+                                pos += ((this._rotateTime[0] / this._rotateTime[1]) * this._orderChunks[i].Length) * this._orderChunks[i].Direction;
                             }
                         }
                         else
                         {
-                            int num3 = i - 1;
-                            if (num3 < 0)
+                            int prev = i - 1;
+                            if (prev < 0)
                             {
-                                num3 = this._order.Count - 1;
+                                prev = this._order.Count - 1;
                             }
-                            if (flag)
+                            if (finished)
                             {
-                                vec2 = this._order[num3];
+                                pos = this._order[prev];
                             }
                             else
                             {
                                 // Counter-clockwise, the gem moves back along the chunk that comes
                                 // into slot i, which is the chunk of slot i-1.
-                                vec2 -= ((this._rotateTime[0] / this._rotateTime[1]) * this._orderChunks[num3].Length) * this._orderChunks[num3].Direction;
+                                pos -= ((this._rotateTime[0] / this._rotateTime[1]) * this._orderChunks[prev].Length) * this._orderChunks[prev].Direction;
                             }
                         }
-                        Control control2 = null;
+                        Control gem = null;
                         // The slot is looked up by its original key, because _controls is rekeyed
                         // only after the move has finished.
-                        if (this._controls.TryGetValue(this._order[i], out control2))
+                        if (this._controls.TryGetValue(this._order[i], out gem))
                         {
-                            control2.Position = new Control.ScaleValue(control2.Position.Type, vec2);
+                            gem.Position = new Control.ScaleValue(gem.Position.Type, pos);
                         }
                     }
-                    if (flag)
+                    if (finished)
                     {
                         // Gems are rekeyed by their new positions. This relies on snapped
                         // positions matching the slot keys exactly, so that the four keys stay
                         // distinct.
-                        Control[] array = new Control[this._controls.Count];
-                        this._controls.Values.CopyTo(array, 0);
+                        Control[] gems = new Control[this._controls.Count];
+                        this._controls.Values.CopyTo(gems, 0);
                         this._controls.Clear();
                         int l = 0;
-                        while (l < array.Length)
+                        while (l < gems.Length)
                         {
-                            this._controls[array[l].Position.Value] = array[l];
+                            this._controls[gems[l].Position.Value] = gems[l];
                             l++;
                         }
                         // Neighbours must learn which gems now sit in the shared slots before
@@ -436,29 +437,29 @@ namespace Game
             /// </summary>
             public bool TestForComplete()
             {
-                bool flag = true;
+                bool complete = true;
                 using (Dictionary<Vec2, Control>.KeyCollection.Enumerator enumerator = this._controls.Keys.GetEnumerator())
                 {
-                    string str;
+                    string colour;
                     Vec2 p;
                     while (enumerator.MoveNext())
                     {
                         p = enumerator.Current;
-                        if (this._positions.TryGetValue(p, out str))
+                        if (this._positions.TryGetValue(p, out colour))
                         {
                             // \d* strips all digits, so "Red2" compares as "red".
-                            if (string.Compare(Regex.Replace(this._controls[p].Name, @"\d*", string.Empty), str, true) != 0)
+                            if (string.Compare(Regex.Replace(this._controls[p].Name, @"\d*", string.Empty), colour, true) != 0)
                             {
-                                flag = false;
+                                complete = false;
                                 break;
                             }
                             continue;
                         }
-                        flag = false;
+                        complete = false;
                         break;
                     }
                 }
-                return flag;
+                return complete;
             }
 
             /// <summary>
@@ -474,23 +475,23 @@ namespace Game
                 this._positions.Clear();
                 if ((controls != null) && (controls.Count == 4))
                 {
-                    Vec2? nullable = null;
+                    Vec2? sum = null;
                     using (List<Control>.Enumerator enumerator = controls.GetEnumerator())
                     {
                         Control current;
                         while (enumerator.MoveNext())
                         {
                             current = enumerator.Current;
-                            if (!nullable.HasValue)
+                            if (!sum.HasValue)
                             {
-                                nullable = new Vec2?(current.Position.Value);
+                                sum = new Vec2?(current.Position.Value);
                             }
                             else
                             {
-                                Vec2? nullable2 = nullable;
+                                Vec2? nullable2 = sum;
                                 Vec2 vec2 = current.Position.Value;
                                 Vec2? nullable3 = nullable2.HasValue ? new Vec2?(nullable2.GetValueOrDefault() + vec2) : null;
-                                nullable = nullable3;
+                                sum = nullable3;
                             }
                             this._positions[current.Position.Value] = Regex.Replace(current.Name, @"\d*", string.Empty).ToLower();
                             this._controls[current.Position.Value] = current;
@@ -498,12 +499,12 @@ namespace Game
                     }
                     // The centroid is the average of the four positions, for example
                     // (0,0),(2,0),(2,2),(0,2) gives (1,1).
-                    Vec2 item = nullable.GetValueOrDefault() / 4f;
+                    Vec2 centroid = sum.GetValueOrDefault() / 4f;
                     this._order.Add(controls[0].Position.Value);
-                    Dictionary<Vec2, Control> dictionary = new Dictionary<Vec2, Control>();
-                    dictionary.Add(controls[0].Position.Value, controls[0]);
+                    Dictionary<Vec2, Control> visited = new Dictionary<Vec2, Control>();
+                    visited.Add(controls[0].Position.Value, controls[0]);
                     Vec2 vec3 = controls[0].Position.Value;
-                    Vec2 vec4 = (vec3 - item).GetNormalize();
+                    Vec2 lastDir = (vec3 - centroid).GetNormalize();
                     // Each step picks the unvisited gem whose direction from the centroid is
                     // nearest perpendicular to the current one (dot product closest to 0), on the
                     // side where the cross product's X is positive. This walks the square in one
@@ -511,52 +512,52 @@ namespace Game
                     // ends.
                     while (this._order.Count < 4)
                     {
-                        Vec2? nullable4 = null;
-                        Control control = null;
-                        float num = 1f;
-                        foreach (Control control2 in controls)
+                        Vec2? bestDir = null;
+                        Control best = null;
+                        float bestDot = 1f;
+                        foreach (Control candidate in controls)
                         {
-                            if (!dictionary.ContainsKey(control2.Position.Value))
+                            if (!visited.ContainsKey(candidate.Position.Value))
                             {
-                                Vec2 vec5 = (control2.Position.Value - item).GetNormalize();
-                                float num2 = Vec2.Dot(vec5, vec4);
-                                Vec2 vec6 = Vec2.Cross(vec5, vec4);
-                                if (((Math.Abs(num2) < Math.Abs(num)) || !nullable4.HasValue) && (vec6.X > 0f))
+                                Vec2 dir = (candidate.Position.Value - centroid).GetNormalize();
+                                float dot = Vec2.Dot(dir, lastDir);
+                                Vec2 cross = Vec2.Cross(dir, lastDir);
+                                if (((Math.Abs(dot) < Math.Abs(bestDot)) || !bestDir.HasValue) && (cross.X > 0f))
                                 {
-                                    nullable4 = new Vec2?(vec5);
-                                    control = control2;
-                                    num = num2;
+                                    bestDir = new Vec2?(dir);
+                                    best = candidate;
+                                    bestDot = dot;
                                 }
                             }
                         }
-                        if (control != null)
+                        if (best != null)
                         {
-                            this._order.Add(control.Position.Value);
-                            dictionary.Add(control.Position.Value, control);
-                            vec4 = nullable4.GetValueOrDefault();
+                            this._order.Add(best.Position.Value);
+                            visited.Add(best.Position.Value, best);
+                            lastDir = bestDir.GetValueOrDefault();
                         }
                     }
                     // Chunks are built for 1-0, 2-1, 3-2, then the wrap 0-3; index 0 then ends the
                     // loop, giving four chunks that match the four slots.
-                    Vec2 vec7 = this._order[0];
-                    int num3 = 1;
-                    while (num3 < this._order.Count)
+                    Vec2 prev = this._order[0];
+                    int slot = 1;
+                    while (slot < this._order.Count)
                     {
                         RingChunk chunk = new RingChunk();
-                        chunk.Length = chunk.SetDirection(this._order[num3] - vec7);
-                        vec7 = this._order[num3];
+                        chunk.Length = chunk.SetDirection(this._order[slot] - prev);
+                        prev = this._order[slot];
                         this._orderChunks.Add(chunk);
-                        if ((num3 + 1) != this._order.Count)
+                        if ((slot + 1) != this._order.Count)
                         {
-                            if (num3 == 0)
+                            if (slot == 0)
                             {
                                 return;
                             }
-                            num3++;
+                            slot++;
                         }
                         else
                         {
-                            num3 = 0;
+                            slot = 0;
                         }
                     }
                 }
