@@ -256,20 +256,15 @@ namespace Game
                 if ((positions != null) && (positions.Count > 0))
                 {
                     bool added = false;
-                    using (List<Vec2>.Enumerator enumerator = positions.GetEnumerator())
+                    foreach (Vec2 p in positions)
                     {
-                        Vec2 p;
-                        while (enumerator.MoveNext())
+                        if (this._sharedPositions.FindIndex(delegate(Vec2 pt)
                         {
-                            p = enumerator.Current;
-                            if (this._sharedPositions.FindIndex(delegate(Vec2 pt)
-                            {
-                                return pt == p;
-                            }) < 0)
-                            {
-                                this._sharedPositions.Add(p);
-                                added = true;
-                            }
+                            return pt == p;
+                        }) < 0)
+                        {
+                            this._sharedPositions.Add(p);
+                            added = true;
                         }
                     }
                     return added;
@@ -302,16 +297,11 @@ namespace Game
             public void InitSharedPositions(QuaterRing ring)
             {
                 List<Vec2> positions = new List<Vec2>();
-                using (Dictionary<Vec2, Control>.KeyCollection.Enumerator enumerator = ring._controls.Keys.GetEnumerator())
+                foreach (Vec2 p in ring._controls.Keys)
                 {
-                    Vec2 p;
-                    while (enumerator.MoveNext())
+                    if (this._controls.ContainsKey(p))
                     {
-                        p = enumerator.Current;
-                        if (this._controls.ContainsKey(p))
-                        {
-                            positions.Add(p);
-                        }
+                        positions.Add(p);
                     }
                 }
                 if (positions.Count > 0)
@@ -341,7 +331,8 @@ namespace Game
                 {
                     this._rotateTime[0] = 0f;
                     this._rotateTime[1] = time;
-                    this._clockWise = new bool?(clockWise);
+                    this._clockWise = clockWise;
+
                 }
             }
 
@@ -438,26 +429,21 @@ namespace Game
             public bool TestForComplete()
             {
                 bool complete = true;
-                using (Dictionary<Vec2, Control>.KeyCollection.Enumerator enumerator = this._controls.Keys.GetEnumerator())
+                string colour;
+                foreach (Vec2 p in this._controls.Keys)
                 {
-                    string colour;
-                    Vec2 p;
-                    while (enumerator.MoveNext())
+                    if (this._positions.TryGetValue(p, out colour))
                     {
-                        p = enumerator.Current;
-                        if (this._positions.TryGetValue(p, out colour))
+                        // \d* strips all digits, so "Red2" compares as "red".
+                        if (string.Compare(Regex.Replace(this._controls[p].Name, @"\d*", string.Empty), colour, true) != 0)
                         {
-                            // \d* strips all digits, so "Red2" compares as "red".
-                            if (string.Compare(Regex.Replace(this._controls[p].Name, @"\d*", string.Empty), colour, true) != 0)
-                            {
-                                complete = false;
-                                break;
-                            }
-                            continue;
+                            complete = false;
+                            break;
                         }
-                        complete = false;
-                        break;
+                        continue;
                     }
+                    complete = false;
+                    break;
                 }
                 return complete;
             }
@@ -476,26 +462,18 @@ namespace Game
                 if ((controls != null) && (controls.Count == 4))
                 {
                     Vec2? sum = null;
-                    using (List<Control>.Enumerator enumerator = controls.GetEnumerator())
+                    foreach (Control current in controls)
                     {
-                        Control current;
-                        while (enumerator.MoveNext())
+                        if (!sum.HasValue)
                         {
-                            current = enumerator.Current;
-                            if (!sum.HasValue)
-                            {
-                                sum = new Vec2?(current.Position.Value);
-                            }
-                            else
-                            {
-                                Vec2? nullable2 = sum;
-                                Vec2 vec2 = current.Position.Value;
-                                Vec2? nullable3 = nullable2.HasValue ? new Vec2?(nullable2.GetValueOrDefault() + vec2) : null;
-                                sum = nullable3;
-                            }
-                            this._positions[current.Position.Value] = Regex.Replace(current.Name, @"\d*", string.Empty).ToLower();
-                            this._controls[current.Position.Value] = current;
+                            sum = current.Position.Value;
                         }
+                        else
+                        {
+                            sum += current.Position.Value;
+                        }
+                        this._positions[current.Position.Value] = Regex.Replace(current.Name, @"\d*", string.Empty).ToLower();
+                        this._controls[current.Position.Value] = current;
                     }
                     // The centroid is the average of the four positions, for example
                     // (0,0),(2,0),(2,2),(0,2) gives (1,1).
@@ -503,8 +481,7 @@ namespace Game
                     this._order.Add(controls[0].Position.Value);
                     Dictionary<Vec2, Control> visited = new Dictionary<Vec2, Control>();
                     visited.Add(controls[0].Position.Value, controls[0]);
-                    Vec2 vec3 = controls[0].Position.Value;
-                    Vec2 lastDir = (vec3 - centroid).GetNormalize();
+                    Vec2 lastDir = (controls[0].Position.Value - centroid).GetNormalize();
                     // Each step picks the unvisited gem whose direction from the centroid is
                     // nearest perpendicular to the current one (dot product closest to 0), on the
                     // side where the cross product's X is positive. This walks the square in one
@@ -524,7 +501,7 @@ namespace Game
                                 Vec2 cross = Vec2.Cross(dir, lastDir);
                                 if (((Math.Abs(dot) < Math.Abs(bestDot)) || !bestDir.HasValue) && (cross.X > 0f))
                                 {
-                                    bestDir = new Vec2?(dir);
+                                    bestDir = dir;
                                     best = candidate;
                                     bestDot = dot;
                                 }
