@@ -55,9 +55,9 @@ namespace Game
 			if( attachedItem != null )
 			{
 				// E.g. piece "Oskolok3" looks for slot "zOskolok3".
-				string str = "z" + attachedItem.Name;
+				string slotName = "z" + attachedItem.Name;
 
-				Control placing = Controls[ Name + "\\" + str ];
+				Control placing = Controls[ Name + "\\" + slotName ];
 				Control helper = Controls[ Name + "\\Helper" ];
 
 				Vec2 size = ( ( Control )GameEngineApp.Instance.ControlManager ).GetScreenSize();

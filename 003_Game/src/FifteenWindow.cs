@@ -20,7 +20,7 @@ namespace Game
 		Control helperItem = null;
 		Control controlledItem = null;
 		float coef = 0f;
-		float ras = 75f;
+		float reach = 75f;
 		struct PIECE_POS
 		{
 			public string name;
@@ -43,9 +43,9 @@ namespace Game
 			base.OnAttach();
 
 			helperItem = window.Controls["PieceHelper"];
-			// Only orthogonal neighbours of the empty cell are within reach. For a 75 px cell, ras
+			// Only orthogonal neighbours of the empty cell are within reach. For a 75 px cell, reach
 			// is 77: a neighbour at 75 px qualifies, a diagonal one at about 106 px does not.
-			ras = helperItem.Size.Value.X + 2;
+			reach = helperItem.Size.Value.X + 2;
 
 			foreach (Control ctrl2 in base.Controls["FifteenPuzzle"].Controls)
 			{
@@ -106,7 +106,7 @@ namespace Game
 			Control.ScaleValue value2 = a_control2.Position;
 			Vec2 v1 = value1.Value;
 			Vec2 v2 = value2.Value;
-			if ((v2 - v1).Length() < ras)
+			if ((v2 - v1).Length() < reach)
 			{
 				srcPos = a_control2.Position.Value;
 				destPos = a_control1.Position.Value;
@@ -124,7 +124,7 @@ namespace Game
 			Control.ScaleValue value2 = a_control2.Position;
 			Vec2 v1 = value1.Value;
 			Vec2 v2 = value2.Value;
-			if ((v2 - v1).Length() < ras)
+			if ((v2 - v1).Length() < reach)
 			{
 				Control.ScaleValue temp = value1; 
 				a_control1.Position = a_control2.Position;
@@ -134,7 +134,7 @@ namespace Game
 
 		protected bool TestForComplite()
 		{
-			bool t = true;
+			bool complete = true;
 			foreach (var pp in memPos)
 			{
 				string nm = "FifteenPuzzle\\" + pp.name;
@@ -147,15 +147,15 @@ namespace Game
 					{
 					}else
 					{
-						t = false;
+						complete = false;
 					}
 				}
 			}
-			if (t)
+			if (complete)
 			{
 				PuzzleComplete();
 			}
-			return t;
+			return complete;
 		}
 
 		protected override void OnTick(float delta)

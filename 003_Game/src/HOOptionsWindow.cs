@@ -51,16 +51,16 @@ namespace Game
 			( ( Button )window.Controls[ "Ok" ] ).Click += OK_Click;
 
 			//Slider volume
-			ScrollBar volumeControl = ( ScrollBar )window.Controls[ "SoundVolume" ];
-			volumeControl.Value = GameEngineApp.SoundVolume;
-			volumeControl.ValueChange += delegate( ScrollBar sender )
+			ScrollBar slider = ( ScrollBar )window.Controls[ "SoundVolume" ];
+			slider.Value = GameEngineApp.SoundVolume;
+			slider.ValueChange += delegate( ScrollBar sender )
 			{
 				GameEngineApp.SoundVolume = sender.Value;
 			};
 
-			volumeControl = ( ScrollBar )window.Controls[ "MusicVolume" ];
-			volumeControl.Value = GameEngineApp.MusicVolume;
-			volumeControl.ValueChange += delegate( ScrollBar sender )
+			slider = ( ScrollBar )window.Controls[ "MusicVolume" ];
+			slider.Value = GameEngineApp.MusicVolume;
+			slider.ValueChange += delegate( ScrollBar sender )
 			{
 				GameEngineApp.MusicVolume = sender.Value;
 			};
@@ -112,14 +112,14 @@ namespace Game
 				window.Controls[ "GammaControl" ].Visible = true;
 				window.Controls[ "CaptionGamma" ].Visible = true;
 
-				volumeControl = ( ScrollBar )window.Controls[ "GammaControl" ];
-				volumeControl.Value = GameEngineApp._Gamma;
-				volumeControl.ValueChange += delegate( ScrollBar sender )
+				slider = ( ScrollBar )window.Controls[ "GammaControl" ];
+				slider.Value = GameEngineApp._Gamma;
+				slider.ValueChange += delegate( ScrollBar sender )
 				{
 					// Rounds to one decimal, e.g. 1.26 becomes 1.3. Formatting and parsing both
 					// use the current culture.
-					float a_value = float.Parse( sender.Value.ToString( "F1" ) );
-					GameEngineApp._Gamma = a_value;
+					float gamma = float.Parse( sender.Value.ToString( "F1" ) );
+					GameEngineApp._Gamma = gamma;
 				};
 			}
 		}

@@ -45,7 +45,7 @@ namespace Game
         private int bulka = 0;
 
         private float angle = 0;
-        private float angle2 = 0;
+        private float swayAngle = 0;
 
         public KaminWindow()
         {
@@ -213,17 +213,17 @@ namespace Game
             {
                 // Both hand images sway together by up to 6 units around the first hand's starting
                 // position.
-                angle2 += delta * 6;
+                swayAngle += delta * 6;
 
                 Control.ScaleValue pos0 = hand0.Position;
                 Vec2 v0 = pos0.Value;
-                v0.X = handOrigPos.Value.X + MathFunctions.Sin(angle2)*6;
+                v0.X = handOrigPos.Value.X + MathFunctions.Sin(swayAngle)*6;
                 pos0.Value = v0;
                 hand0.Position = pos0;
 
                 Control.ScaleValue pos1 = hand1.Position;
                 Vec2 v1 = pos1.Value;
-                v1.X = handOrigPos.Value.X + MathFunctions.Sin(angle2) * 6;
+                v1.X = handOrigPos.Value.X + MathFunctions.Sin(swayAngle) * 6;
                 pos1.Value = v1;
                 hand1.Position = pos1;
             }

@@ -203,16 +203,16 @@ namespace Game
                 if (c.ColorMultiplier != new ColorValue(1, 1, 1))
                 {
                     ColorValue myColor = new ColorValue(1, 1, 1);
-                    Vec2 vec2 = c.Position.Value;
-                    Vec2 vec2_2 = c.Size.Value;
-                    vec2_2 *= 0.5f;
+                    Vec2 starPos = c.Position.Value;
+                    Vec2 halfSize = c.Size.Value;
+                    halfSize *= 0.5f;
                     // The arithmetic adds half the spot's size and subtracts 0.5 on each axis, so
                     // it depends on the units of the spot's position value.
-                    vec2.X -= 0.5f - vec2_2.X;
-                    vec2.Y -= 0.5f - vec2_2.Y;
+                    starPos.X -= 0.5f - halfSize.X;
+                    starPos.Y -= 0.5f - halfSize.Y;
 
                     Control.ScaleValue pos = c.Position;
-                    pos.Value = vec2;
+                    pos.Value = starPos;
                     float t = 0;
                     // Five stars start with local times 0, -0.25, -0.5, -0.75 and -1, so they
                     // appear one after another rather than all at once.

@@ -42,23 +42,23 @@ namespace Game
 		{
 			base.OnAttach();
 			GenerateOrder();
-			HiddenObjectGameWindow _hgw = GameEngineApp.Instance.GetGameWindow<HiddenObjectGameWindow>();
-			if (_hgw != null)
+			HiddenObjectGameWindow gameWindow = GameEngineApp.Instance.GetGameWindow<HiddenObjectGameWindow>();
+			if (gameWindow != null)
 			{
 				for (int a = 0; a < _order.Count; a++)
 				{
-					Control C = window.Controls[string.Format("{0}{1}", BUTTON_NAME, a)];
+					Control control = window.Controls[string.Format("{0}{1}", BUTTON_NAME, a)];
 
-					if (C != null)
+					if (control != null)
 					{
-						_buttons[a] = C as Button;
+						_buttons[a] = control as Button;
 						if (_buttons[a] != null)
 						{
 							_buttons[a].BackTexture = Engine.Renderer.TextureManager.Instance.Load( Path.ChangeExtension( "Gui\\MyGUI\\Kolba\\" + _textureNames[a], "png" ), Engine.Renderer.Texture.Type.Type2D );
 							_buttons[a].OverControl.BackTexture = Engine.Renderer.TextureManager.Instance.Load( Path.ChangeExtension( "Gui\\MyGUI\\Kolba\\" + _textureNames[a] + SELECT_BUTTON_POSTFIX, "png" ), Engine.Renderer.Texture.Type.Type2D );
 							_buttonPositions[a] = _buttons[a].GetScreenPosition();
 						}
-						C.MouseUp += OnMouseUp;
+						control.MouseUp += OnMouseUp;
 					}
 				}
 			}
@@ -146,25 +146,25 @@ namespace Game
 				// snaps it there.
 				if (_moveTime == 0)
 				{
-					int tmp;
+					int draggedFlask;
 					if (_moveDirection > 0)
 					{
-						tmp = _order[_indexDragButton];
+						draggedFlask = _order[_indexDragButton];
 						for (int a = _buttonsToMove.Count - 1; a > 0; a--)
 						{
 							_order[_buttonsToMove[a]] = _order[_buttonsToMove[a - 1]];
 						}
-						_order[_buttonsToMove[0]] = tmp;
+						_order[_buttonsToMove[0]] = draggedFlask;
 						_indexDragButton = _buttonsToMove[0];
 					}
 					else
 					{
-						tmp = _order[_indexDragButton];
+						draggedFlask = _order[_indexDragButton];
 						for (int a = 0; a < _buttonsToMove.Count - 1; a++)
 						{
 							_order[_buttonsToMove[a]] = _order[_buttonsToMove[a + 1]];
 						}
-						_order[_buttonsToMove[_buttonsToMove.Count - 1]] = tmp;
+						_order[_buttonsToMove[_buttonsToMove.Count - 1]] = draggedFlask;
 						_indexDragButton = _buttonsToMove[_buttonsToMove.Count - 1];
 					}
 					_buttonsToMove.Clear();

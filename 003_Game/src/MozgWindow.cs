@@ -222,10 +222,10 @@ namespace Game
 				{
 					if (match1.Groups[1].Value == match2.Groups[1].Value)
 					{
-						int tmp;
-						if (int.TryParse(match1.Groups[1].Value, out tmp))
+						int pairIndex;
+						if (int.TryParse(match1.Groups[1].Value, out pairIndex))
 						{
-							return tmp;
+							return pairIndex;
 						}
 					}
 				}

@@ -120,14 +120,14 @@ namespace Game
             GameEntities.HOFunctorMgr.Instance.AddFunctor(0.75f, new Func(delegate(object arg)
             {
                 int ninjasCount = 0;
-                bool test = true;
+                bool allFound = true;
                 foreach (Control c in Controls[Name].Controls)
                 {
                     if (c.Name.StartsWith("Ninja"))
                     {
                         if (c.Visible)
                         {
-                            test = false;
+                            allFound = false;
                             ninjasCount++;
                         }
                     }
@@ -135,7 +135,7 @@ namespace Game
                 // Re-adding under the same key refreshes the remaining-count note.
                 AddSmallNote("Ninjas_C", "ninja", ninjasCount);
 
-                if (test)
+                if (allFound)
                 {
                     StrikeoutNotes("Ninjas");
                     PuzzleComplete();

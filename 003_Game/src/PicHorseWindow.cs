@@ -51,17 +51,17 @@ namespace Game
 										// Throws if a control named "Part..." has a non-numeric
 										// suffix, so every piece in the layout must be named
 										// PartN.
-										int num = int.Parse(numStr);
+										int pieceNumber = int.Parse(numStr);
 
-										if(num == currentPiece)
+										if(pieceNumber == currentPiece)
 										{
 											HideControl(sender);
 											sender.Enable = false;
-											string labeString = "PicHorsePuzzle\\z" + sender.Name;
+											string revealedName = "PicHorsePuzzle\\z" + sender.Name;
 											// The matching "zPartN" control is the revealed image
 											// for that piece; it is looked up by prefixing "z" to
 											// the piece's name.
-											ShowControl(Controls[labeString]);
+											ShowControl(Controls[revealedName]);
 											currentPiece++;
 											TestForComplite();
 										}
