@@ -60,7 +60,7 @@ namespace Game
 				Control placing = Controls[ Name + "\\" + slotName ];
 				Control helper = Controls[ Name + "\\Helper" ];
 
-				Vec2 size = ( ( Control )GameEngineApp.Instance.ControlManager ).GetScreenSize();
+				Vec2 size = GameEngineApp.Instance.ControlManager.GetScreenSize();
 				Control.ScaleValue pos = attachedItem.Position;
 
 				// The test point is the piece's stored position, which OnRenderUI sets to its

@@ -47,11 +47,10 @@ namespace Game
 			// is 77: a neighbour at 75 px qualifies, a diagonal one at about 106 px does not.
 			reach = helperItem.Size.Value.X + 2;
 
-			foreach (Control ctrl2 in base.Controls["FifteenPuzzle"].Controls)
+			foreach (Control ctrl in base.Controls["FifteenPuzzle"].Controls)
 			{
-				if (ctrl2.Name.StartsWith("Piece"))
+				if (ctrl.Name.StartsWith("Piece"))
 				{
-					Control ctrl = ctrl2 as Control;
 					ctrl.MouseDown += delegate (Control sender, EMouseButtons button)
 					{
 						Vec2 mousePosition = EngineApp.Instance.MousePosition;
@@ -61,7 +60,7 @@ namespace Game
 							{
 							case EMouseButtons.Left:
 								SwapSafe(helperItem, sender);
-								((ControlManager)GameEngineApp.Instance.ControlManager).PlaySound("HO/Sounds/main_rock_logic.ogg");
+								GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_rock_logic.ogg");
 								break;
 
 							}
@@ -81,11 +80,10 @@ namespace Game
 			// is instant here because no animation is running yet.
 			for (int i = 0; i < 120; i++)
 			{
-				foreach (Control ctrl2 in base.Controls["FifteenPuzzle"].Controls)
+				foreach (Control ctrl in base.Controls["FifteenPuzzle"].Controls)
 				{
-					if (ctrl2.Name.StartsWith("Piece"))
+					if (ctrl.Name.StartsWith("Piece"))
 					{
-						Control ctrl = ctrl2 as Control;
 						if (ctrl == helperItem)
 							continue;
 						Swap(helperItem, ctrl);
@@ -126,9 +124,8 @@ namespace Game
 			Vec2 v2 = value2.Value;
 			if ((v2 - v1).Length() < reach)
 			{
-				Control.ScaleValue temp = value1; 
 				a_control1.Position = a_control2.Position;
-				a_control2.Position = temp;
+				a_control2.Position = value1;
 			}
 		}
 
