@@ -1,5 +1,0 @@
-using Engine;
-
-namespace Game
-{
-}
