@@ -55,12 +55,12 @@ namespace Game
 			if( attachedItem != null )
 			{
 				// E.g. piece "Oskolok3" looks for slot "zOskolok3".
-				string str = "z" + attachedItem.Name;
+				string slotName = "z" + attachedItem.Name;
 
-				Control placing = Controls[ Name + "\\" + str ];
+				Control placing = Controls[ Name + "\\" + slotName ];
 				Control helper = Controls[ Name + "\\Helper" ];
 
-				Vec2 size = ( ( Control )GameEngineApp.Instance.ControlManager ).GetScreenSize();
+				Vec2 size = GameEngineApp.Instance.ControlManager.GetScreenSize();
 				Control.ScaleValue pos = attachedItem.Position;
 
 				// The test point is the piece's stored position, which OnRenderUI sets to its

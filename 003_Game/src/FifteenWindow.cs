@@ -20,7 +20,7 @@ namespace Game
 		Control helperItem = null;
 		Control controlledItem = null;
 		float coef = 0f;
-		float ras = 75f;
+		float reach = 75f;
 		struct PIECE_POS
 		{
 			public string name;
@@ -43,15 +43,14 @@ namespace Game
 			base.OnAttach();
 
 			helperItem = window.Controls["PieceHelper"];
-			// Only orthogonal neighbours of the empty cell are within reach. For a 75 px cell, ras
+			// Only orthogonal neighbours of the empty cell are within reach. For a 75 px cell, reach
 			// is 77: a neighbour at 75 px qualifies, a diagonal one at about 106 px does not.
-			ras = helperItem.Size.Value.X + 2;
+			reach = helperItem.Size.Value.X + 2;
 
-			foreach (Control ctrl2 in base.Controls["FifteenPuzzle"].Controls)
+			foreach (Control ctrl in base.Controls["FifteenPuzzle"].Controls)
 			{
-				if (ctrl2.Name.StartsWith("Piece"))
+				if (ctrl.Name.StartsWith("Piece"))
 				{
-					Control ctrl = ctrl2 as Control;
 					ctrl.MouseDown += delegate (Control sender, EMouseButtons button)
 					{
 						Vec2 mousePosition = EngineApp.Instance.MousePosition;
@@ -61,7 +60,7 @@ namespace Game
 							{
 							case EMouseButtons.Left:
 								SwapSafe(helperItem, sender);
-								((ControlManager)GameEngineApp.Instance.ControlManager).PlaySound("HO/Sounds/main_rock_logic.ogg");
+								GameEngineApp.Instance.ControlManager.PlaySound("HO/Sounds/main_rock_logic.ogg");
 								break;
 
 							}
@@ -81,11 +80,10 @@ namespace Game
 			// is instant here because no animation is running yet.
 			for (int i = 0; i < 120; i++)
 			{
-				foreach (Control ctrl2 in base.Controls["FifteenPuzzle"].Controls)
+				foreach (Control ctrl in base.Controls["FifteenPuzzle"].Controls)
 				{
-					if (ctrl2.Name.StartsWith("Piece"))
+					if (ctrl.Name.StartsWith("Piece"))
 					{
-						Control ctrl = ctrl2 as Control;
 						if (ctrl == helperItem)
 							continue;
 						Swap(helperItem, ctrl);
@@ -106,7 +104,7 @@ namespace Game
 			Control.ScaleValue value2 = a_control2.Position;
 			Vec2 v1 = value1.Value;
 			Vec2 v2 = value2.Value;
-			if ((v2 - v1).Length() < ras)
+			if ((v2 - v1).Length() < reach)
 			{
 				srcPos = a_control2.Position.Value;
 				destPos = a_control1.Position.Value;
@@ -124,17 +122,16 @@ namespace Game
 			Control.ScaleValue value2 = a_control2.Position;
 			Vec2 v1 = value1.Value;
 			Vec2 v2 = value2.Value;
-			if ((v2 - v1).Length() < ras)
+			if ((v2 - v1).Length() < reach)
 			{
-				Control.ScaleValue temp = value1; 
 				a_control1.Position = a_control2.Position;
-				a_control2.Position = temp;
+				a_control2.Position = value1;
 			}
 		}
 
 		protected bool TestForComplite()
 		{
-			bool t = true;
+			bool complete = true;
 			foreach (var pp in memPos)
 			{
 				string nm = "FifteenPuzzle\\" + pp.name;
@@ -147,15 +144,15 @@ namespace Game
 					{
 					}else
 					{
-						t = false;
+						complete = false;
 					}
 				}
 			}
-			if (t)
+			if (complete)
 			{
 				PuzzleComplete();
 			}
-			return t;
+			return complete;
 		}
 
 		protected override void OnTick(float delta)
