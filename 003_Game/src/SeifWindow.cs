@@ -332,7 +332,6 @@ namespace Game
                     this._rotateTime[0] = 0f;
                     this._rotateTime[1] = time;
                     this._clockWise = clockWise;
-
                 }
             }
 
