@@ -139,7 +139,7 @@ namespace Game
         /// <summary>
         /// Restarts the sweep at the left end of the gauge, moving right at the current speed.
         /// </summary>
-        protected void Reset2()
+        protected void ResetArrow()
         {
             Control.ScaleValue pos = arrow.Position;
 
@@ -159,7 +159,7 @@ namespace Game
             hand1.Visible = true;
             hand0.Visible = false;
             coocking = true;
-            Reset2();
+            ResetArrow();
         }
 
         private void ClickOK(Control sender, EMouseButtons button)

@@ -26,7 +26,7 @@ namespace Game
 		{
 			base.OnAttach();
 
-			Reset2();
+			ResetPieces();
 
 
 			foreach(var puzzlePart in Controls["PicHorsePuzzle"].Controls)
@@ -80,7 +80,7 @@ namespace Game
 		protected override void Reset()
 		{
 			base.Reset();
-			Reset2();
+			ResetPieces();
 			HideControl(Name + "\\ResetButton");
 		}
 
@@ -88,7 +88,7 @@ namespace Game
 		/// Restores all eight pieces to visible, enabled and fully opaque, hides their revealed
 		/// images and restarts the order at piece 1.
 		/// </summary>
-		protected void Reset2()
+		protected void ResetPieces()
 		{
 			for(int i = 1; i <= 8; i++)
 			{

@@ -81,7 +81,7 @@ namespace Game
 				valid_range.Maximum = shkala.Position.Value.X + shkala.Size.Value.X - target.Size.Value.X * 1.5f;
 			}
 
-			Reset2();
+			ResetArrow();
 			RecalcFinish();
 		}
 
@@ -127,13 +127,13 @@ namespace Game
 				resetBut.Enable = false;
 
 			base.Reset();
-			Reset2();
+			ResetArrow();
 
 			HideControl(Name + "\\ResetButton");
 
 		}
 
-		protected void Reset2()
+		protected void ResetArrow()
 		{
 			ScaleValue arrow_pos = arrow.Position;
 			Vec2 coord = arrow_pos.Value;
@@ -155,7 +155,7 @@ namespace Game
 
 			coocking = true;
 			target.Visible = true;
-			Reset2();
+			ResetArrow();
 
 			HideControl(Name + "\\ResetButton");
 
@@ -193,7 +193,7 @@ namespace Game
 					ShowControl(Name + "\\ResetButton");
 				}
 
-				Reset2();
+				ResetArrow();
 			}
 		}
 
