@@ -17,7 +17,7 @@ namespace Tests
 		{
 			GameEngineApp.MusicVolume = .8f;
 			GameEngineApp.SoundVolume = .8f;
-			GameEngineApp._Gamma = 1;
+			GameEngineApp.Gamma = 1;
 			GameEngineApp.ShowRealSystemCursor = false;
 			GameEngineApp.Instance.UsePostEffects = false;
 			GameEngineApp.Instance.EasyMode = false;
@@ -144,7 +144,7 @@ namespace Tests
 				{
 					Assert.Equal( 0.444f, GameEngineApp.SoundVolume, 3 );
 					Assert.Equal( 0.222f, GameEngineApp.MusicVolume, 3 );
-					Assert.Equal( 1.3f, GameEngineApp._Gamma );
+					Assert.Equal( 1.3f, GameEngineApp.Gamma );
 					Assert.True( run.App.EasyMode );
 					Assert.True( run.App.FullScreen );
 					Assert.Equal( new Vec2i( 1280, 720 ), run.App.VideoMode );
@@ -194,11 +194,11 @@ namespace Tests
 				run.AddFirstProfile( "Alice" );
 				// Options are static: an earlier test may have left other values.
 				float soundVolume = GameEngineApp.SoundVolume;
-				float gamma = GameEngineApp._Gamma;
+				float gamma = GameEngineApp.Gamma;
 				bool easyMode = run.App.EasyMode;
 				run.Do( "click " + Menu + "Options", "click 0.6 0.2", "click " + Options + "EasyMode", "click 0.68 0.58", "click " + Options + "Quit" );
 				Assert.Equal( soundVolume, GameEngineApp.SoundVolume );
-				Assert.Equal( gamma, GameEngineApp._Gamma );
+				Assert.Equal( gamma, GameEngineApp.Gamma );
 				Assert.Equal( easyMode, run.App.EasyMode );
 				Assert.Null( run.App.FindControl( @"HOMainMenuWindow\HOOptionsWindow" ) );
 			}

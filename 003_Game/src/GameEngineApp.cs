@@ -27,7 +27,7 @@ namespace Game
 		public static bool ShowRealSystemCursor;
 
 		[Config( "Game", "gamma" )]
-		public static float _Gamma = 1;
+		public static float Gamma = 1;
 
 		[Config( "Game", "easyMode" )]
 		static bool easyMode;

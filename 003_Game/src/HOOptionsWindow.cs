@@ -22,7 +22,7 @@ namespace Game
 		float oldMusicVolume = GameEngineApp.MusicVolume;
 		float oldSoundVolume = GameEngineApp.SoundVolume;
 		bool oldSystemCursor = GameEngineApp.ShowRealSystemCursor;
-		float oldGamma = GameEngineApp._Gamma;
+		float oldGamma = GameEngineApp.Gamma;
 
 		///////////////////////////////////////////////
 
@@ -45,7 +45,7 @@ namespace Game
 				GameEngineApp.MusicVolume = oldMusicVolume;
 				GameEngineApp.SoundVolume = oldSoundVolume;
 				GameEngineApp.ShowRealSystemCursor = oldSystemCursor;
-				GameEngineApp._Gamma = oldGamma;
+				GameEngineApp.Gamma = oldGamma;
 			};
 
 			( ( Button )window.Controls[ "Ok" ] ).Click += OK_Click;
@@ -113,13 +113,13 @@ namespace Game
 				window.Controls[ "CaptionGamma" ].Visible = true;
 
 				slider = ( ScrollBar )window.Controls[ "GammaControl" ];
-				slider.Value = GameEngineApp._Gamma;
+				slider.Value = GameEngineApp.Gamma;
 				slider.ValueChange += delegate( ScrollBar sender )
 				{
 					// Rounds to one decimal, e.g. 1.26 becomes 1.3. Formatting and parsing both
 					// use the current culture.
 					float gamma = float.Parse( sender.Value.ToString( "F1" ) );
-					GameEngineApp._Gamma = gamma;
+					GameEngineApp.Gamma = gamma;
 				};
 			}
 		}
