@@ -105,8 +105,8 @@ namespace Game
           // angle.
           Vec2 center = total.GetValueOrDefault() / 6;
           _order.Add(controls[0].Position.Value);
-          Dictionary<Vec2, Control> tmpControls = new Dictionary<Vec2, Control>();
-          tmpControls.Add(controls[0].Position.Value, controls[0]);
+          Dictionary<Vec2, Control> takenControls = new Dictionary<Vec2, Control>();
+          takenControls.Add(controls[0].Position.Value, controls[0]);
           Vec2 current = controls[0].Position.Value;
           Vec2 centerToCurrent = (current - center);
           Vec2 curLine = centerToCurrent.GetNormalize();
@@ -114,30 +114,30 @@ namespace Game
           // the current direction and the largest dot, meaning the nearest angle on that side.
           while (_order.Count < 6)
           {
-            Vec2? minPoint = null;
-            Control minControl = null;
-            float minDist = float.MaxValue;
+            Vec2? nextLine = null;
+            Control nextControl = null;
+            float bestDot = float.MaxValue;
             foreach (var c in controls)
             {
-              if (!tmpControls.ContainsKey(c.Position.Value))
+              if (!takenControls.ContainsKey(c.Position.Value))
               {
                 centerToCurrent = (c.Position.Value - center);
                 Vec2 normLine = centerToCurrent.GetNormalize();
-                float dst = Vec2.Dot(normLine, curLine);
-                Vec2 vec = Vec2.Cross(normLine, curLine);
-                if ((dst > minDist || !minPoint.HasValue) && (vec.X > 0))
+                float dot = Vec2.Dot(normLine, curLine);
+                Vec2 cross = Vec2.Cross(normLine, curLine);
+                if ((dot > bestDot || !nextLine.HasValue) && (cross.X > 0))
                 {
-                  minPoint = normLine;
-                  minControl = c;
-                  minDist = dst;
+                  nextLine = normLine;
+                  nextControl = c;
+                  bestDot = dot;
                 }
               }
             }
-            if (minControl != null) {
-              _order.Add(minControl.Position.Value);
-              tmpControls.Add(minControl.Position.Value, minControl);
-              minControl.Text = minControl.Name;
-              curLine = minPoint.GetValueOrDefault();
+            if (nextControl != null) {
+              _order.Add(nextControl.Position.Value);
+              takenControls.Add(nextControl.Position.Value, nextControl);
+              nextControl.Text = nextControl.Name;
+              curLine = nextLine.GetValueOrDefault();
             }
           }
 
@@ -367,8 +367,8 @@ namespace Game
     {
       base.OnAttach();
       RegexOptions opt = RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant;
-      Regex rr = new Regex(@"right\d*", opt);
-      Regex lr = new Regex(@"left\d*", opt);
+      Regex rightRegex = new Regex(@"right\d*", opt);
+      Regex leftRegex = new Regex(@"left\d*", opt);
       List<Control> leftButtons = new List<Control>();
       List<Control> other = new List<Control>();
       List<Control> ringControl = new List<Control>();
@@ -376,7 +376,7 @@ namespace Game
       // other named control is a gem candidate.
       foreach (var c in window.Controls) {
         if (!String.IsNullOrEmpty(c.Name)) {
-          if (rr.Match(c.Name).Success) {
+          if (rightRegex.Match(c.Name).Success) {
             _rings.Add(new MagicRing {ButtonRight = c});
             Button b = c as Button;
             if (b != null)
@@ -384,7 +384,7 @@ namespace Game
               b.Click += RightButtonClick;
             }
           }
-          else if (lr.Match(c.Name).Success) {
+          else if (leftRegex.Match(c.Name).Success) {
             leftButtons.Add(c);
             Button b = c as Button;
             if (b != null) {
@@ -402,32 +402,32 @@ namespace Game
         foreach (var r in _rings) {
           Rect rect = r.ButtonRight.GetScreenRectangle();
           Vec2 center = (rect.Minimum + rect.Maximum) * 0.5f;
-          // Despite the names, this search picks the nearest left button. Each left button is
-          // removed once used, so it cannot be paired twice.
-          int longestDist =-1;
-          float longestLength = float.MaxValue;
+          // This search picks the nearest left button. Each left button is removed once used, so
+          // it cannot be paired twice.
+          int nearestIndex =-1;
+          float nearestLengthSqr = float.MaxValue;
           int i = 0;
           for(i=0; i<leftButtons.Count; ++i)
           {
             Rect rectLB = leftButtons[i].GetScreenRectangle();
             Vec2 centerLB =(rectLB.Minimum + rectLB.Maximum) * 0.5f;
-            float tmpLength = (center - centerLB).LengthSqr();
-            if (longestLength > tmpLength) {
-              longestDist = i;
-              longestLength = tmpLength;
+            float lengthSqr = (center - centerLB).LengthSqr();
+            if (nearestLengthSqr > lengthSqr) {
+              nearestIndex = i;
+              nearestLengthSqr = lengthSqr;
             }
           }
-          if (longestDist > -1 && longestDist < leftButtons.Count)
+          if (nearestIndex > -1 && nearestIndex < leftButtons.Count)
           {
-            r.ButtonLeft = leftButtons[longestDist];
-            leftButtons.RemoveAt(longestDist);
+            r.ButtonLeft = leftButtons[nearestIndex];
+            leftButtons.RemoveAt(nearestIndex);
 
             Dictionary<Control, float> tmp = new Dictionary<Control, float>();
             Dictionary<float, Control> dist = new Dictionary<float, Control>();
             List<float> distOrder = new List<float>();
-            Regex rgx = new Regex(@"(Red|Green|Blue|Yellow)+\d*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex gemRegex = new Regex(@"(Red|Green|Blue|Yellow)+\d*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             foreach (var c in other) {
-              if (rgx.Match(c.Name).Success) {
+              if (gemRegex.Match(c.Name).Success) {
                 Rect rectC = c.GetScreenRectangle();
                 Vec2 centerC = (rectC.Minimum + rectC.Maximum) * 0.5f;
                 float distC = (centerC - r.Center).Length();
@@ -440,18 +440,18 @@ namespace Game
                 tmp[c] = distC;
                 dist[distC] = c;
                 
-                int posI = -1;
+                int insertAt = -1;
                 for (i = 0; i < distOrder.Count; ++i) {
                   if (distC < distOrder[i])
                   {
-                    posI = i;
+                    insertAt = i;
                     break;
                   }
                 }
-                if (posI < 0)
+                if (insertAt < 0)
                   distOrder.Add(distC);
                 else
-                  distOrder.Insert(posI, distC);
+                  distOrder.Insert(insertAt, distC);
               }
             }
             // The six gems nearest the ring centre form the ring. With fewer than six candidates,
@@ -484,47 +484,47 @@ namespace Game
     {
       // Turning is allowed only while no ring is mid-turn, because shared gems must stop moving
       // before another ring can take them.
-      MagicRing btn = null;  
-      bool complete = true;
+      MagicRing ring = null;  
+      bool noneRotating = true;
       foreach (var r in _rings) {
         if (r.ButtonRight == sender)
         {
-          btn = r;
+          ring = r;
         }
-        complete &= (!r.IsRotating);
+        noneRotating &= (!r.IsRotating);
       }
-      if (complete && btn!=null)
+      if (noneRotating && ring!=null)
       {
         // The right button turns with clockWise false.
-        btn.Rotate(0.5f, false);
+        ring.Rotate(0.5f, false);
       }
     }
 
     private void LeftButtonClick(Button sender)
     {
-      MagicRing btn = null;
-      bool complete = true;
+      MagicRing ring = null;
+      bool noneRotating = true;
       
       foreach (var r in _rings) {
         if (r.ButtonLeft == sender)
         {
-          btn = r;
+          ring = r;
         }
-        complete &= !r.IsRotating;
+        noneRotating &= !r.IsRotating;
       }
-      if (complete && btn!=null)
+      if (noneRotating && ring!=null)
       {
-        btn.Rotate(0.5f, true);
+        ring.Rotate(0.5f, true);
       }
     }
 
     protected override void OnTick(float delta) {
       base.OnTick(delta);
-      bool rotate = false;
+      bool turnFinished = false;
       foreach (var r in _rings) {
-        rotate |= r.OnTick(delta);
+        turnFinished |= r.OnTick(delta);
       }
-      if (rotate)
+      if (turnFinished)
         TestForComplite();
     }
 
@@ -535,9 +535,9 @@ namespace Game
 
         // Next(1, 5) gives 1 to 4 single-slot turns per ring. All of a ring's turns go the same
         // way.
-        int rand = r.Next (1, NumDimondsInRing - 1);
+        int turns = r.Next (1, NumDimondsInRing - 1);
         bool left = r.Next (2) == 1;
-        while (rand-- > 0) {//перемешать сколько то раз
+        while (turns-- > 0) {//перемешать сколько то раз
           // A zero-length turn completes on the very next tick, so each shuffle step applies
           // immediately and updates the neighbours.
           _rings [count].Rotate (0, left);
