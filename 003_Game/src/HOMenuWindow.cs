@@ -90,13 +90,13 @@ namespace Game
 		{
 			base.OnControlDetach( control );
 			// Closing the save or load window also closes the whole pause menu.
-			if ( control is HOSaveWindow || control as HOLoadWindow != null )
+			if ( control is HOSaveWindow || control is HOLoadWindow )
 			{
 				SetShouldDetach();
 			}
 
 			if (control is HOOptionsWindow || control is HOSaveWindow || control is HOLoadWindow
-				|| control is HOHelpWindow || control as AboutWindow != null)
+				|| control is HOHelpWindow || control is AboutWindow)
 			{
 				foreach ( Control c in Controls )
 					c.Visible = true;

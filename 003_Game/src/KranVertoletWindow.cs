@@ -167,7 +167,7 @@ namespace Game
 				if ( _vertolet.TryAttach( false ) )
 				{
 					HideForm();
-					((GameEntities.HOCollected)_vertolet).Enabled = false;
+					_vertolet.Enabled = false;
 				}
 			}
 		}

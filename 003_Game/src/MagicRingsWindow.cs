@@ -90,15 +90,14 @@ namespace Game
           Vec2? total = null;
           foreach (var c in controls)
           {
-            Control con = c;
             if (!total.HasValue)
-              total = con.Position.Value;
+              total = c.Position.Value;
             else
-              total = total + con.Position.Value;
+              total = total + c.Position.Value;
             // Digits are stripped and the name lowercased, so "Red3" is stored as "red". That
             // means gems of the same color can stand in for one another.
-            _positions[con.Position.Value] = Regex.Replace(con.Name, @"\d*", string.Empty).ToLower();
-            _controls[con.Position.Value] = con;
+            _positions[c.Position.Value] = Regex.Replace(c.Name, @"\d*", string.Empty).ToLower();
+            _controls[c.Position.Value] = c;
           }
 
           // The mean of the six positions is used as the ring centre when sorting the slots by

@@ -400,7 +400,7 @@ namespace Game
 
 				if (_progressCurrent == _progressTotal) return _progressCurrent == 0 ? 0f : 1f;
 
-				if (_progressCurrent < _progressTotal) return ((float)_progressCurrent / (float)_progressTotal);
+				if (_progressCurrent < _progressTotal) return ((float)_progressCurrent / _progressTotal);
 
 				return 0f;
 			}
@@ -488,7 +488,7 @@ namespace Game
 			{
 				if (_progressTotal != 0 && _progressTime != 0f)
 				{
-					float result = (float)ProgressCurrent / (float)ProgressTotal;
+					float result = (float)ProgressCurrent / ProgressTotal;
 					return result / _progressTime;
 				}
 				return 0f;

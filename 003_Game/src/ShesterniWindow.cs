@@ -27,9 +27,8 @@ namespace Game
 
             // helperItem is the empty slot. Every move swaps a piece with it.
             helperItem = window.Controls[@"PieceHelper"];
-            foreach (Control var in Controls[Name].Controls)
+            foreach (Control control in Controls[Name].Controls)
             {
-                Control control = var;
                 if (control.Name.StartsWith(@"Piece"))
                 {
                     control.MouseDown += (sender, button) =>
@@ -50,9 +49,8 @@ namespace Game
             // always be solved by clicking.
             for (int i = 0; i < 250; ++i)
             {
-                foreach (Control var in Controls[Name].Controls)
+                foreach (Control control in Controls[Name].Controls)
                 {
-                    Control control = var;
                     if (control.Name.StartsWith(@"Piece"))
                     {
                         if (control != helperItem)

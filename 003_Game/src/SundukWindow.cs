@@ -161,14 +161,12 @@ namespace Game
             if (turn == 120.0f || turn == -240.0f)
             {
                 string data = a_control.Text;
-                string newdata = new string(new char[]{data[2], data[0], data[1]});
-                a_control.Text = newdata;
+                a_control.Text = new string(new char[]{data[2], data[0], data[1]});
             }
             else if (turn == -120.0f || turn == 240.0f)
             {
                 string data = a_control.Text;
-                string newdata = new string(new char[] { data[1], data[2], data[0] });
-                a_control.Text = newdata;
+                a_control.Text = new string(new char[] { data[1], data[2], data[0] });
             }
             // Setting controlledItem starts the animation in OnTick and blocks further clicks
             // until it ends.
