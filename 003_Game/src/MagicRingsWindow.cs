@@ -85,7 +85,7 @@ namespace Game
         _sharedPositions.Clear();
         _order.Clear();
         _positions.Clear();
-        if (controls != null && (controls.Count == 6))
+        if (controls != null && (controls.Count == NumDimondsInRing))
         {
           Vec2? total = null;
           foreach (var c in controls)
@@ -102,7 +102,7 @@ namespace Game
 
           // The mean of the six positions is used as the ring centre when sorting the slots by
           // angle.
-          Vec2 center = total.GetValueOrDefault() / 6;
+          Vec2 center = total.GetValueOrDefault() / NumDimondsInRing;
           _order.Add(controls[0].Position.Value);
           Dictionary<Vec2, Control> takenControls = new Dictionary<Vec2, Control>();
           takenControls.Add(controls[0].Position.Value, controls[0]);
@@ -111,7 +111,7 @@ namespace Game
           Vec2 curLine = centerToCurrent.GetNormalize();
           // Each pass picks, from the slots not yet taken, the one with positive cross X against
           // the current direction and the largest dot, meaning the nearest angle on that side.
-          while (_order.Count < 6)
+          while (_order.Count < NumDimondsInRing)
           {
             Vec2? nextLine = null;
             Control nextControl = null;
