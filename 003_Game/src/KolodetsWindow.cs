@@ -135,7 +135,7 @@ namespace Game
 
 		protected Boolean TestForComplite()
 		{
-			Boolean noDisabled = true;
+			Boolean allCleared = true;
 			if ( gameState == 0 )
 			{
 				foreach ( Control c in Controls[Name].Controls["Side"].Controls )
@@ -144,11 +144,11 @@ namespace Game
 					{
 						if ( c.Enable )
 						{
-							noDisabled = false;
+							allCleared = false;
 						}
 					}
 				}
-				if ( noDisabled )
+				if ( allCleared )
 				{
 					gameState = 1;
 					HideControl( Name + "\\Info\\Task0" );
@@ -165,11 +165,11 @@ namespace Game
 					{
 						if ( c.Enable )
 						{
-							noDisabled = false;
+							allCleared = false;
 						}
 					}
 				}
-				if ( noDisabled )
+				if ( allCleared )
 				{
 					gameState = 2;
 					HideControl( Name + "\\Info\\Task1" );
@@ -185,11 +185,11 @@ namespace Game
 					{
 						if ( c.Enable )
 						{
-							noDisabled = false;
+							allCleared = false;
 						}
 					}
 				}
-				if ( noDisabled )
+				if ( allCleared )
 				{
 					// Setting 99 before PuzzleComplete turns any later click on a remaining piece
 					// into a no-op.

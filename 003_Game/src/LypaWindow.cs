@@ -103,20 +103,20 @@ namespace Game
 
 		protected bool TestForComplite()
 		{
-			bool complite = true;
+			bool allTaken = true;
 			foreach (var puzzlePart in Controls[Name].Controls)
 			{
 				if (puzzlePart.Name.Contains("ico_"))
 				{
 					if (puzzlePart.Enable)
 					{
-						complite = false;
+						allTaken = false;
 					}
 				}
 
 			}
 
-			if (complite)
+			if (allTaken)
 			{
 				// The puzzle is complete once every "ico_" control is disabled; if the layout has
 				// no icons, the first click completes it.

@@ -205,19 +205,19 @@ namespace Game
         /// </summary>
         protected bool TestForComplite()
         {
-            bool flag = true;
+            bool allReached = true;
             foreach (Control control in Controls[Name].Controls)
             {
                 if (control.Name.StartsWith("Olen"))
                 {
                     if (control.Text == "")
                     {
-                        flag = false;
+                        allReached = false;
                     }
                 }
             }
 
-            if (flag)
+            if (allReached)
             {
                 PuzzleComplete();
                 return true;
@@ -241,12 +241,12 @@ namespace Game
 
                 // Pulse of ±3 around the button's own size, written to ActiveControl so the base
                 // size never accumulates; at angle 0 it is +3 on each axis.
-                float v = (float)Math.Cos(3 * angle);
+                float pulse = (float)Math.Cos(3 * angle);
 
                 Control.ScaleValue scale = controlledBtn.Size;
                 Vec2 vScale = scale.Value;
-                vScale.X += v * 3;
-                vScale.Y += v * 3;
+                vScale.X += pulse * 3;
+                vScale.Y += pulse * 3;
                 scale.Value = vScale;
 
                 controlledBtn.ActiveControl.Size = scale;
@@ -264,15 +264,15 @@ namespace Game
 
                 // Both pieces move in opposite directions between the positions captured in
                 // SwapSafe, so at coef 0.5 both sit at the midpoint.
-                Vec2 src = Vec2.Lerp(srcPos, destPos, coef);
-                Control.ScaleValue value1 = srcItem.Position;
-                value1.Value = src;
-                srcItem.Position = value1;
+                Vec2 pos = Vec2.Lerp(srcPos, destPos, coef);
+                Control.ScaleValue position = srcItem.Position;
+                position.Value = pos;
+                srcItem.Position = position;
 
-                src = Vec2.Lerp(destPos, srcPos, coef);
-                value1 = destItem.Position;
-                value1.Value = src;
-                destItem.Position = value1;
+                pos = Vec2.Lerp(destPos, srcPos, coef);
+                position = destItem.Position;
+                position.Value = pos;
+                destItem.Position = position;
 
                 // Links are rebuilt and completion checked only after the move ends, since they
                 // depend on the final positions.

@@ -105,25 +105,24 @@ namespace Game
 
         protected bool TestForComplite()
         {
-            // This local shadows the inherited field. With no PiecFinish controls the result is
-            // true, so the puzzle completes.
-            bool complited = true;
+            // With no PiecFinish controls the result is true, so the puzzle completes.
+            bool allFinished = true;
             foreach (Control control in Controls[Name].Controls)
             {
                 if (control.Name.StartsWith(@"PiecFinish"))
                 {
                     if (!control.Enable)
                     {
-                        complited = false;
+                        allFinished = false;
                     }
                 }
             }
 
-            if (complited)
+            if (allFinished)
             {
                 PuzzleComplete();
             }
-            return complited;
+            return allFinished;
         }
 
         protected bool TestGearToEnable(Control a_control1, Control a_control2)
@@ -252,9 +251,9 @@ namespace Game
                     coef = 1;
                 }
                 Vec2 pos = Vec2.Lerp(srcPos, destPos, coef);
-                Control.ScaleValue v = controlledItem.Position;
-                v.Value = pos;
-                controlledItem.Position = v;
+                Control.ScaleValue position = controlledItem.Position;
+                position.Value = pos;
+                controlledItem.Position = position;
 
                 if (coef == 1)
                 {

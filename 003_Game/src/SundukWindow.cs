@@ -121,15 +121,15 @@ namespace Game
             {
                 if (control.Name.StartsWith("Piece") == true)
                 {
-                    Control rotcontr = control.Controls["RotateCenter"];
-                    if (rotcontr == null)
+                    Control rotateCenter = control.Controls["RotateCenter"];
+                    if (rotateCenter == null)
                     {
                         break;
                     }
 
                     // "RotateCenter" Text stores the accumulated angle as a number string and must
                     // parse as a float, or this throws.
-                    oldAngle = float.Parse(rotcontr.Text);
+                    oldAngle = float.Parse(rotateCenter.Text);
                     FastRotate(control, -1.0f * oldAngle);
                 }
             }
@@ -138,23 +138,23 @@ namespace Game
         //=========================================================================================
         protected void Rotate(Control a_control, float a_angle)
         {
-            Control rotcontr = a_control.Controls["RotateCenter"];
-            if (rotcontr == null)
+            Control rotateCenter = a_control.Controls["RotateCenter"];
+            if (rotateCenter == null)
             {
                 return;
             }
 
-            Vec2 position = rotcontr.GetScreenPosition();
+            Vec2 position = rotateCenter.GetScreenPosition();
 
             // The accumulated angle is unbounded: ten +120 turns give 1200, which is fine because
             // only the rotation visual uses it.
-            oldAngle = float.Parse(rotcontr.Text);
+            oldAngle = float.Parse(rotateCenter.Text);
             newAngle = oldAngle + a_angle;
             coef = 0.0f;
 
             // The new angle is stored before the animation plays, so a close in mid-turn unwinds
             // by the final angle.
-            rotcontr.Text = newAngle.ToString();
+            rotateCenter.Text = newAngle.ToString();
 
             //swap data: one place per 120 degrees, so a whole turn leaves it as it is
             float turn = a_angle % 360.0f;
@@ -179,10 +179,10 @@ namespace Game
             Rotate(a_control, a_angle);
             // Applies the final angle at once and clears controlledItem, so no animation runs;
             // used for scrambling and unwinding.
-            Control rotcontr = controlledItem.Controls["RotateCenter"];
-            if (rotcontr != null)
+            Control rotateCenter = controlledItem.Controls["RotateCenter"];
+            if (rotateCenter != null)
             {
-                Vec2 position = rotcontr.GetScreenPosition();
+                Vec2 position = rotateCenter.GetScreenPosition();
                 (controlledItem as ControlEx).Rotate(newAngle, position);
             }
             controlledItem = null;
@@ -247,10 +247,10 @@ namespace Game
 
                 float angle = oldAngle + (newAngle - oldAngle) * coef;
 
-                Control rotcontr = controlledItem.Controls["RotateCenter"];
-                if (rotcontr != null)
+                Control rotateCenter = controlledItem.Controls["RotateCenter"];
+                if (rotateCenter != null)
                 {
-                    Vec2 position = rotcontr.GetScreenPosition();
+                    Vec2 position = rotateCenter.GetScreenPosition();
                     (controlledItem as ControlEx).Rotate(angle, position);
                 }
 

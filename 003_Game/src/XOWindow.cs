@@ -63,9 +63,9 @@ namespace Game
 				// "button_XO_2_0" gives i = 2, j = 0. A name without two numeric parts makes
 				// int.Parse throw.
 				name = name.Replace("button_XO_", "");
-				string[] l = name.Split('_');
-				int i = int.Parse(l[0]);
-				int j = int.Parse(l[1]);
+				string[] parts = name.Split('_');
+				int i = int.Parse(parts[0]);
+				int j = int.Parse(parts[1]);
 				pole[i, j] = XOStatus.X;
 				if (TestForVictory(XOStatus.X))
 				{
@@ -115,16 +115,16 @@ namespace Game
 
 		bool TestNichia()
 		{
-			bool res = true;
+			bool boardFull = true;
 			for (int i = 0; i < 3; i++)
 			{
 				for (int j = 0; j < 3; j++)
 				{
 					if (pole[i, j] == XOStatus.None)
-						res = false;
+						boardFull = false;
 				}
 			}
-			return res;
+			return boardFull;
 		}
 
 		private void DisableAllButtons()
