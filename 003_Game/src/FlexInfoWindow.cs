@@ -89,7 +89,7 @@ namespace Game
 			}
 		}
 
-		public void Recalc( string a_name, float a_min, float a_max )
+		public void Recalc( string a_name, float a_start, float a_width )
 		{
 			Engine.UISystem.Control control = window.Controls[ a_name ];
 			Engine.UISystem.Control.ScaleValue pos = control.Position;
@@ -98,13 +98,13 @@ namespace Game
 				return;
 			if( size.Type != Engine.UISystem.Control.ScaleType.Scale )
 				return;
-			Engine.MathEx.Vec2 a_pos = pos.Value;
-			Engine.MathEx.Vec2 a_size = size.Value;
-			a_pos.X = a_min;
+			Engine.MathEx.Vec2 posValue = pos.Value;
+			Engine.MathEx.Vec2 sizeValue = size.Value;
+			posValue.X = a_start;
 			// The third argument is a width, not an end point.
-			a_size.X = a_max;
-			pos.Value = a_pos;
-			size.Value = a_size;
+			sizeValue.X = a_width;
+			pos.Value = posValue;
+			size.Value = sizeValue;
 			control.Position = pos;
 			control.Size = size;
 		}

@@ -53,15 +53,15 @@ namespace Game
 							string image = "GUI\\MyGUI\\LevelPreview\\" + info.LevelName + ".jpg";
 							b.Controls[ "Preview" ].BackTexture = TextureManager.Instance.Load( image, Texture.Type.Type2D, 0 );
 
-							string des = LanguageManager.Instance.Translate( "LevelsDesc", info.LevelName );
-							int procent = 0;
+							string description = LanguageManager.Instance.Translate( "LevelsDesc", info.LevelName );
+							int percent = 0;
 							// Guards against dividing by zero. Integer division truncates, e.g. 2
 							// of 3 gives 66.
 							if( info.ProgressTotal != 0 )
 							{
-								procent = info.ProgressCurrent * 100 / info.ProgressTotal;
+								percent = info.ProgressCurrent * 100 / info.ProgressTotal;
 							}
-							b.Text = procent.ToString() + "%, " + info.LevelInfo + "\n\r" + des;
+							b.Text = percent.ToString() + "%, " + info.LevelInfo + "\n\r" + description;
 						}
 						else
 						{

@@ -56,11 +56,11 @@ namespace Game
 				Int32 sec = LevelTime % 3600;
 				Int32 min = sec / 60;
 				Int32 s = sec % 60;
-				String t = LanguageManager.Instance.Translate( "UISystem", "TimeTemplate" );
-				t = t.Replace( "%hour%", hour.ToString( "0" ) );
-				t = t.Replace( "%min%", min.ToString( "00" ) );
-				t = t.Replace( "%sec%", s.ToString( "00" ) );
-				c.Text = t;
+				String text = LanguageManager.Instance.Translate( "UISystem", "TimeTemplate" );
+				text = text.Replace( "%hour%", hour.ToString( "0" ) );
+				text = text.Replace( "%min%", min.ToString( "00" ) );
+				text = text.Replace( "%sec%", s.ToString( "00" ) );
+				c.Text = text;
 			}
 
 			//Help
@@ -158,14 +158,14 @@ namespace Game
 		{
 			base.OnTick( delta );
 
-			Single a = 0.0f;
-			Single t = 0.5f;
+			Single alpha = 0.0f;
+			Single fadeTime = 0.5f;
 			// Alpha ramps linearly over 0.5 s. For example, Time 0.25 gives alpha 0.5.
-			if ( Time > 0.0f && Time <= t )
-				a = Time / t;
-			else if ( Time > t )
-				a = 1.0f;
-			ColorMultiplier = new ColorValue( 1.0f, 1.0f, 1.0f, a );
+			if ( Time > 0.0f && Time <= fadeTime )
+				alpha = Time / fadeTime;
+			else if ( Time > fadeTime )
+				alpha = 1.0f;
+			ColorMultiplier = new ColorValue( 1.0f, 1.0f, 1.0f, alpha );
 		} // OnTick()
 	} // HOStatisticsWindow : Control class
 } // Game namespace

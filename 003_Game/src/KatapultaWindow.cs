@@ -36,12 +36,12 @@ namespace Game
 			// targetVal keeps the layout position. The window starts at Y = 1.0 and slides up to
 			// it in OnTick.
 			targetVal = window.Position;
-			Control.ScaleValue tempVal = targetVal;
-			Vec2 temp = tempVal.Value;
-			temp.Y = 1.0f;
-			tempVal.Value = temp;
+			Control.ScaleValue startVal = targetVal;
+			Vec2 startPos = startVal.Value;
+			startPos.Y = 1.0f;
+			startVal.Value = startPos;
 
-			window.Position = tempVal;
+			window.Position = startVal;
 
 			base.Controls.Add(window);
 			((Button)window.Controls["Button"]).Click += new Button.ClickDelegate(MyButton_Click);
@@ -60,9 +60,9 @@ namespace Game
 				delegate(ScrollBar sender)
 					{
 						// Rounds to one decimal before applying, e.g. 12.34 becomes 12.3.
-						float tempValue = float.Parse(sender.Value.ToString("F1"));
+						float rounded = float.Parse(sender.Value.ToString("F1"));
 
-						if (katapulta != null) katapulta.SetHorizontalValue(tempValue);
+						if (katapulta != null) katapulta.SetHorizontalValue(rounded);
 					});
 
 			ScrollBar vert = (ScrollBar)window.Controls["VertScroll"];
@@ -73,9 +73,9 @@ namespace Game
 			vert.ValueChange += new ScrollBar.ValueChangeDelegate(
 				delegate(ScrollBar sender)
 				{
-					float tempValue = float.Parse(sender.Value.ToString("F1"));
+					float rounded = float.Parse(sender.Value.ToString("F1"));
 
-					if (katapulta != null) katapulta.SetVerticalValue(tempValue);
+					if (katapulta != null) katapulta.SetVerticalValue(rounded);
 				});
 
 			if (katapulta != null)
@@ -153,33 +153,33 @@ namespace Game
 
 			if (winStatus == WindowStatus.WindowFadeOn)
 			{
-				Control.ScaleValue window_Position = window.Position;
-				Vec2 window_Position_vector = window_Position.Value;
+				Control.ScaleValue position = window.Position;
+				Vec2 pos = position.Value;
 				// Moves 0.5 units per second, so going from Y = 1.0 to a target of 0.3 takes 1.4
 				// s. Any overshoot is clamped to the target.
-				window_Position_vector.Y -= 0.5f * delta;
-				if (window_Position_vector.Y < (targetVal.Value.Y))
+				pos.Y -= 0.5f * delta;
+				if (pos.Y < (targetVal.Value.Y))
 				{
-					window_Position_vector.Y = targetVal.Value.Y;
+					pos.Y = targetVal.Value.Y;
 					winStatus = WindowStatus.WindowShown;
 				}
-				window_Position.Value = window_Position_vector;
-				window.Position = window_Position;
+				position.Value = pos;
+				window.Position = position;
 			}
 			else if (winStatus == WindowStatus.WindowFadeOff)
 			{
-				Control.ScaleValue window_Position = window.Position;
-				Vec2 window_Position_vector = window_Position.Value;
-				window_Position_vector.Y += 0.5f * delta;
+				Control.ScaleValue position = window.Position;
+				Vec2 pos = position.Value;
+				pos.Y += 0.5f * delta;
 				// Once past Y = 1.0 the window is marked hidden, and HideForm then detaches the
 				// panel.
-				if (window_Position_vector.Y > 1.0f)
+				if (pos.Y > 1.0f)
 				{
 					winStatus = WindowStatus.WindowHidden;
 					HideForm();
 				}
-				window_Position.Value = window_Position_vector;
-				window.Position = window_Position;
+				position.Value = pos;
+				window.Position = position;
 			}
 
 			// The entity world is ticked from here on every frame the panel is shown.

@@ -30,7 +30,7 @@ namespace Game
 			new Vec3(          0,             0,              1f )
 		};
 
-		private Vec3[] _relativetCameraData = null;
+		private Vec3[] _relativeCameraData = null;
 		private Vec3[] _oldCameraData = null;
 		private Vec3[] _newCameraData = null;
 
@@ -51,7 +51,7 @@ namespace Game
 
 		WindowStatus winStatus;
 	
-		private bool IsControlCameraEnabled;
+		private bool savedControlCameraEnabled;
 
 		#endregion Private Variables
 
@@ -72,14 +72,14 @@ namespace Game
 				targetVal = window.Position;
 				ScaleValue currVal = targetVal;
 
-				Vec2 topVec2 = targetVal.Value;
-				topVec2.Y = _activationDistance;
+				Vec2 pos = targetVal.Value;
+				pos.Y = _activationDistance;
 				// The camera transition takes as long as the slide; for example, a target Y of 0.1
 				// gives (0.5 - 0.1) / 0.5 = 0.8 seconds.
 				_activationTimeLimit = ( _activationDistance - currVal.Value.Y ) / _activationSpeed;
 				_activationTimeCurr = 0.0f;
 
-				currVal.Value = topVec2;
+				currVal.Value = pos;
 			    window.Position = currVal;
 
 				Controls.Add(window);
@@ -130,7 +130,7 @@ namespace Game
 
 					// The previous camera-control setting is saved so that HideForm can restore it
 					// when the window is closed.
-					IsControlCameraEnabled = GameWindow.Instance.ControlCameraEnabled;
+					savedControlCameraEnabled = GameWindow.Instance.ControlCameraEnabled;
 					GameWindow.Instance.ControlCameraEnabled = true;
 				}
 			}
@@ -226,7 +226,7 @@ namespace Game
 			}
 			else
 			{
-				GameWindow.Instance.ControlCameraEnabled = IsControlCameraEnabled;
+				GameWindow.Instance.ControlCameraEnabled = savedControlCameraEnabled;
 				
 				if(winStatus == WindowStatus.WindowHidden)
 				{
@@ -248,18 +248,18 @@ namespace Game
 				MoveCamera( delta );
 
 				ScaleValue currVal = window.Position;
-				Vec2 topVec2 = currVal.Value;
+				Vec2 pos = currVal.Value;
 
-				topVec2.Y -= _activationSpeed * delta;
+				pos.Y -= _activationSpeed * delta;
 				// The window slides upward until it reaches its layout position, then counts as
 				// shown.
-				if( topVec2.Y < targetVal.Value.Y )
+				if( pos.Y < targetVal.Value.Y )
 				{
-					topVec2.Y = targetVal.Value.Y;
+					pos.Y = targetVal.Value.Y;
 					winStatus = WindowStatus.WindowShown;
 				}
 
-				currVal.Value = topVec2;
+				currVal.Value = pos;
 				window.Position = currVal;
 			}
 			else if (winStatus == WindowStatus.WindowFadeOff)
@@ -267,18 +267,18 @@ namespace Game
 				MoveCamera( delta );
 				
 				ScaleValue currVal = window.Position;
-				Vec2 topVec2 = currVal.Value;
+				Vec2 pos = currVal.Value;
 
-				topVec2.Y += _activationSpeed * delta;
+				pos.Y += _activationSpeed * delta;
 				// Once the window passes the start height it is marked hidden, and HideForm then
 				// runs its second stage and detaches.
-				if( topVec2.Y > _activationDistance)
+				if( pos.Y > _activationDistance)
 				{
 					winStatus = WindowStatus.WindowHidden;
 					HideForm();
 				}
 
-				currVal.Value = topVec2;
+				currVal.Value = pos;
 			    window.Position = currVal;
 			}
 
@@ -318,7 +318,7 @@ namespace Game
 
 			// Per-component offsets from the start pose to the end pose; position uses them
 			// linearly, while direction and up are slerped.
-			_relativetCameraData = new Vec3[3] { _newCameraData[ 0 ] - _oldCameraData[ 0 ], _newCameraData[ 1 ] - _oldCameraData[ 1 ], _newCameraData[ 2 ] - _oldCameraData[ 2 ] };
+			_relativeCameraData = new Vec3[3] { _newCameraData[ 0 ] - _oldCameraData[ 0 ], _newCameraData[ 1 ] - _oldCameraData[ 1 ], _newCameraData[ 2 ] - _oldCameraData[ 2 ] };
 		}
 
 		private void MoveCamera( float delta )
@@ -328,23 +328,23 @@ namespace Game
 			{
 				// Transition progress from 0 to 1; at or past the limit the end pose is applied
 				// exactly, so the camera does not overshoot.
-				float lr = _activationTimeCurr / _activationTimeLimit;
+				float progress = _activationTimeCurr / _activationTimeLimit;
 
-				RendererWorld.Instance.DefaultCamera.Position = _oldCameraData[ 0 ] + _relativetCameraData[ 0 ] * lr;
+				RendererWorld.Instance.DefaultCamera.Position = _oldCameraData[ 0 ] + _relativeCameraData[ 0 ] * progress;
 
 			    Quat q1 = Quat.FromDirectionZAxisUp( _oldCameraData[ 1 ] );
 			    Quat q2 = Quat.FromDirectionZAxisUp( _newCameraData[ 1 ] );
 
-				Quat NQ = Quat.Slerp( q1, q2, lr );
+				Quat rotation = Quat.Slerp( q1, q2, progress );
 
-				RendererWorld.Instance.DefaultCamera.Direction = NQ.ToMat3().Item0;
+				RendererWorld.Instance.DefaultCamera.Direction = rotation.ToMat3().Item0;
 
 				q1 = Quat.FromDirectionZAxisUp( _oldCameraData[ 2 ] );
 			    q2 = Quat.FromDirectionZAxisUp( _newCameraData[ 2 ] );
 
-				NQ = Quat.Slerp( q1, q2, lr );
+				rotation = Quat.Slerp( q1, q2, progress );
 
-				RendererWorld.Instance.DefaultCamera.FixedUp = NQ.ToMat3().Item0;
+				RendererWorld.Instance.DefaultCamera.FixedUp = rotation.ToMat3().Item0;
 			}
 			else
 			{
