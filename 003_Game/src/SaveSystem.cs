@@ -543,10 +543,10 @@ namespace Game
 					Guid userID = new Guid(di.Name);
 					if (userID != Guid.Empty)
 					{
-						string userInfoFilePAth = Path.Combine(path, UserInfoFileName);
-						if (File.Exists(userInfoFilePAth))
+						string userInfoFilePath = Path.Combine(path, UserInfoFileName);
+						if (File.Exists(userInfoFilePath))
 						{
-							TextBlock tb = TextBlockUtils.LoadFromRealFile(userInfoFilePAth);
+							TextBlock tb = TextBlockUtils.LoadFromRealFile(userInfoFilePath);
 							if (tb != null) tb = tb.FindChild("UserInfo");
 							if (tb != null)
 							{
@@ -566,10 +566,10 @@ namespace Game
 												result.Name = str;
 											}
 											str = tb.GetAttribute("current");
-											bool bt = false;
-											if (!string.IsNullOrEmpty(str) && bool.TryParse(str, out bt))
+											bool isCurrent = false;
+											if (!string.IsNullOrEmpty(str) && bool.TryParse(str, out isCurrent))
 											{
-												result.Current = bt;
+												result.Current = isCurrent;
 											}
 											result.UpdateSavesList(tb);
 										}
@@ -693,47 +693,47 @@ namespace Game
 			get
 			{
 				List<SaveInfo> result = new List<SaveInfo>();
-				Dictionary<string, SaveInfo> dic = new Dictionary<string, SaveInfo>(StringComparer.OrdinalIgnoreCase);
+				Dictionary<string, SaveInfo> bestByMap = new Dictionary<string, SaveInfo>(StringComparer.OrdinalIgnoreCase);
 				SaveInfo si = null;
 				foreach (SaveInfo item in _saves)
 				{
 					if (string.IsNullOrEmpty(item.SaveFile))
 					{
 						si = null;
-						if (!dic.TryGetValue(item.MapName.ToLower(), out si))
+						if (!bestByMap.TryGetValue(item.MapName.ToLower(), out si))
 						{
-							dic[item.MapName.ToLower()] = item;
+							bestByMap[item.MapName.ToLower()] = item;
 						}
 						else
 						{
 							if (si.Progress < item.Progress)
 							{
-								dic[item.MapName.ToLower()] = item;
+								bestByMap[item.MapName.ToLower()] = item;
 							}
 						}
 					}
 				}
-				int jndex = -1;
-				if (dic.Count > 0)
+				int index = -1;
+				if (bestByMap.Count > 0)
 				{
-					foreach (string str in dic.Keys)
+					foreach (string str in bestByMap.Keys)
 					{
-						jndex = -1;
+						index = -1;
 						for (int i = 0; i < result.Count; i++)
 						{
-							if (string.Compare(dic[str].MapName, result[i].MapName, true) <= 0)
+							if (string.Compare(bestByMap[str].MapName, result[i].MapName, true) <= 0)
 							{
-								jndex = i;
+								index = i;
 								break;
 							}
 						}
-						if (jndex < 0)
+						if (index < 0)
 						{
-							result.Add(dic[str]);
+							result.Add(bestByMap[str]);
 						}
 						else
 						{
-							result.Insert(jndex, dic[str]);
+							result.Insert(index, bestByMap[str]);
 						}
 					}
 				}
@@ -789,22 +789,22 @@ namespace Game
 					{
 						foreach (TextBlock tb in childSaves.Children)
 						{
-							int indx = -1;
+							int index = -1;
 							SaveInfo si = SaveInfo.GetSaveInfo(this, tb);
 							if (si != null)
 							{
 								// Kubok, Medal and level text are not copied here, so an existing
 								// record keeps its own values.
-								indx = _saves.FindIndex(s => s.SaveID == si.SaveID);
-								if (indx > -1)
+								index = _saves.FindIndex(s => s.SaveID == si.SaveID);
+								if (index > -1)
 								{
-									SaveInfo ssi = _saves[indx];
-									ssi.MapFile = si.MapFile;
-									ssi.PreviewFile = si.PreviewFile;
-									ssi.ProgressCurrent = si.ProgressCurrent;
-									ssi.ProgressTime = si.ProgressTime;
-									ssi.ProgressTotal = si.ProgressTotal;
-									ssi.SaveFile = si.SaveFile;
+									SaveInfo existing = _saves[index];
+									existing.MapFile = si.MapFile;
+									existing.PreviewFile = si.PreviewFile;
+									existing.ProgressCurrent = si.ProgressCurrent;
+									existing.ProgressTime = si.ProgressTime;
+									existing.ProgressTotal = si.ProgressTotal;
+									existing.SaveFile = si.SaveFile;
 								}
 								else
 								{
@@ -875,10 +875,10 @@ namespace Game
 			}
 			foreach (SaveInfo si in Saves)
 			{
-				bool save = (childSaves.Children != null);
-				if (save)
+				bool found = (childSaves.Children != null);
+				if (found)
 				{
-					save = false;
+					found = false;
 					foreach (TextBlock tb in childSaves.Children)
 					{
 						string childGuid = tb.GetAttribute("SaveID");
@@ -887,12 +887,12 @@ namespace Game
 						if (string.Compare(childGuid, si.SaveID.ToString(FileNameFormat)) == 0)
 						{
 							si.SetSaveInfo(tb);
-							save = true;
+							found = true;
 							break;
 						}
 					}
 				}
-				if (!save)
+				if (!found)
 				{
 					si.AddChildTextBlock(ref childSaves);
 				}
@@ -1366,15 +1366,15 @@ namespace Game
 			try
 			{
 				Clear();
-				string s = UserProfilesRootPath;
-				if (!string.IsNullOrEmpty(s))
+				string rootPath = UserProfilesRootPath;
+				if (!string.IsNullOrEmpty(rootPath))
 				{
-					DirectoryInfo di = new DirectoryInfo(s);
-					DirectoryInfo[] di_array = di.GetDirectories();
-					if (di_array != null)
+					DirectoryInfo di = new DirectoryInfo(rootPath);
+					DirectoryInfo[] subDirectories = di.GetDirectories();
+					if (subDirectories != null)
 					{
 						HOUserProfile up = null;
-						foreach (DirectoryInfo d in di_array)
+						foreach (DirectoryInfo d in subDirectories)
 						{
 							up = HOUserProfile.GetUserProfile(d.FullName);
 							if (up != null)
