@@ -53,9 +53,9 @@ namespace Game
 				// LevelTime is in seconds. For example, 3725 gives hour 1, min 2 and s 5, shown as
 				// "1", "02" and "05".
 				Int32 hour = LevelTime / 3600;
-				Int32 sec = LevelTime % 3600;
-				Int32 min = sec / 60;
-				Int32 s = sec % 60;
+				Int32 secInHour = LevelTime % 3600;
+				Int32 min = secInHour / 60;
+				Int32 s = secInHour % 60;
 				String text = LanguageManager.Instance.Translate( "UISystem", "TimeTemplate" );
 				text = text.Replace( "%hour%", hour.ToString( "0" ) );
 				text = text.Replace( "%min%", min.ToString( "00" ) );

@@ -226,33 +226,33 @@ namespace Game
           int i = 0;
           for (; i < _order.Count; ++i)
           {
-            Vec2 vec = _order[i];
+            Vec2 pos = _order[i];
             // A clockwise turn moves slot i forward along chunk i toward i+1. The other direction
             // moves back along chunk i-1 toward i-1.
             if (_clockWise.GetValueOrDefault(true)) {
               if (finished) {
-                int tmp = i + 1;
-                if (tmp == _order.Count)
-                  tmp = 0;
-                vec = _order[tmp];
+                int next = i + 1;
+                if (next == _order.Count)
+                  next = 0;
+                pos = _order[next];
               } else {
-                vec += (_rotateTime[0] / _rotateTime[1] * _orderChunks[i].Length * _orderChunks[i].Direction);
+                pos += (_rotateTime[0] / _rotateTime[1] * _orderChunks[i].Length * _orderChunks[i].Direction);
               }
             } else {
-              int tmp = i - 1;
-              if (tmp < 0)
-                tmp = _order.Count - 1;
+              int prev = i - 1;
+              if (prev < 0)
+                prev = _order.Count - 1;
               if (finished) {
-                vec = _order [tmp];
+                pos = _order [prev];
               } else {
-                vec -= (_rotateTime [0] / _rotateTime [1] * _orderChunks [tmp].Length * _orderChunks [tmp].Direction);
+                pos -= (_rotateTime [0] / _rotateTime [1] * _orderChunks [prev].Length * _orderChunks [prev].Direction);
               }
             }
-            Control label = null;
+            Control gem = null;
             // _controls is still keyed by pre-turn positions during a turn. It is re-keyed only
             // once the turn finishes.
-            if (_controls.TryGetValue(_order[i], out label)) {
-              label.Position = new Control.ScaleValue(label.Position.Type, vec);
+            if (_controls.TryGetValue(_order[i], out gem)) {
+              gem.Position = new Control.ScaleValue(gem.Position.Type, pos);
             }       
           }
           if (finished)
@@ -421,7 +421,7 @@ namespace Game
             r.ButtonLeft = leftButtons[nearestIndex];
             leftButtons.RemoveAt(nearestIndex);
 
-            Dictionary<Control, float> tmp = new Dictionary<Control, float>();
+            Dictionary<Control, float> distanceByGem = new Dictionary<Control, float>();
             Dictionary<float, Control> dist = new Dictionary<float, Control>();
             List<float> distOrder = new List<float>();
             Regex gemRegex = new Regex(@"(Red|Green|Blue|Yellow)+\d*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -436,7 +436,7 @@ namespace Game
                 {
                   distC += 0.00001f;
                 }
-                tmp[c] = distC;
+                distanceByGem[c] = distC;
                 dist[distC] = c;
                 
                 int insertAt = -1;
