@@ -421,7 +421,6 @@ namespace Game
             r.ButtonLeft = leftButtons[nearestIndex];
             leftButtons.RemoveAt(nearestIndex);
 
-            Dictionary<Control, float> distanceByGem = new Dictionary<Control, float>();
             Dictionary<float, Control> dist = new Dictionary<float, Control>();
             List<float> distOrder = new List<float>();
             Regex gemRegex = new Regex(@"(Red|Green|Blue|Yellow)+\d*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -436,7 +435,6 @@ namespace Game
                 {
                   distC += 0.00001f;
                 }
-                distanceByGem[c] = distC;
                 dist[distC] = c;
                 
                 int insertAt = -1;

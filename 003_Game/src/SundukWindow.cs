@@ -144,8 +144,6 @@ namespace Game
                 return;
             }
 
-            Vec2 position = rotateCenter.GetScreenPosition();
-
             // The accumulated angle is unbounded: ten +120 turns give 1200, which is fine because
             // only the rotation visual uses it.
             oldAngle = float.Parse(rotateCenter.Text);
